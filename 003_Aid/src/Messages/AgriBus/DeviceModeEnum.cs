@@ -1,0 +1,11 @@
+namespace Aid.Messages.AgriBus
+{
+    public enum DeviceModeEnum : int
+    {
+        /// <summary>
+        /// No member is 0, so an unset value matches neither mode.
+        /// </summary>
+        Rover = 1,
+        Base = 2,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Aid.Messages.Ubx
+{
+    /// <summary>
+    /// Values are configuration keys sent in UBX messages.
+    /// </summary>
+    public enum UbxCfgKeyEnum : uint
+    {
+        CFG_TMODE_MODE_KEY = 0x20030001,
+        CFG_TMODE_FIXED_POS_ACC_KEY = 0x4003000f,
+    }
+}
