@@ -1,12 +1,9 @@
-// Stand-in for the Android build's resource designer: the base classes that generated Resource classes derive from.
-// The app's ids are written into a derived ResourceConstant by the build step in Resources.targets.
+// Stand-in for the Android build's resource designer: the base class that the libraries' generated Resource classes
+// derive from. An app's own ids are written into `_Microsoft.Android.Resource.Designer.ResourceConstant` inside the
+// app's build by the build step of this folder.
 namespace _Microsoft.Android.Resource.Designer
 {
     public class Resource
-    {
-    }
-
-    public partial class ResourceConstant
     {
     }
 }
