@@ -51,7 +51,7 @@ namespace Aid.Utility {
         /// <param name="start">開始値</param>
         /// <param name="end">終了値</param>
         /// <returns>startとendの範囲内に収めた値</returns>
-        public static T TrimValue<T>(T value, T start, T end) where T : IComparable<T> {
+        public static T TrimValue<T>(this T value, T start, T end) where T : IComparable<T> {
 
             // The bounds may be given in either order. For example, TrimValue(5, 10, 0) returns 5
             // and TrimValue(-3, 10, 0) returns 0.

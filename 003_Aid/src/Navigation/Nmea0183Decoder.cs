@@ -747,7 +747,7 @@ namespace Aid.Navigation
         {
             //  $GPGGA,092741.00,3552.49502,N,13945.30800,E,2,10,0.89,35.1,M,0.0,M,5.0,5555*21<CR><LF>
 
-            const string format = "$GPGGA,{0:hhmmss.ss},{1:0000.000000},{2},{3:00000.000000},{4},{5},{6:00},{7:0.0},{8:0.00},M,{9:0.00},M,{10:0.0},{11:0000}";
+            const string format = "$GPGGA,{0:HHmmss.ff},{1:0000.000000},{2},{3:00000.000000},{4},{5},{6:00},{7:0.0},{8:0.00},M,{9:0.00},M,{10:0.0},{11:0000}";
 
             // Only prop and the constants are read here; the gpsStatus, numOfSat, dop,
             // ageOfDgpsDataRec and baseStationId parameters go unused. Time is taken from the
@@ -759,7 +759,7 @@ namespace Aid.Navigation
                 Math.Sign(prop.LatLonPoint.Lat) >= 0 ? "N" : "S",
                 Calc.ToDegreeMinutes(Math.Abs(prop.LatLonPoint.Lon)),
                 Math.Sign(prop.LatLonPoint.Lon) >= 0 ? "E" : "W",
-                prop.GnssStatus,
+                (int)prop.GnssStatus,
                 prop.NumOfSats,
                 DEFAULLT_DOP,
                 prop.LatLonPoint.Z,

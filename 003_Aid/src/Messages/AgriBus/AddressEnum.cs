@@ -64,6 +64,7 @@ namespace Aid.Messages.AgriBus
         AgriBus_Web         = 0xFA,  // 250
 
         Null                = 0xFE,  // 254
+        NoAddress           = Null,
         /// <summary>
         /// 0xFF sends to all addresses.
         /// </summary>

@@ -169,13 +169,13 @@ namespace Aid.Messages.AgriBus
 
         public bool IsInBootloaderMode()
         {
-            if (FwVerMajor.ToString() == "B")
+            if (FwVerMajor == (byte)'B')
             {
-                if (FwVerMinor.ToString() == "B")
+                if (FwVerMinor == (byte)'B')
                 {
-                    if (FwVerBuild.ToString() == "B")
+                    if (FwVerBuild == (byte)'B')
                     {
-                        if (FwVerRevision.ToString() == "B")
+                        if (FwVerRevision == (byte)'B')
                         {
                             return true;
                         }

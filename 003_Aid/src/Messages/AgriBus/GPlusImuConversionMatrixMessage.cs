@@ -130,7 +130,7 @@ namespace Aid.Messages.AgriBus
         /// <exception cref="ArgumentException"></exception>
         public override void OverWriteWith(AgriBusMessage msg)
         {
-            if (msg.MessageType != MessageTypeEnum.GPlusMountingInfo)
+            if (msg.MessageType != MessageTypeEnum.GPlusImuConversionMatrix)
             {
                 throw new ArgumentException();
             }

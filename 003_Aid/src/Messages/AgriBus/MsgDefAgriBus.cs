@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Text;
-using Android.Graphics;
 using Aid.AgriBusNavi;
 using Aid.IsoNetwork;
 using Newtonsoft.Json;

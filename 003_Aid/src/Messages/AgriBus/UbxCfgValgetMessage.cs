@@ -9,6 +9,7 @@ using Aid.Messages.Ubx;
 public class UbxCfgValgetMessage : AgriBusMessage
 {
     #region Enums, structs
+    public enum TmodeModeEnum : byte { Disabled = 0, SurveyIn = 1, FixedMode = 2 }
     #endregion
     #region Constants
     public const int UbxPayloadLength = 256;
@@ -33,7 +34,7 @@ public class UbxCfgValgetMessage : AgriBusMessage
         Payload[0] = 0xB5;
         Payload[1] = 0x62;
         Payload[2] = (byte)UbloxMessage.UbxClass.CFG;
-        Payload[3] = (byte)UbloxMessage.UbxCfg.VALGET;
+        Payload[3] = (byte)UbloxMessage.CFG.VALGET;
         Payload[4] = 8;
         Payload[5] = 0;
         Payload[6] = 0;
@@ -63,6 +64,56 @@ public class UbxCfgValgetMessage : AgriBusMessage
         UpdateCrc24();
     }
     #endregion
+    public override void UpdateFromBinaryData()
+    {
+        base.UpdateFromBinaryData();
+
+        try
+        {
+            // UBX length, then version, layer and position (4 bytes) before the key/value pairs.
+            int payloadLength = Payload[4] | (Payload[5] << 8);
+            for (int i = 4; i < payloadLength;)
+            {
+                uint key = BitConverter.ToUInt32(Payload[(6 + i)..]);
+                // Bits 30:28 of the key give the value's size.
+                uint data = 0;
+                switch (key >> 28)
+                {
+                    case 0x01:
+                    case 0x02:
+                        data = Payload[6 + i + 4];
+                        i += 5;
+                        break;
+                    case 0x03:
+                        data = BitConverter.ToUInt16(Payload[(6 + i + 4)..]);
+                        i += 6;
+                        break;
+                    case 0x04:
+                        data = BitConverter.ToUInt32(Payload[(6 + i + 4)..]);
+                        i += 8;
+                        break;
+                    case 0x05:
+                        i += 12;
+                        break;
+                    default:
+                        return;
+                }
+
+                switch ((UbxCfgKeyEnum)key)
+                {
+                    case UbxCfgKeyEnum.CFG_TMODE_MODE_KEY:
+                        TmodeModePreviousValue = TmodeModePreviousValue != null ? TmodeModeCurrentValue : (byte)data;
+                        TmodeModeCurrentValue = (byte)data;
+                        break;
+                    case UbxCfgKeyEnum.CFG_TMODE_FIXED_POS_ACC_KEY:
+                        TmodeFixedPosAccValue = data;
+                        break;
+                }
+            }
+        }
+        catch { }
+    }
+
     public override void OverWriteWith(AgriBusMessage msg)
     {
         if (msg.MessageType != MessageTypeEnum.SerialData)
@@ -72,7 +123,7 @@ public class UbxCfgValgetMessage : AgriBusMessage
         else if (msg.Payload[0] == 0xB5
             && msg.Payload[1] == 0x62
             && msg.Payload[2] == (byte)UbloxMessage.UbxClass.CFG
-            && msg.Payload[3] == (byte)UbloxMessage.UbxCfg.VALGET)
+            && msg.Payload[3] == (byte)UbloxMessage.CFG.VALGET)
         {
             base.OverWriteWith(msg);
             UpdateFromBinaryData();

@@ -5,8 +5,7 @@ using Aid.Geometry;
 using Aid.Navigation;
 
 /// <summary>
-/// Position, velocity and time frame; fields keep their defaults because this class does not parse
-/// the body.
+/// Position, velocity and time frame (UBX-NAV-PVT): fix state, satellites, DOP, heading of motion and velocity.
 /// </summary>
 public class UbxNavPvtMessage : AgriBusMessage
 {
@@ -43,6 +42,41 @@ public class UbxNavPvtMessage : AgriBusMessage
     #region Function
 
     public override void UpdateBinaryData() { }
+
+    public override void UpdateFromBinaryData()
+    {
+        base.UpdateFromBinaryData();
+
+        // The UBX body starts after the 6-byte UBX header.
+        ReadOnlySpan<byte> data = Payload[6..];
+        byte flags = data[21];
+        NumOfSats = data[23];
+        int velNorth = BitConverter.ToInt32(data[48..]);
+        int velEast = BitConverter.ToInt32(data[52..]);
+        int velDown = BitConverter.ToInt32(data[56..]);
+        int gndSpeed = BitConverter.ToInt32(data[60..]);
+        int headMot = BitConverter.ToInt32(data[64..]);
+        HorizontalAccuracyEstimate = BitConverter.ToUInt32(data[40..]);
+        // pDOP is scaled by 0.01; Hdop takes it.
+        Hdop = BitConverter.ToUInt16(data[76..]) / 100.0f;
+        // mm/s north, east, down into m/s east, north, up.
+        VelocityVector = new Vector3(velEast / 1000.0, velNorth / 1000.0, -velDown / 1000.0);
+        Velocity = gndSpeed / 1000.0f;
+        // headMot is clockwise in 1e-5 deg; headings here are counter-clockwise.
+        Heading = -(headMot / 100000f);
+
+        // Bit 0 gnssFixOK, bit 1 diffSoln, bits 7:6 carrSoln. An RTK solution reports 4 or 5 even with diffSoln set.
+        GnssFixOk = (flags & 0x01) != 0;
+        int diffSoln = (flags >> 1) & 0x01;
+        int carrSoln = (flags >> 6) & 0x03;
+        CarrierPhaseRangeSolutionStatus = (CarrierPhaseRangeSolutionStatusEnum)carrSoln;
+        GnssStatus = !GnssFixOk ? GnssProperties.GnssStatusEnum.Invalid
+            : carrSoln == 2 ? GnssProperties.GnssStatusEnum.RtkFixed
+            : carrSoln == 1 ? GnssProperties.GnssStatusEnum.RtkFloat
+            : diffSoln == 1 ? GnssProperties.GnssStatusEnum.Dgps
+            : GnssProperties.GnssStatusEnum.Single;
+    }
+
     public override void OverWriteWith(AgriBusMessage msg)
     {
         // Type and total length 100 are checked first and throw; header bytes must also show body

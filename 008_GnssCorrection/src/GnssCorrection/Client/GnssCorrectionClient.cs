@@ -8,7 +8,6 @@ using System.Timers;
 using System.IO;
 using System.Collections.Concurrent;
 using Aid.Messages.Rtcm;
-using Microsoft.Maui.Networking;
 
 namespace GnssCorrection.Client
 {
