@@ -530,7 +530,7 @@ namespace GnssCorrection.Client
                         {
                             return true;
                         }
-                        else if (serverResponse.StartsWith("401 Unauthorized"))
+                        else if (serverResponse.Contains("401 Unauthorized"))
                         {
                             Status = ConnectionStatus.Unauthorized;
                         }
