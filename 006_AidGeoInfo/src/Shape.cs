@@ -901,8 +901,8 @@ namespace Aid.GeoInfo
 			UtmPoint removedPoint = point.UtmPoint.ChangeZone(origZone);
 
 			// If the removed point touches any bound on any axis, the bound may shrink, so a full
-			// rescan is needed. This runs before the list removal, so the rescan still sees the
-			// point; a deferred rescan at ResumeUpdating will not.
+			// rescan is needed. This runs after the list removal, so the rescan no longer sees
+			// the point.
 			if (removedPoint.X == _MinUtmPoint.X || removedPoint.Y == _MinUtmPoint.Y || removedPoint.Z == _MinUtmPoint.Z ||
 				removedPoint.X == _MaxUtmPoint.X || removedPoint.Y == _MaxUtmPoint.Y || removedPoint.Z == _MaxUtmPoint.Z)
 			{
@@ -958,12 +958,11 @@ namespace Aid.GeoInfo
 			}
 			else
 			{
-				// The new mean is avg + (new - old)/n, so subtracting the delta moves the mean
-				// away from the point. Example: points at X 0 and 10 (avg 5); moving 10 to 20
-				// gives 5 - 10/2 = 0 instead of 10.
-				double x = _AverageUtmPoint.X - (newPoint.X - oldPoint.X) / count;
-				double y = _AverageUtmPoint.Y - (newPoint.Y - oldPoint.Y) / count;
-				double z = _AverageUtmPoint.Z - (newPoint.Z - oldPoint.Z) / count;
+				// The new mean is avg + (new - old)/n. Example: points at X 0 and 10 (avg 5);
+				// moving 10 to 20 gives 5 + 10/2 = 10.
+				double x = _AverageUtmPoint.X + (newPoint.X - oldPoint.X) / count;
+				double y = _AverageUtmPoint.Y + (newPoint.Y - oldPoint.Y) / count;
+				double z = _AverageUtmPoint.Z + (newPoint.Z - oldPoint.Z) / count;
 				_AverageUtmPoint = new UtmPoint(x, y, z, origZone);
 			}
 		}
@@ -985,12 +984,11 @@ namespace Aid.GeoInfo
 			}
 			else
 			{
-				// This subtracts (removed - avg)/n with the pre-removal count n. Example: X 0, 10,
-				// 20 (avg 10), removing 20 gives 10 - 10/3 = 6.67, while the two points left
-				// average 5.
-				double x = _AverageUtmPoint.X - (removedPoint.X - _AverageUtmPoint.X) / count;
-				double y = _AverageUtmPoint.Y - (removedPoint.Y - _AverageUtmPoint.Y) / count;
-				double z = _AverageUtmPoint.Z - (removedPoint.Z - _AverageUtmPoint.Z) / count;
+				// This subtracts (removed - avg)/(n - 1) with the pre-removal count n. Example: X
+				// 0, 10, 20 (avg 10), removing 20 gives 10 - 10/2 = 5, the mean of the two left.
+				double x = _AverageUtmPoint.X - (removedPoint.X - _AverageUtmPoint.X) / (count - 1);
+				double y = _AverageUtmPoint.Y - (removedPoint.Y - _AverageUtmPoint.Y) / (count - 1);
+				double z = _AverageUtmPoint.Z - (removedPoint.Z - _AverageUtmPoint.Z) / (count - 1);
 				_AverageUtmPoint = new UtmPoint(x, y, z, origZone);
 			}
 		}
@@ -1148,11 +1146,10 @@ namespace Aid.GeoInfo
 				else
 				{
 					// Removal undoes the running mean with the pre-removal count n: avg' = avg -
-					// (v - avg)/n. Example with values 2, 4, 6 (avg 4, n 3) removing 6: 4 -
-					// (6-4)/3 = 3.33, not 3, so this step does not give the exact mean of the
-					// remaining points.
-					statInfo.Average -= (val - statInfo.Average) / count;
-					statInfo.SQAverage -= ((float)(Math.Pow(val, 2) - statInfo.SQAverage) / count);
+					// (v - avg)/(n - 1). Example with values 2, 4, 6 (avg 4, n 3) removing 6: 4 -
+					// (6-4)/2 = 3, the mean of the remaining points.
+					statInfo.Average -= (val - statInfo.Average) / (count - 1);
+					statInfo.SQAverage -= ((float)(Math.Pow(val, 2) - statInfo.SQAverage) / (count - 1));
 					statInfo.Stdev = (float)Math.Sqrt(statInfo.SQAverage - Math.Pow(statInfo.Average, 2));
 					if (double.IsNaN(statInfo.Stdev) || double.IsInfinity(statInfo.Stdev))
 					{
@@ -1496,17 +1493,17 @@ namespace Aid.GeoInfo
 				}
 
 				// The index is taken before removal so the PointRemoving event can report it.
-				// Every stat update runs while the point is still in the list and still has its
-				// attributes.
+				// The running stats run while the point is still in the list; the min/max rescans
+				// run after it has left the list, so they no longer see it.
 				int i = _GeoPoints.IndexOf(point);
 				SendPointRemovingMessage(i, point);
-				UpdatePointMinMaxOnRemoving(point);
 				UpdatePointStatsOnRemoving(point);
-				UpdateAttributeMinMaxOnRemoving(point);
 				UpdateAttributeStatsOnRemoving(point);
 				// The list entry is removed first and the attribute row after it. The statistics
-				// above read that row, so it must outlive them.
+				// read that row, so it must outlive them.
 				_GeoPoints.RemoveAt(i);
+				UpdatePointMinMaxOnRemoving(point);
+				UpdateAttributeMinMaxOnRemoving(point);
 				RemoveNumericAttribute(point);
 				SetIsModified();
 			}
@@ -1528,11 +1525,11 @@ namespace Aid.GeoInfo
 
 				GeoPoint point = _GeoPoints[index];
 				SendPointRemovingMessage(index, point);
-				UpdatePointMinMaxOnRemoving(point);
 				UpdatePointStatsOnRemoving(point);
-				UpdateAttributeMinMaxOnRemoving(point);
 				UpdateAttributeStatsOnRemoving(point);
 				_GeoPoints.RemoveAt(index);
+				UpdatePointMinMaxOnRemoving(point);
+				UpdateAttributeMinMaxOnRemoving(point);
 				RemoveNumericAttribute(point);
 				SetIsModified();
 			}
@@ -2097,8 +2094,8 @@ namespace Aid.GeoInfo
 
 			// An invalid RefPoint falls back to the first remaining point, or to zero if none
 			// remain.
-			if ((RefPoint != null) && ((RefPoint.LatLonPoint.Lat < -90) || (90 < RefPoint.LatLonPoint.Lat)) ||
-				((RefPoint.LatLonPoint.Lon < -360) || (360 < RefPoint.LatLonPoint.Lon)))
+			if ((RefPoint != null) && (((RefPoint.LatLonPoint.Lat < -90) || (90 < RefPoint.LatLonPoint.Lat)) ||
+				((RefPoint.LatLonPoint.Lon < -360) || (360 < RefPoint.LatLonPoint.Lon))))
 			{
 				if (0 < Count)
 				{

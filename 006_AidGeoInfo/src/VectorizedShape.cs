@@ -239,12 +239,12 @@ namespace Aid.GeoInfo
                 return false;
             }
 
-            bool isIncluded = false;
+            bool isIncluded = true;
             for (int i = 0; i < Points.Count; i++) {
                 Vector3 point = Points[i];
-                // True as soon as one point is inside.
-                if (polygon.Contains(point - diffVectorToOther)) {
-                    isIncluded = true;
+                // False as soon as one point is outside: every point must be inside.
+                if (!polygon.Contains(point - diffVectorToOther)) {
+                    isIncluded = false;
                     break;
                 }
             }

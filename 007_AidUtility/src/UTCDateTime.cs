@@ -6,7 +6,7 @@ namespace Aid.Utility {
     /// <summary>
     /// UTC時刻のデータを操作します。
     /// </summary>
-    public class UTCDateTime {
+    public static class UTCDateTime {
 
         /// <summary>
         /// UTC時刻をミリ秒単位で取扱う際のフォーマット
@@ -18,7 +18,7 @@ namespace Aid.Utility {
         /// </summary>
         /// <param name="localTime">ローカルタイム</param>
         /// <returns>UTC時刻のミリ秒単位を取扱う際のフォーマットの文字列</returns>
-        public static string ToUTCString(DateTime localTime) {
+        public static string ToUTCString(this DateTime localTime) {
 
             // An Unspecified DateTime is treated as local time by ToUniversalTime, and a Utc value
             // is left as it is.
@@ -46,7 +46,7 @@ namespace Aid.Utility {
         /// <param name="utcTimeString">UTC時刻のミリ秒単位を取扱う際のフォーマットの文字列</param>
         /// <returns>変換された時刻</returns>
         /// <exception cref="ArgumentNullException">utcTimeStringがnullのとき</exception>
-        public static DateTime ToLocalDateTime(string utcTimeString) {
+        public static DateTime ToLocalDateTime(this string utcTimeString) {
 
             if (utcTimeString == null) {
                 throw new ArgumentNullException();

@@ -2,12 +2,9 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.IO;
-using Aid.IO;
 using Aid.Geometry;
-using Aid.Mathematics;
 using Aid.GeoInfo;
 using Aid.ModularComponent;
-using Aid.OrderedCollection;
 
 namespace Aid.AgriBusNavi
 {
@@ -105,6 +102,10 @@ namespace Aid.AgriBusNavi
 
         public void Export(string fileName, GeoInfoModule mod, bool recursive)
         {
+            using (StreamWriter writer = new StreamWriter(fileName, false, System.Text.Encoding.UTF8))
+            {
+                Export(writer, mod, recursive);
+            }
         }
     }
 }
