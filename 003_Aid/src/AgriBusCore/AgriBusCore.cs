@@ -9,7 +9,7 @@ using KalmanDemo;
 
 namespace Aid.AgriBusCore;
 
-public class AgriBusCore
+public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
 {
     public const string                     SerialNumberHeaderGPlus                             = "AGBGP-SN-";
     public const string                     SerialNumberHeaderSgd                               = "SGDUN-SN-";
