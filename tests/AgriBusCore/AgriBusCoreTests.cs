@@ -11,6 +11,7 @@ using Core = Aid.AgriBusCore.AgriBusCore;
 
 namespace Aid.Tests.AgriBusCore;
 
+[Collection("MessageDecoder")]
 public class AgriBusCoreTests
 {
     private readonly Core core = new();

@@ -9,6 +9,9 @@ using Aid.Utility;
 
 namespace Aid.Tests.AgriBusCore;
 
+/// <summary>Decoded messages are process-wide singletons (AgriBusMessage, Nmea0183Message, UbloxMessage), so tests
+/// that decode do not run side by side.</summary>
+[Collection("MessageDecoder")]
 public class MessageDecoderTests
 {
     [Fact]
