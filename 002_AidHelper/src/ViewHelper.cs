@@ -51,7 +51,7 @@ namespace Aid.Helper
         /// <param name="c"><see cref="View"/> containing the <see cref="TextView"/> to change text of.</param>
         /// <param name="d"><see cref="View"/> ID to retrieve and change text of.</param>
         /// <param name="e"><see cref="string"/> text to be set.</param>
-        public static void SetTextViewText(View? c, int? d, string? e)
+        public static void SetTextViewText(this View? c, int? d, string? e)
         {
             // If the host is null or no TextView has this ID, nothing is set.
             if (d is not { }) return;

@@ -96,9 +96,11 @@ namespace Bluetooth
         /// <summary>
         /// GPlus names are not included here. GMini counts together with the G2 and GMiniR series.
         /// </summary>
-        public static bool IsTelvoViaDevice(string deviceName)
+        public static bool IsAgriBusDevice(string deviceName)
         {
             return IsG2Series(deviceName) || IsGMiniRSeries(deviceName) || IsGMini(deviceName);
         }
+
+        public static bool IsTelvoViaDevice(string deviceName) => IsAgriBusDevice(deviceName);
     }
 }

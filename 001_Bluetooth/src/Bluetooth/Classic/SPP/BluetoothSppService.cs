@@ -175,6 +175,7 @@ public class BluetoothSppService
             foreach (var uuid in uuids)
             {
                 BluetoothSocket? bluetoothSocket = null;
+                var connected = false;
                 try
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -209,6 +210,7 @@ public class BluetoothSppService
                         }
 
                         await bluetoothSocket.ConnectAsync();
+                        connected = true;
 
                         // Posted before _writeStream is set. A write made straight from this
                         // message can still return false.
@@ -242,9 +244,10 @@ public class BluetoothSppService
                 }
                 catch (Exception)
                 {
-                    // Cancellation means Stop ended the link: report MESSAGE_LOST and try no
-                    // further UUIDs. Any other error posts MESSAGE_FAIL and the loop continues.
-                    if (cancellationToken.IsCancellationRequested)
+                    // Cancellation (Stop) or an error after connecting ends the link: report
+                    // MESSAGE_LOST and try no further UUIDs. Any other error posts MESSAGE_FAIL and
+                    // the loop continues.
+                    if (cancellationToken.IsCancellationRequested || connected)
                     {
                         HandlerSendMessage(MESSAGE_LOST, DEVICE_NAME, device.Name!);
                         break;
