@@ -101,8 +101,8 @@ namespace AndroidX.AppCompat.App
                 .OfType<TextView>().Select(t => t.Text));
 
         /// <summary>
-        /// Lays the dialog out as views named title, message, the custom view, then the buttons positive,
-        /// negative and neutral, so that the phone prints and taps them like any other view.
+        /// Lays the dialog out as views named title, message, the custom view, then the buttons positive and
+        /// negative, so that the phone prints and taps them like any other view.
         /// </summary>
         public class Builder(Context context) : Java.Lang.Object
         {
@@ -117,7 +117,6 @@ namespace AndroidX.AppCompat.App
             public Builder SetCancelable(bool cancelable) { _cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs>? handler) => Button("positive", text, handler, -1);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs>? handler) => Button("negative", text, handler, -2);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs>? handler) => Button("neutral", text, handler, -3);
 
             private Builder Button(string name, string text, EventHandler<DialogClickEventArgs>? handler, int which)
             {

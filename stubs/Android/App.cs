@@ -56,8 +56,7 @@ namespace Android.App
         }
         internal void DoActivityResult(int requestCode, Result resultCode) => OnActivityResult(requestCode, resultCode, null);
 
-        public void SetContentView(int layoutResID) => _content = LayoutInflater.From(this).Inflate(layoutResID, null);
-        public void SetContentView(View view) => _content = view;
+        public void SetContentView(int layoutResID) => _content = LayoutInflater.From(this).Inflate(layoutResID, null, false);
 
         public View? FindViewById(int id) => _content?.FindViewById(id);
         public T? FindViewById<T>(int id) where T : View => _content?.FindViewById<T>(id);
@@ -86,8 +85,6 @@ namespace Android.App
         public bool IsShowing { get; private set; }
 
         public View? FindViewById(int id) => Content?.FindViewById(id);
-        public T? FindViewById<T>(int id) where T : View => Content?.FindViewById<T>(id);
-
         public void Show() => Host.OnUi(() =>
         {
             if (IsShowing || Content is null) return;
@@ -162,9 +159,7 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        Low = 2,
         Default = 3,
-        High = 4,
     }
 
     public class NotificationChannel(string id, string name, NotificationImportance importance) : Java.Lang.Object
@@ -194,7 +189,6 @@ namespace Android.App.Job
 {
     public enum NetworkType
     {
-        None = 0,
         Any = 1,
     }
 

@@ -12,7 +12,6 @@ namespace Android.Content
     public enum FileCreationMode
     {
         Private = 0,
-        Append = 0x8000,
     }
 
     public abstract class Context : Java.Lang.Object
@@ -42,7 +41,7 @@ namespace Android.Content
         public object? GetSystemService(string name) => Host.SystemService(name);
 
         public Stream OpenFileOutput(string name, FileCreationMode mode) =>
-            new FileStream(Path.Combine(FilesDir.Path, name), mode == FileCreationMode.Append ? FileMode.Append : FileMode.Create);
+            new FileStream(Path.Combine(FilesDir.Path, name), FileMode.Create);
 
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
 
@@ -84,10 +83,10 @@ namespace Android.Content
         public Intent(string action, Android.Net.Uri? uri) : this(action) => Data = uri;
         public Intent(Context context, Type type) => Component = new ComponentName(context, Java.Lang.Class.FromType(type));
 
-        public string? Action { get; set; }
-        public Android.Net.Uri? Data { get; set; }
-        public ComponentName? Component { get; set; }
-        public Bundle Extras { get; } = new();
+        public string? Action { get; internal set; }
+        public Android.Net.Uri? Data { get; }
+        public ComponentName? Component { get; }
+        internal Bundle Extras { get; } = new();
 
         public Intent PutExtra(string name, string? value)
         {
@@ -95,7 +94,7 @@ namespace Android.Content
             return this;
         }
 
-        public string? GetStringExtra(string name) => Extras.GetString(name);
+        public string? GetStringExtra(string name) => Extras.GetString(name, null);
 
         public override string ToString()
         {
@@ -107,14 +106,12 @@ namespace Android.Content
     public interface ISharedPreferences
     {
         int GetInt(string key, int defValue);
-        string? GetString(string key, string? defValue);
         ISharedPreferencesEditor Edit();
     }
 
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutString(string key, string? value);
         bool Commit();
     }
 
@@ -150,23 +147,15 @@ namespace Android.Content
             lock (_values) return _values.TryGetValue(key, out var v) ? int.Parse(v) : defValue;
         }
 
-        public string? GetString(string key, string? defValue)
-        {
-            lock (_values) return _values.TryGetValue(key, out var v) ? v : defValue;
-        }
-
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         private sealed class Editor(SharedPreferences prefs) : ISharedPreferencesEditor
         {
-            private readonly Dictionary<string, string?> _changes = new();
+            private readonly Dictionary<string, string> _changes = new();
 
-            public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value.ToString());
-            public ISharedPreferencesEditor PutString(string key, string? value) => Put(key, value);
-
-            private Editor Put(string key, string? value)
+            public ISharedPreferencesEditor PutInt(string key, int value)
             {
-                _changes[key] = value;
+                _changes[key] = value.ToString();
                 return this;
             }
 
@@ -174,9 +163,7 @@ namespace Android.Content
             {
                 lock (prefs._values)
                 {
-                    foreach (var (key, value) in _changes)
-                        if (value is null) prefs._values.Remove(key);
-                        else prefs._values[key] = value;
+                    foreach (var (key, value) in _changes) prefs._values[key] = value;
                     Directory.CreateDirectory(Path.GetDirectoryName(prefs._file)!);
                     File.WriteAllLines(prefs._file, prefs._values.Select(kv => $"{kv.Key}={kv.Value}"));
                 }
@@ -235,13 +222,10 @@ namespace Android.Content.PM
     {
         Multiple = 0,
         SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string? PackageName { get; internal set; }
         public string? VersionName { get; internal set; }
     }
 
@@ -250,7 +234,7 @@ namespace Android.Content.PM
         /// <summary>Only the running app is installed on this phone.</summary>
         public PackageInfo GetPackageInfo(string packageName, int flags) =>
             packageName == Host.App.PackageName
-                ? new PackageInfo { PackageName = packageName, VersionName = Host.App.VersionName }
+                ? new PackageInfo { VersionName = Host.App.VersionName }
                 : throw new InvalidOperationException($"NameNotFoundException: {packageName}");
     }
 }

@@ -33,7 +33,6 @@ namespace Java.IO
             return true;
         }
         public long Length() => System.IO.File.Exists(Path) ? new FileInfo(Path).Length : 0;
-        public override string ToString() => Path;
     }
 
     public class FileOutputStream : Java.Lang.Object
@@ -78,8 +77,6 @@ namespace Java.Util.Zip
 {
     public class ZipEntry : Java.Lang.Object
     {
-        internal ZipEntry(ZipArchiveEntry entry) => Name = entry.FullName;
-        public string Name { get; }
     }
 
     /// <summary>Reads the entries of a zip one after another, as Java's ZipInputStream does.</summary>
@@ -111,7 +108,7 @@ namespace Java.Util.Zip
                 if (_next >= _archive.Entries.Count) return null;
                 var entry = _archive.Entries[_next++];
                 _entry = entry.Open();
-                return new ZipEntry(entry);
+                return new ZipEntry();
             }
         }
 

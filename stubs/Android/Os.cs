@@ -93,7 +93,6 @@ namespace Android.OS
     {
         internal readonly Dictionary<string, object?> Values = new();
         public void PutString(string key, string? value) => Values[key] = value;
-        public string? GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
         public string? GetString(string key, string? defaultValue) => Values.TryGetValue(key, out var v) ? v as string : defaultValue;
     }
 

@@ -51,7 +51,6 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
 
-        public int ChildCount => _children.Count;
         public View? GetChildAt(int index) => index < _children.Count ? _children[index] : null;
         public void AddView(View child) => _children.Add(child);
         internal IEnumerable<View> Children => _children;
@@ -99,8 +98,6 @@ namespace Android.Views
         private LayoutInflater(Context context) => _context = context;
 
         public static LayoutInflater From(Context context) => new(context);
-
-        public View Inflate(int resource, ViewGroup? root) => Inflate(resource, root, root is not null);
 
         public View Inflate(int resource, ViewGroup? root, bool attachToRoot)
         {
