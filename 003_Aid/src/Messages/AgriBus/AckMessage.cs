@@ -73,6 +73,19 @@ namespace Aid.Messages.AgriBus
 			ProcessingError = 8,
 			NotAvailableError = 9,
 			InactivatedError = 10,
+
+			// Names the settings app uses.
+			ACK_OK = NoError,
+			INVALID_CHECKSUM = CrcError,
+			INVALID_MESSAGE = MessageIDError,
+			TYPE_NOT_FOUND = MessageTypeError,
+			ADDRESS_NOT_FOUND = AddressError,
+			BUSY = StatusError,
+			PARAMETER_VALUE_ERROR = DataError,
+			OTHER_ERROR = ProcessingError,
+			INVALID_ADDRESS = NotAvailableError,
+			INVALID_LENGTH = 11,
+			INVALID_FUNCTION = 12,
 		}
 	}
 }

@@ -69,5 +69,15 @@ namespace Aid.Messages.AgriBus
         /// 0xFF sends to all addresses.
         /// </summary>
         Broadcast           = 0xFF,  // 255
+
+        // Names the settings app uses for the same units.
+        MAIN                = Device,
+        ESP                 = MCU1,
+        NXP                 = MCU2,
+        LTE                 = Cellular,
+        NTRIP               = WiFi,
+        NTRIP_CASTER        = NtripSettings,
+        GNSS_1              = Gnss1,
+        GNSS_2              = Gnss2,
     }
 }

@@ -7,5 +7,6 @@ namespace Aid.Messages.AgriBus
         /// </summary>
         Rover = 1,
         Base = 2,
+        MOBILE_BASE = 3,
     }
 }

@@ -10,6 +10,8 @@ namespace Aid.Messages.AgriBus
             Start,
             Stop,
             Finish,
+            StartUpdate = Start,
+            FinishUpdate = Finish,
         }
 
         #region Variables

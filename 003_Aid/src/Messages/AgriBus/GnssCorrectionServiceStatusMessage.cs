@@ -13,7 +13,14 @@ namespace Aid.Messages.AgriBus
             Connected = 3,                   // connected and receiving correction data
             MountpointError = 4,             // casterServerReachable=True CasterAuthorized=True SourceTableUpdated=True ValidMountpoint=False
             Unauthorized = 5,                // casterServerReachable=True CasterAuthorized=False ValidMountpoint=?? SourceTableUpdated=??
-            ConnectError = 6                 // casterServerReachable=False CasterAuthorized=?? ValidMountpoint=?? SourceTableUpdated=??
+            ConnectError = 6,                // casterServerReachable=False CasterAuthorized=?? ValidMountpoint=?? SourceTableUpdated=??
+
+            // Names the settings app shows.
+            NotUsed = Disconnected,
+            Working = Connected,
+            InvalidMountpoint = MountpointError,
+            InvalidHost = ConnectError,
+            InvalidPort = 7,
         }
 
         public const ushort NTRIPSTATE_MESSAGE_PAYLOAD_LENGTH = 1;

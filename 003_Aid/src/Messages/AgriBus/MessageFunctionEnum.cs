@@ -21,6 +21,11 @@ namespace Aid.Messages.AgriBus
         /// </summary>
         Nack = 4,
 
+        // Names the settings app uses.
+        MESSAGE = Value,
+        COMMAND = Command,
+        ACK = Ack,
+
         #endregion
     }
 }

@@ -170,5 +170,21 @@ namespace Aid.Messages.AgriBus
 
         DeviceNmeaOutputSettings   = 0xF2B0,    // 62000
 
+        // Names the settings app uses.
+        SERIAL_DATA             = SerialData,
+        NXP_UPDATE_STATUS       = FWUpdateStatus,
+        NTRIP_STATUS            = GnssCorrectionServiceStatus,
+        NTRIP_SETTINGS          = GnssCorrectionServiceSettings,
+        WIFI_STATUS             = WiFiState,
+        WIFI_CONFIGS            = WiFiConfigs,
+        WIFI_SEARCH             = WiFiSearch,
+        DEVICE_FW_VERSION       = DeviceFwVersion,
+        DEVICE_APP_MODE         = DeviceAppMode,
+        DEVICE_RTK_MODE         = DeviceRtkMode,
+        DEVICE_SURVEY_IN        = DeviceSurveyIn,
+        DEVICE_SERIAL_NUMBER    = DeviceSerialNumber,
+        DEVICE_IMEI             = DeviceImei,
+        DEVICE_IMSI             = DeviceImsi,
+
     }
 }

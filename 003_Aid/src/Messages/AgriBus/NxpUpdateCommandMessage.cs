@@ -12,10 +12,13 @@ public class NxpUpdateCommandMessage : AgriBusMessage {
         Request,
         Abort,
         Completed,
+        Start_Update = Request,
+        Canceled = Abort,
     }
     public enum UpdateTypeEnum {
         Application,
         BootLoader,
+        Firmware = Application,
     }
 
     public CommandTypeEnum ComandType { get; set; }

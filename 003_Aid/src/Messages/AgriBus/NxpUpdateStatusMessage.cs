@@ -14,7 +14,10 @@ public class NxpUpdateStatusMessage : AgriBusMessage {
         BootloaderDeploy,
         Complete,
         WaitReboot,
-        ModeError
+        ModeError,
+        // Names the settings app uses: the bootloader waits for data, or the firmware reboots into it.
+        UpdateReady = DataTransfer,
+        Reboot = WaitRequest,
     }
 
     public StatusEnum Status { get; set; }

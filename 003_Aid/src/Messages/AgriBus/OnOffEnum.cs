@@ -6,6 +6,8 @@ namespace Aid.Messages.AgriBus
     public enum OnOffEnum : byte
     {
         OFF = 0x00,
-        ON = 0x01
+        ON = 0x01,
+        Off = OFF,
+        On = ON,
     }
 }

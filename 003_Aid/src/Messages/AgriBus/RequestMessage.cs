@@ -7,6 +7,7 @@ public class RequestMessage : AgriBusMessage {
     public const int ConnectionRequestMessagePayloadLength = 0;
 
     public RequestMessage(MessageTypeEnum messageType) : this(messageType, AddressEnum.Device, AddressEnum.App) { }
+    public RequestMessage(MessageTypeEnum messageType, AddressEnum dstAddress) : this(messageType, dstAddress, AddressEnum.App) { }
     public RequestMessage(MessageTypeEnum messageType, AddressEnum dstAddress, AddressEnum srcAddress) : base(ConnectionRequestMessagePayloadLength, messageType, MessageFunctionEnum.Request, dstAddress, srcAddress) {
         // Built at creation because there are no fields to set afterwards.
         UpdateBinaryData();

@@ -10,12 +10,13 @@ using Aid.Navigation;
 public class UbxNavPvtMessage : AgriBusMessage
 {
     #region Enums, structs
-    public enum CarrierPhaseRangeSolutionStatusEnum : byte { No = 0x00, Floating = 0x01, Fixed = 0x02 }
+    public enum CarrierPhaseRangeSolutionStatusEnum : byte { No = 0x00, Floating = 0x01, Fixed = 0x02, FixedSolution = Fixed }
     #endregion
 
     #region Constants
     public const byte UbxNavPvtMessagePayloadLength = 92;
     public const byte UbxNavPvtMessageLength = 100;
+    public const int UBLOX_MESSAGE_LENGTH = UbxNavPvtMessagePayloadLength;
     #endregion
 
     #region Fields

@@ -10,9 +10,12 @@ using Aid.Navigation;
 public class UbxNavSvinMessage : AgriBusMessage
 {
     #region Enums, structs
+    public enum ValidEnum : byte { Invalid = 0, Valid = 1 }
+    public enum ActiveEnum : byte { NotInProgress = 0, InProgress = 1 }
     #endregion
 
     #region Constants
+    public const int UBLOX_MESSAGE_LENGTH = UbxPayloadLength;
     public const byte UbxPayloadLength = 40;
     public const byte UbxMessageLength = UbxPayloadLength + 8;
     #endregion

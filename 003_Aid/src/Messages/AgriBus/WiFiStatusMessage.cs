@@ -46,7 +46,16 @@ namespace Aid.Messages.AgriBus
             /// <summary>
             /// その他
             /// </summary>
-            Stopped = 0xFF
+            Stopped = 0xFF,
+
+            // Names the settings app shows.
+            NotConnected = Disconnected,
+            EnumeratingDone = Connected,
+            Failed = ConnectFailed,
+            EnumeratingAp = 7,
+            Connecting = 8,
+            Authenticating = 9,
+            Unknown = 10,
         }
 
         /// <summary>

@@ -7,5 +7,7 @@ namespace Aid.Messages.Ubx
     {
         CFG_TMODE_MODE_KEY = 0x20030001,
         CFG_TMODE_FIXED_POS_ACC_KEY = 0x4003000f,
+        CFG_TMODE_MODE = CFG_TMODE_MODE_KEY,
+        CFG_TMODE_FIXED_POS_ACC = CFG_TMODE_FIXED_POS_ACC_KEY,
     }
 }
