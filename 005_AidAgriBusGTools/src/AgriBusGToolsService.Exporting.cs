@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 
 using Bluetooth;
 using Bluetooth.Classic.SPP;
+using BluetoothSpp;
 using Aid.Navigation;
 using Aid.AgriBusConnect;
 using Aid.AgriBusCore;
@@ -112,7 +113,7 @@ namespace Aid.AgriBusGTools
 		private DeviceSerialNumberMessage _deviceSerialNumberResponse = new DeviceSerialNumberMessage();
 		private DeviceImeiMessage _deviceImeiResponse = new DeviceImeiMessage();
 		private DeviceImsiMessage _deviceImsiResponse = new DeviceImsiMessage();
-		private DeviceRtkModeMessage _deviceRtkModeResponse = new DeviceRtkModeMessage();
+		private RtkModeMessage _deviceRtkModeResponse = new RtkModeMessage();
 		private DeviceAppModeMessage _deviceAppModeResponse = new DeviceAppModeMessage();
 
 		public GnssCorrectionSettingsMessage GnssCorrectionSettingsResponse { get; set; } = new GnssCorrectionSettingsMessage();
@@ -255,7 +256,7 @@ namespace Aid.AgriBusGTools
 		/// </summary>
 		public void GnssCorrectionClientStart()
 		{
-			GnssCorrectionClient.Protocol = GnssCorrectionClient.ConnectionProtocol.NTRIP;
+			GnssCorrectionClient.Protocol = GnssCorrectionClient.ConnectionProtocol.NtripV1;
 			GnssCorrectionClient.Host = "caster.ntrip-service.example";
 			GnssCorrectionClient.Port = 2101;
 			GnssCorrectionClient.Mountpoint = "RRSGD";
@@ -285,7 +286,7 @@ namespace Aid.AgriBusGTools
 		{
 			string host = "caster.ntrip-service.example";
 			ushort port = 2101;
-			List<GnssCorrectionClient.SourceTableParameters> list = await GnssCorrectionClient.NtripGetSourcetableAsync(host, port);
+			List<GnssCorrectionClient.SourceTableParameters> list = await GnssCorrectionClient.NtripGetSourcetableAsync(host, port, CancellationToken.None);
 			// An empty source table is reported as null, the same as a failed fetch.
 			if (list != null && list.Count > 0)
 			{
@@ -1041,11 +1042,11 @@ namespace Aid.AgriBusGTools
 			}
 			else if (cls == UbloxMessage.UbxClass.CFG)
 			{
-				UbloxMessage.UbxCFG cfgMsgId = (UbloxMessage.UbxCFG)msg.Payload[3];
+				UbloxMessage.CFG cfgMsgId = (UbloxMessage.CFG)msg.Payload[3];
 
 				switch (cfgMsgId)
 				{
-					case UbloxMessage.UbxCFG.VALGET:
+					case UbloxMessage.CFG.VALGET:
 						this.UbxCfgValgetMessage.OverWriteWith(msg);
 						break;
 				}

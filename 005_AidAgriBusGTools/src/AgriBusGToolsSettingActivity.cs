@@ -41,7 +41,7 @@ namespace Aid.AgriBusGTools
         private SerialNumberDialogFragment SerialNumberDialogFragment { get; set; }
         private static string TAG_SERIAL_NUMBER_DIALOG = "serial_number_dialog";
 
-        private G3StatusDialogFragment G3StatusDialogFragment { get; set; }
+        private CellularStatusDialogFragment G3StatusDialogFragment { get; set; }
         private static string TAG_G3_STATUS_DIALOG = "g3_status_dialog";
 
         private GnssStatusDialogFragment GnssStatusDialogFragment { get; set; }
@@ -433,7 +433,7 @@ namespace Aid.AgriBusGTools
         {
             RunOnUiThread(() => {
                 FragmentTransaction transaction = SupportFragmentManager.BeginTransaction();
-                G3StatusDialogFragment = new G3StatusDialogFragment();
+                G3StatusDialogFragment = new CellularStatusDialogFragment();
                 G3StatusDialogFragment.Show(transaction, TAG_G3_STATUS_DIALOG);
             });
         }

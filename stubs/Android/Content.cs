@@ -206,6 +206,9 @@ namespace Android.Content.Res
         private readonly string _dir;
         internal AssetManager(string dir) => _dir = dir;
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(_dir, fileName));
+        /// <summary>The names of the assets in a folder ("" for the top one).</summary>
+        public string[] List(string path) =>
+            Directory.Exists(Path.Combine(_dir, path)) ? Directory.GetFileSystemEntries(Path.Combine(_dir, path)).Select(Path.GetFileName).ToArray()! : [];
     }
 }
 

@@ -199,7 +199,10 @@ namespace Android.StandIn
             Idle();
         }
 
-        /// <summary>Taps the visible view with this id name (or "home", the toolbar's up button).</summary>
+        /// <summary>
+        /// Taps the visible view with this id name (or "home", the toolbar's up button); with no such view, the visible
+        /// button with this text (an item of a list, whose rows share one id).
+        /// </summary>
         public static bool Tap(string idName)
         {
             bool found = false;
@@ -211,7 +214,7 @@ namespace Android.StandIn
                     found = true;
                     a.OnOptionsItemSelected(new MenuItem(Android.Resource.Id.Home));
                 }
-                else if (FindVisible(a, idName) is { Enabled: true } view)
+                else if ((FindVisible(a, idName) ?? FindVisible(a, idName, byText: true)) is { Enabled: true } view)
                 {
                     found = true;
                     view.PerformClick();
@@ -238,10 +241,10 @@ namespace Android.StandIn
         }
 
         /// <summary>A dialog takes the taps while it is shown.</summary>
-        private static View? FindVisible(Activity a, string idName)
+        private static View? FindVisible(Activity a, string idName, bool byText = false)
         {
             View? Find(View v) => v.Visibility != ViewStates.Visible ? null
-                : v.IdName == idName ? v
+                : (byText ? v is Button b && b.Text == idName : v.IdName == idName) ? v
                 : (v as ViewGroup)?.Children.Select(Find).FirstOrDefault(f => f is not null);
             var root = a.Windows.Count > 0 ? a.Windows[^1].Root : a.Content;
             return root is null ? null : Find(root);

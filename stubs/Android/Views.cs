@@ -53,6 +53,7 @@ namespace Android.Views
 
         public View? GetChildAt(int index) => index < _children.Count ? _children[index] : null;
         public void AddView(View child) => _children.Add(child);
+        public void RemoveAllViews() => _children.Clear();
         internal IEnumerable<View> Children => _children;
 
         internal override View? Find(Func<View, bool> match) =>

@@ -1,5 +1,6 @@
-// Stand-in for the MAUI Essentials AppInfo and DeviceInfo (Microsoft.Maui.Essentials is served but throws
-// NotImplementedInReferenceAssemblyException on plain net10.0). Values describe the running program and machine.
+// Stand-in for the MAUI Essentials AppInfo, DeviceInfo and Connectivity (Microsoft.Maui.Essentials is served but
+// throws NotImplementedInReferenceAssemblyException on plain net10.0). Values describe the running program and machine.
+using System.Net.NetworkInformation;
 using System.Reflection;
 
 namespace Microsoft.Maui.ApplicationModel
@@ -18,5 +19,21 @@ namespace Microsoft.Maui.Devices
     {
         public static string Model => "StandInPhone";
         public static string VersionString => Environment.OSVersion.Version.ToString();
+    }
+}
+
+namespace Microsoft.Maui.Networking
+{
+    public enum NetworkAccess
+    {
+        Unknown = 0,
+        None = 1,
+        Internet = 4,
+    }
+
+    public static class Connectivity
+    {
+        /// <summary>Internet while the machine has a network interface up (loopback aside), else None.</summary>
+        public static NetworkAccess NetworkAccess => NetworkInterface.GetIsNetworkAvailable() ? NetworkAccess.Internet : NetworkAccess.None;
     }
 }

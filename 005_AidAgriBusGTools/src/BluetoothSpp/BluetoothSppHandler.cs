@@ -3,6 +3,7 @@ using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Aid.AgriBusGTools;
+using Bluetooth.Classic.SPP;
 
 namespace BluetoothSpp
 {

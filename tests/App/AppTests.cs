@@ -1,0 +1,170 @@
+using Aid.AgriBusGTools;
+using Aid.Messages.AgriBus;
+using Android.StandIn;
+
+namespace Aid.Tests.App;
+
+/// <summary>The phone's host is one per process: these tests run alone, after the others.</summary>
+[CollectionDefinition("Phone", DisableParallelization = true)]
+public class PhoneCollection
+{
+}
+
+/// <summary>The app on the phone stand-in against a device on loopback: link, settings rows, commands, input checks.</summary>
+[Collection("Phone")]
+public class AppTests : IDisposable
+{
+    private readonly List<string> _events = new();
+    private readonly DevicePeer _device = new();
+
+    private static byte[] Bytes(int length, params byte[] head)
+    {
+        var payload = new byte[length];
+        head.CopyTo(payload, 0);
+        return payload;
+    }
+
+    /// <summary>A G2 in base mode, or a GMiniR in base mode with WiFi.</summary>
+    private void Seed(bool gminir)
+    {
+        _device.Text(MessageTypeEnum.DeviceSerialNumber, AddressEnum.Device, "AGB-SN-000123", 32)
+            .Value(MessageTypeEnum.DeviceFwVersion, gminir ? AddressEnum.Device : AddressEnum.MCU1, Bytes(8, 1, 2, 0, 0, 1, 0, 0, 0))
+            .Value(MessageTypeEnum.DeviceFwVersion, AddressEnum.MCU2, Bytes(8, 1, 1, 0, 0, 1, 0, 0, 5))
+            .Value(MessageTypeEnum.DeviceRtkMode, AddressEnum.Device, Bytes(8, (byte)DeviceModeEnum.Base))
+            .Value(MessageTypeEnum.GnssCorrectionServiceStatus, AddressEnum.NtripSettings, Bytes(1, 3))
+            .Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings, Bytes(GnssCorrectionSettingsMessage.GnssCorrectionServiceSettingsValueMessagePayloadLength))
+            .Value(MessageTypeEnum.WiFiState, AddressEnum.WiFi, Bytes(WiFiStatusMessage.WIFI_STATE_MESSAGE_PAYLOAD_LENGTH, 3))
+            .Value(MessageTypeEnum.WiFiConfigs, AddressEnum.WiFi, Bytes(64));
+    }
+
+    private void StartApp(string deviceName, int port)
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "app-test-" + Guid.NewGuid());
+        Directory.CreateDirectory(dir);
+        var bluetooth = Path.Combine(dir, "bluetooth.txt");
+        File.WriteAllLines(bluetooth, ["enabled on", $"{deviceName} 00:11:22:33:44:01 127.0.0.1:{port}"]);
+        Host.Output = e => { lock (_events) _events.Add(e); };
+        Host.Start(typeof(AgriBusGToolsApplication).Assembly, dir, bluetooth);
+    }
+
+    private void Connect(string deviceName)
+    {
+        StartApp(deviceName, _device.Port);
+        Assert.Contains($"buttonDevice Button \"{deviceName}\"", Host.Screen());
+        Assert.True(Host.Tap("buttonDevice"));
+        WaitFor("textViewModeState TextView \"Base\"");
+    }
+
+    private static string WaitFor(string text, int ms = 10000)
+    {
+        for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(100))
+        {
+            Host.Idle();
+            if (Host.Screen() is var screen && screen.Contains(text)) return screen;
+        }
+        throw new Xunit.Sdk.XunitException($"not shown: {text}\n{Host.Screen()}");
+    }
+
+    private void WaitForEvent(string text)
+    {
+        for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end; Thread.Sleep(100))
+        {
+            Host.Idle();
+            lock (_events) if (_events.Contains(text)) return;
+        }
+        throw new Xunit.Sdk.XunitException($"no event: {text}\n{string.Join("\n", _events)}");
+    }
+
+    /// <summary>Leaves the app, so that its link is closed before the next test.</summary>
+    public void Dispose()
+    {
+        for (int i = 0; i < 4 && !Host.Screen().StartsWith("[home"); i++) Host.Back();
+        Thread.Sleep(300);
+        Host.Idle();
+        _device.Dispose();
+    }
+
+    [Fact]
+    public void TappingTheBondedDeviceOpensItsSettings()
+    {
+        Seed(gminir: false);
+        Connect("AGBG2-BT-0001");
+
+        var screen = WaitFor("textViewFirmwareNxpState2 TextView \"1.1.0.0\"");
+        Assert.StartsWith("[AgriBusGToolsSettingActivity]", screen);
+        Assert.Contains("textViewFirmwareEspState2 TextView \"1.2.0.0\"", screen);
+        Assert.Contains("textViewBootloaderNxpState2 TextView \"1.0.0.5\"", screen);
+        Assert.Contains("textViewNtripState1 TextView \"Sending corrections\"", screen);
+        Assert.True(Host.Tap("relativeLayoutSerialNumber"));
+        Assert.Contains("textViewSerialNumber TextView \"AGB-SN-000123\"", Host.Screen());
+    }
+
+    [Fact]
+    public void SettingTheModeReachesTheDevice()
+    {
+        Seed(gminir: false);
+        Connect("AGBG2-BT-0001");
+
+        Assert.True(Host.Tap("relativeLayoutMode"));
+        Assert.True(Host.Tap("buttonRover"));
+        WaitForEvent("ALERT: The mode is set.");
+        Assert.Contains(_device.Commands, c => c.Type == MessageTypeEnum.DeviceRtkMode && c.Address == AddressEnum.Device && c.Payload[0] == (byte)DeviceModeEnum.Rover);
+        Assert.True(Host.Tap("positive"));
+        WaitFor("textViewModeState TextView \"Rover\"");
+    }
+
+    [Fact]
+    public void BadWiFiAndCasterInputGetsTheAlertAndSendsNothing()
+    {
+        Seed(gminir: true);
+        Connect("AGBGMR-BT-0002");
+        WaitFor("relativeLayoutWiFi RelativeLayout");
+
+        Assert.True(Host.Tap("relativeLayoutWiFi"));
+        Assert.True(Host.Tap("buttonSet"));
+        WaitForEvent("ALERT: Enter the SSID.");
+        Host.Tap("positive");
+        Host.Type("editTextSsid", "field-ap");
+        Host.Type("editTextPassword", "short");
+        Host.Tap("buttonSet");
+        WaitForEvent("ALERT: The password needs at least 8 characters.");
+        Host.Tap("positive");
+        Host.Back();
+
+        Assert.True(Host.Tap("relativeLayoutNtrip"));
+        Host.Tap("buttonSet");
+        WaitForEvent("ALERT: Enter the caster host (at most 79 characters).");
+        Host.Tap("positive");
+        Host.Type("editTextHost", "caster.example");
+        Host.Type("editTextPort", "70000");
+        Host.Tap("buttonSet");
+        WaitForEvent("ALERT: Enter a port from 1 to 65535.");
+
+        Assert.DoesNotContain(_device.Commands, c => c.Type is MessageTypeEnum.WiFiConfigs or MessageTypeEnum.GnssCorrectionServiceSettings);
+    }
+
+    [Fact]
+    public void ADroppedLinkClosesTheSettings()
+    {
+        Seed(gminir: false);
+        Connect("AGBG2-BT-0001");
+
+        _device.Dispose();
+        WaitForEvent("TOAST: The connection to the device was lost.");
+        WaitFor("[AgriBusGToolsMainActivity]");
+    }
+
+    [Fact]
+    public void ARefusedConnectionGetsTheFailureToast()
+    {
+        var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        closed.Start();
+        int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        StartApp("AGBG2-BT-0001", port);
+
+        Assert.True(Host.Tap("buttonDevice"));
+        WaitForEvent("TOAST: Could not connect to the device.");
+        Assert.StartsWith("[AgriBusGToolsMainActivity]", WaitFor("linearLayoutDevices"));
+    }
+}
