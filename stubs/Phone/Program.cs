@@ -12,7 +12,7 @@ if (args.Length == 0 || args[0].StartsWith("--"))
 var app = Path.GetFullPath(args[0]);
 Host.Start(Assembly.LoadFrom(app), Option("--data") ?? Path.Combine(Path.GetDirectoryName(app)!, "phone-data"), Option("--bluetooth"));
 Console.Write(Host.Screen());
-Console.WriteLine("commands: tap ID | type ID TEXT | back | allow | deny | wait MS | intent ACTION [data=URI] [from=PACKAGE] [KEY=VALUE ...] | jobs | quit");
+Console.WriteLine("commands: tap ID|BUTTON-TEXT | type ID TEXT | back | allow | deny | wait MS | intent ACTION [data=URI] [from=PACKAGE] [KEY=VALUE ...] | jobs | quit");
 
 while (Console.ReadLine() is { } line)
 {
