@@ -888,6 +888,11 @@ public class ImplementSettingsItem : SettingsItem
         ImplementCenter = ((ImplementSettingsItem)item).ImplementCenter;
         NumOfSections = ((ImplementSettingsItem)item).NumOfSections;
         ShowOverlappedSections = ((ImplementSettingsItem)item).ShowOverlappedSections;
+        ((ImplementSettingsItem)item).SectionWidthList.CopyTo(SectionWidthList, 0);
+        ControlOnDelayTime = ((ImplementSettingsItem)item).ControlOnDelayTime;
+        ControlOffDelayTime = ((ImplementSettingsItem)item).ControlOffDelayTime;
+        UseSectionControl = ((ImplementSettingsItem)item).UseSectionControl;
+        OverlapThresholdOfSectionOn = ((ImplementSettingsItem)item).OverlapThresholdOfSectionOn;
     }
 
     /// <summary>

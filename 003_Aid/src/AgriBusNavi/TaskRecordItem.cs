@@ -2,7 +2,6 @@ using Aid.AgriBusNavi;
 using Aid.AgriBusNavi.Sync;
 using Aid.Geometry;
 using Aid.GeoInfo;
-using Aid.IsoNetwork.ISO11783;
 using System;
 using System.Text.Json;
 

@@ -703,7 +703,10 @@ namespace Aid.AgriBusNavi.Guidance
       for (int i = 0; i < this.TrackingPath.Count; i++) {
         Vector3 v = this.TrackingPath[i];
         v.Z = 0;
+        this.TrackingPath.SetUtmPointAt(i, this.TrackingPath.GetOriginalPointOf(v).Value);
       }
+      this.TrackingPath.Refresh();
+      this.TrackingPath.RefreshPointInfoList();
       this.TargetSearchStartIndex = 0;
       this.Finished = false;
       this.Paused = false;
@@ -1135,9 +1138,8 @@ namespace Aid.AgriBusNavi.Guidance
           * (this.TrackingPath.PointInfo[targetIndex].VectorToNext);
 
         crossTrackErrorV = -1 * crossTrackErrorVector;
-        // Sign of the error from the cross product with the path direction. It reads the previous
-        // cycle's CrossTrackErrorV property, not the local vector.
-        crossTrackError = crossTrackErrorV.L * Math.Sign(Vector3.OuterProductXY(crossTrackErrorRefVector, this.CrossTrackErrorV).Z);
+        // Sign of the error from the cross product with the path direction.
+        crossTrackError = crossTrackErrorV.L * Math.Sign(Vector3.OuterProductXY(crossTrackErrorRefVector, crossTrackErrorV).Z);
 
         isValidOffset = true;
         Navigation.MobileStatus.DirectionEnum direction;

@@ -4,6 +4,7 @@ using Aid.Utility;
 using Aid.GeoInfo;
 using Aid.Geometry;
 using Aid.AgriBusNavi.Sync;
+using Aid.TelvoViaNavi.Guidance;
 
 namespace Aid.AgriBusNavi.Guidance
 {
@@ -98,7 +99,7 @@ namespace Aid.AgriBusNavi.Guidance
 			}
 
 			VectorizedPolygon vpolygon = new VectorizedPolygon(polygon, false);
-			MultiPolygon offsetMultiPolygon = vpolygon.GetOffsetPolygon(-1.0 * Math.Abs(size));
+			VectorizedPolygon offsetMultiPolygon = vpolygon.GetOffsetPolygon(-1.0 * Math.Abs(size));
 			Polygon offsetPolygon = offsetMultiPolygon.CreatePolygon();
 
 			GeoInfoModule geoInfoModule = new GeoInfoModule(offsetPolygon);
@@ -121,7 +122,7 @@ namespace Aid.AgriBusNavi.Guidance
 
 		protected void AddCircularSettingsPointPath(
 			Polyline settingsShape, VectorizedPolygon fieldBoundary,
-			double startDeg, double endDeg, int steps, double centerXPathCount, double centerYPathCount, double r, int direction, int implementswitch, int targetlock)
+			double startDeg, double endDeg, int steps, double centerXPathCount, double centerYPathCount, double r, int direction = 1, int implementswitch = 0, int targetlock = 1)
 		{
 			double dDeg = (endDeg - startDeg) / steps;
 
@@ -133,7 +134,7 @@ namespace Aid.AgriBusNavi.Guidance
 				AddSettingsPoint(
 					settingsShape, fieldBoundary,
 					xPathCount, yPathCount,
-					1, implementswitch, targetlock, 0,
+					direction, implementswitch, targetlock, 0,
 					DrivingModeEnum.Turning);
 			}
 		}

@@ -1,7 +1,6 @@
 using Aid.AgriBusCore;
 using Aid.Geometry;
 using Aid.GeoInfo;
-using Aid.GeoInfo.Dbase;
 using Aid.Messages.AgriBus;
 using Aid.Navigation;
 using Aid.Utility;
@@ -445,13 +444,13 @@ namespace Aid.AgriBusNavi.Guidance
             if (sightProjectedVector.L > 0.01)
             {
                 // 現在の進行方向ベクトル（回頭角＝０の進行方向）
-                Vector3 headingVector = Matrix3.RotateAroundAxisZ(heading * Calc.Degree2Radian) * new Vector3(0, 1, 0);
+                Vector3 headingVector = Matrix3.RotateAroundAxisZ(heading * Calc.DegreeToRadian) * new Vector3(0, 1, 0);
 
                 // 操舵角度計算
                 double diff = 0;
                 // This is the unsigned angle between the heading and the sight vector. The sign of
                 // the cross product's Z component then gives the side.
-                diff = Math.Acos(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L)) * Calc.Radian2Degree;
+                diff = Math.Acos(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L)) * Calc.RadianToDegree;
                 diff *= -Math.Sign(Vector3.OuterProductXY(sightProjectedVector, headingVector).Z);
                 // 車両外周描画用の操舵角補正処理（車両挙動とは連動していない。）
                 diff = UpdateSteerAngleWithDirection(direction, diff);
@@ -523,11 +522,11 @@ namespace Aid.AgriBusNavi.Guidance
             if (sightProjectedVector.L > 0.01)
             {
                 // 現在の進行方向ベクトル（回頭角＝０の進行方向）
-                Vector3 headingVector = Matrix3.RotateAroundAxisZ(heading * Calc.Degree2Radian) * new Vector3(0, 1, 0);
+                Vector3 headingVector = Matrix3.RotateAroundAxisZ(heading * Calc.DegreeToRadian) * new Vector3(0, 1, 0);
 
                 // 操舵角度計算
                 double diff = 0;
-                diff = Math.Acos(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L)) * Calc.Radian2Degree;
+                diff = Math.Acos(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L)) * Calc.RadianToDegree;
                 diff *= -Math.Sign(Vector3.OuterProductXY(sightProjectedVector, headingVector).Z);
                 // 車両外周描画用の操舵角補正処理（車両挙動とは連動していない。）
                 diff = UpdateSteerAngleWithDirection(direction, diff);

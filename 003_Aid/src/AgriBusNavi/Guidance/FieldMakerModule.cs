@@ -1,5 +1,6 @@
 using Aid.GeoInfo;
 using Aid.Geometry;
+using Aid.Utility;
 using Aid.Utility.Common;
 using System;
 using System.Collections.Generic;
@@ -145,9 +146,9 @@ namespace Aid.AgriBusNavi.Guidance
                 // so the pairs stay aligned.
                 if (boundaryVectorLength > 0 && preVectorLength > 0 && currentVectorLength > 0) {
                     double preDir = Math.Acos(Vector3.InnerProductXY(boundaryVector, preVector) / (boundaryVectorLength * preVectorLength));
-                    m_angles.Add(preDir * Calc.Radian2Degree);
+                    m_angles.Add(preDir * Calc.RadianToDegree);
                     preDir = Math.Acos(Vector3.InnerProductXY(boundaryVector, currentVector) / (boundaryVectorLength * currentVectorLength));
-                    m_angles.Add(preDir * Calc.Radian2Degree);
+                    m_angles.Add(preDir * Calc.RadianToDegree);
                 } else {
                     m_angles.Add(0.0);
                     m_angles.Add(0.0);

@@ -1,15 +1,8 @@
 using Aid.AgriBusCore;
-using Aid.AgriBusNavi.InputDevices;
-using Aid.Algorithm;
 using Aid.Geometry;
 using Aid.GeoInfo;
-using Aid.GeomagneticAC;
 using Aid.Messages.AgriBus;
-using Aid.Messages.ELSYS;
-using Aid.Messages.GNSS;
 using Aid.Navigation;
-using Aid.Sensor;
-using static Aid.AgriBusNavi.Guidance.TrackModule;
 
 namespace Aid.AgriBusNavi.Guidance
 {

@@ -1,4 +1,5 @@
 using Aid.AgriBusNavi.Sync;
+using Aid.TelvoViaNavi.Guidance;
 using Aid.Geometry;
 using Aid.GeoInfo;
 using Aid.Utility.Common;
@@ -377,10 +378,7 @@ namespace Aid.AgriBusNavi.Guidance
             #endregion
 
             pmod.Name = field.Name + " 自動作業経路 : " + DateTimeProxy.Now.ToShortDateString();
-            // The returned item is built from the field boundary offset inward by 20 in the local
-            // frame, and its end index follows that polygon's point count.
-            var offsetPolygon = vp.GetOffsetPolygon(-20);
-            return new RefLineItem(new GeoInfoModule(offsetPolygon.CreatePolygon()),
+            return new RefLineItem(pmod,
                 field.ConnectUsername, field.SessionId, "", MinWorkWidth, true)
             {
                 FieldItemKey = field.ModuleKey,
@@ -388,7 +386,7 @@ namespace Aid.AgriBusNavi.Guidance
                 Name = pmod.Name,
                 RefLineType = RefLineItem.RefLineTypeEnum.Path,
                 RefLineStartIndex = 0,
-                RefLineEndIndex = offsetPolygon.CreatePolygon().Count - 1
+                RefLineEndIndex = pline.Count - 1
             };
         }
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 
 using Aid.Utility;
-using Aid.Debug;
 using Aid.Geometry;
 using Aid.GeoInfo;
 

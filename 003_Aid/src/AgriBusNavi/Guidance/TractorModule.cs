@@ -292,7 +292,7 @@ namespace Aid.AgriBusNavi.Guidance
 
 			MobileStatus.GnssStatus = GnssProperties.GnssStatusEnum.Simulation;
 			MobileStatus.Position = nextPos;
-			MobileStatus.Velocity = baseMatrix * vehicleVelocity;
+			MobileStatus.Velocity = baseMatrix * vehicleVelocity * (1000.0 / elapsedTime);
 			MobileStatus.Heading = nextHeading;
 			MobileStatus.Angle = new Attitude(MobileStatus.Angle.X, MobileStatus.Angle.Y, nextHeading);
 			handler.GnssPropertiesSource.UtcTimeEnabled = true;
