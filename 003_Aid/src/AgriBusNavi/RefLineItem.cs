@@ -31,13 +31,12 @@ public class RefLineItem : GeoInfoItem
     private RefLineTypeEnum _RefLineType;
     private Vector3 _RefPointTrim = Vector3.Zero;
 
+    /// <summary>A new line, to be added on sync; nowMode is the item's ForDemo (AutoDriveModule passes its ForDemo).</summary>
     public RefLineItem(GeoInfoModule mod, string connectUserName, string sessionId, string documentId,
         float guidanceInterval, bool nowMode)
         : base(mod, connectUserName, sessionId, BehaviorOnSyncEnum.Add, BehaviorOnSyncEnum.Add, nowMode, documentId)
     {
-        LockBehavior = true;
         _GuidanceInterval = guidanceInterval;
-        LockBehavior = false;
     }
 
     /// <summary>ModuleKey of the field the line belongs to (routes made in a field).</summary>
