@@ -1,4 +1,4 @@
-using Aid.Rtcm;
+using Aid.Messages.Rtcm;
 using Aid.Utility.Common;
 using Microsoft.AppCenter.Crashes;
 using System;
