@@ -1,12 +1,25 @@
 // Stand-in for Connect.Manager.Client.Model, the maker's generated client models of its account API (not in this tree,
-// not served). Only the types 004_Aid/src/AgriBusConnect/IApiClient.cs names; nothing reads their members yet.
+// not served). Only the types 004_Aid/src/AgriBusConnect/IApiClient.cs names, with the members something reads.
 namespace Connect.Manager.Client.Model
 {
-    public class UserInfo { }
-    public class TokenResponse { }
+    public class UserInfo
+    {
+        /// <summary>The account's user name, also the mount point name of the user's base station on the caster.</summary>
+        public string UserName { get; set; }
+        public string CasterPassword { get; set; }
+        /// <summary>The plan bought for the account (null: none).</summary>
+        public string Plan { get; set; }
+    }
+    public class TokenResponse
+    {
+        public string AccessToken { get; set; }
+    }
     public class OAuthLoginRequest { }
     public class PublishTokenRequest { }
-    public class RefreshTokenRequest { }
+    public class RefreshTokenRequest
+    {
+        public string RefreshToken { get; set; }
+    }
     public class ResetPasswordRequest { }
     public class ChangePasswordRequest { }
     public class InquiryRequest { }
@@ -14,7 +27,10 @@ namespace Connect.Manager.Client.Model
     public class EditUserRequest { }
     public class UpdateSystemOfUnitsRequest { }
     public class FirebaseCustomTokenResponse { }
-    public class AndroidPurchases { }
+    public class AndroidPurchases
+    {
+        public string ProductId { get; set; }
+    }
     public class CheckAndroidPurchasesResponse { }
     public class AgriBusNaviField { }
     public class AgriBusNaviRefLine { }

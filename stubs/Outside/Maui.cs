@@ -1,5 +1,6 @@
 // Stand-in for the MAUI Essentials AppInfo, DeviceInfo and Connectivity (Microsoft.Maui.Essentials is served but
-// throws NotImplementedInReferenceAssemblyException on plain net10.0). Values describe the running program and machine.
+// throws NotImplementedInReferenceAssemblyException on plain net10.0). Values describe the running program and machine;
+// the phone's network can be switched off with PHONE_NETWORK=off (on: online).
 using System.Net.NetworkInformation;
 using System.Reflection;
 
@@ -33,7 +34,12 @@ namespace Microsoft.Maui.Networking
 
     public static class Connectivity
     {
-        /// <summary>Internet while the machine has a network interface up (loopback aside), else None.</summary>
-        public static NetworkAccess NetworkAccess => NetworkInterface.GetIsNetworkAvailable() ? NetworkAccess.Internet : NetworkAccess.None;
+        /// <summary>PHONE_NETWORK on|off, read on each call; unset: Internet while the machine has a network interface up (loopback aside).</summary>
+        public static NetworkAccess NetworkAccess => Environment.GetEnvironmentVariable("PHONE_NETWORK") switch
+        {
+            "off" => NetworkAccess.None,
+            "on" => NetworkAccess.Internet,
+            _ => NetworkInterface.GetIsNetworkAvailable() ? NetworkAccess.Internet : NetworkAccess.None,
+        };
     }
 }

@@ -3,20 +3,24 @@ using Connect.Manager.Client.Model;
 namespace Aid.AgriBusConnect
 {
     /// <summary>
-    /// The caster login the correction relay uses, taken from the signed-in user's account data.
+    /// The maker's caster and the login the correction relay uses on it, taken from the signed-in
+    /// user's account data.
     /// </summary>
     public class AgriBusCaster
     {
+        public const string Host = "caster.ntrip-service.example";
+
         public string Username { get; set; }
         public string Password { get; set; }
 
         /// <summary>
-        /// Only called when signed in. The account data (UserInfo, from the account service client)
-        /// holds no caster login until that client is in the tree, so there is nothing to read yet.
+        /// Only called when signed in. The user name is also the mount point name of the user's base
+        /// station (CheckMyBaseStationStatus looks it up as one); the password is the account's caster
+        /// password.
         /// </summary>
         public static AgriBusCaster GetMountPointAndPassword(UserInfo userInfo)
         {
-            throw new NotSupportedException("The account data has no caster login yet.");
+            return new AgriBusCaster { Username = userInfo.UserName, Password = userInfo.CasterPassword };
         }
     }
 }

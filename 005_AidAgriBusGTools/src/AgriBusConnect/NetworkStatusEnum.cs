@@ -1,8 +1,8 @@
 namespace Aid.AgriBusConnect
 {
     /// <summary>
-    /// Down: the phone has no network. Up: it has one. Connected: the account service answers.
-    /// SignedIn: signed in to it.
+    /// Down: the phone has no network. Up: it has one. SignedIn: a sign-in has just succeeded.
+    /// Connected: not reported (see ConnectSession).
     /// </summary>
     public enum NetworkStatusEnum
     {

@@ -1,6 +1,7 @@
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Aid.AgriBusConnect;
 using Aid.Messages.AgriBus;
 
 namespace Aid.AgriBusGTools
@@ -10,8 +11,10 @@ namespace Aid.AgriBusGTools
     /// password and whether to upload the raw UBX stream. The fields start with the device's
     /// current settings. Each text must leave room for the NUL in its device field; host, port,
     /// mount point and password are required.
-    /// The account events (not online, sign-in or plan required, mount point creation errors) need
-    /// the account service, which is not in the tree yet; they are not raised.
+    /// The maker's caster (AgriBusCaster.Host) serves the base station under the user's account: setting
+    /// it needs the phone online, a signed-in user and a Standard plan on the account. Creating the
+    /// mount point and its caster login in the account needs a call no account interface in the tree
+    /// offers, so the CreateError events are not raised.
     /// </summary>
     public class NtripDialogFragment : AgriBusGToolsDialogFragment
     {
@@ -28,6 +31,8 @@ namespace Aid.AgriBusGTools
         public event EventHandler OnNtripInvalidMountPoint;
         public event EventHandler OnNtripInvalidUsername;
         public event EventHandler OnNtripInvalidPassword;
+
+        private const string StandardPlan = "standard";
 
         private EditText _host, _port, _mountPoint, _username, _password;
         private CheckBox _uploadRaw;
@@ -80,6 +85,18 @@ namespace Aid.AgriBusGTools
             else if (password.Length == 0 || password.Length >= GnssCorrectionSettingsMessage.PasswordLength)
             {
                 OnNtripInvalidPassword?.Invoke(this, EventArgs.Empty);
+            }
+            else if (host == AgriBusCaster.Host && GToolsService.ConnectSession.NetworkStatus != NetworkStatusEnum.Up)
+            {
+                OnNtripNotOnlineError?.Invoke(this, EventArgs.Empty);
+            }
+            else if (host == AgriBusCaster.Host && !GToolsService.ConnectSession.IsSignedIn)
+            {
+                OnNtripRequiredAgriBusWebLogin?.Invoke(this, EventArgs.Empty);
+            }
+            else if (host == AgriBusCaster.Host && (await Task.Run(GToolsService.ConnectSession.GetUserInfo))?.Plan != StandardPlan)
+            {
+                OnNtripRequiredStandardPlan?.Invoke(this, EventArgs.Empty);
             }
             else
             {
