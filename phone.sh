@@ -20,6 +20,11 @@ dotnet build stubs/Phone -v q --nologo >/dev/null
 dotnet build stubs/Device -v q --nologo >/dev/null
 dotnet build 005_AidAgriBusGTools -v q --nologo >/dev/null
 
+# The outside services' data: accounts (sign-in) and remote config (latest firmware versions); the phone is online.
+export PHONE_ACCOUNTS=${PHONE_ACCOUNTS:-$PWD/stubs/Phone/accounts.example.txt}
+export PHONE_REMOTE_CONFIG=${PHONE_REMOTE_CONFIG:-$PWD/stubs/Phone/remote-config.example.txt}
+export PHONE_NETWORK=${PHONE_NETWORK:-on}
+
 data=phone-data/$product
 mkdir -p "$data"
 cat > "$data/bluetooth.txt" <<SETTINGS
