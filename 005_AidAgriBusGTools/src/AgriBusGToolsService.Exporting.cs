@@ -1,3 +1,4 @@
+using Android.App.Job;
 using Android.Bluetooth;
 using Android.Content;
 using Android.OS;
@@ -139,6 +140,7 @@ namespace Aid.AgriBusGTools
 				if (this.ConnectSession.NetworkStatus == NetworkStatusEnum.SignedIn)
 				{
 					this.RemoteConfig.ReFetchAndActivate();
+					ScheduleCheckMyBaseStationStatus();
 				}
 			};
 
@@ -158,6 +160,25 @@ namespace Aid.AgriBusGTools
 					this.ConnectSession.UpdateNetworkState(null);
 				}
             });
+		}
+
+		/// <summary>
+		/// Schedules the background check of the signed-in user's base station (the user name is its
+		/// mount point name); a new sign-in replaces the job. Without account data nothing is scheduled.
+		/// </summary>
+		private void ScheduleCheckMyBaseStationStatus()
+		{
+			string username = this.UserInfo?.UserName;
+			if (username == null)
+			{
+				return;
+			}
+			PersistableBundle extras = new PersistableBundle();
+			extras.PutString("username", username);
+			JobInfo jobInfo = GToolsApplication.CreateJobBuilderUsingJobId<CheckMyBaseStationStatus>((int)JobSchedulerHelper.JobSchedulerJobId.CheckMyBaseStationStatus, CheckMyBaseStationStatus.JOB_INTERVAL_MILLIS)
+				.SetExtras(extras)
+				.Build();
+			((JobScheduler)GToolsApplication.GetSystemService(Context.JobSchedulerService)).Schedule(jobInfo);
 		}
 
 		public void RequestEnableBluetooth(Android.App.Activity Activity)
@@ -286,7 +307,16 @@ namespace Aid.AgriBusGTools
 		{
 			string host = "caster.ntrip-service.example";
 			ushort port = 2101;
-			List<GnssCorrectionClient.SourceTableParameters> list = await GnssCorrectionClient.NtripGetSourcetableAsync(host, port, CancellationToken.None);
+			List<GnssCorrectionClient.SourceTableParameters> list;
+			try
+			{
+				list = await GnssCorrectionClient.NtripGetSourcetableAsync(host, port, CancellationToken.None);
+			}
+			catch (Exception e) when (e is System.Net.Sockets.SocketException || e is IOException)
+			{
+				// A failed fetch (no network, the caster not reached) is reported as null.
+				return null;
+			}
 			// An empty source table is reported as null, the same as a failed fetch.
 			if (list != null && list.Count > 0)
 			{
@@ -827,13 +857,13 @@ namespace Aid.AgriBusGTools
 			}
 
 			// After every message the GGA sentence, when active and with a fix quality above 0 in
-			// field 6, is forwarded to the caster. int.Parse throws on an empty quality field.
+			// field 6, is forwarded to the caster. An empty or unreadable quality field counts as no fix.
 			CurrentGnssStatus.UpdateWith(this.Gnss1Properties);
 
 			if (CurrentGnssStatus.GxggaMessageRxStatus.IsActive)
 			{
 				string[] strGxggaMessage = CurrentGnssStatus.LastGxggaMessage.Split(',');
-				if (strGxggaMessage != null && strGxggaMessage.Length >= 7 && int.Parse(strGxggaMessage[6]) > 0)
+				if (strGxggaMessage != null && strGxggaMessage.Length >= 7 && int.TryParse(strGxggaMessage[6], out int fixQuality) && fixQuality > 0)
 				{
 					GnssCorrectionClient.NtripUpdateNmea(CurrentGnssStatus.LastGxggaMessage);
 				}

@@ -70,6 +70,9 @@ namespace Aid.AgriBusGTools
 
         private bool IsRunning { get; set; }
 
+        /// <summary>Whether the correction relay was started on this screen; it starts only once.</summary>
+        private bool IsNtripClientStarted { get; set; }
+
 
         /// <summary>
         /// Registers this instance with GToolsApplication so other code can reach the running
@@ -620,6 +623,7 @@ namespace Aid.AgriBusGTools
 
         private void OnNtripClientStart(Object sender, Object e)
         {
+            IsNtripClientStarted = true;
         }
 
         private void OnNtripClientStop(Object sender, Object e)
@@ -1168,8 +1172,14 @@ namespace Aid.AgriBusGTools
                                 
                                 // This runs while the base reports neither survey-in nor fixed
                                 // mode. Here the correction client runs for at most three minutes
-                                // after it started, and is stopped once more time has passed.
-                                if (GToolsService.GnssCorrectionClient.IsWorking)
+                                // after it started, and is stopped once more time has passed. It is
+                                // started here once per visit of this screen, when signed in.
+                                if (!IsNtripClientStarted && GToolsService.ConnectSession.IsSignedIn)
+                                {
+                                    GToolsService.GnssCorrectionClientStart();
+                                    OnNtripClientStart(this, EventArgs.Empty);
+                                }
+                                else if (GToolsService.GnssCorrectionClient.IsWorking)
                                 {
                                     TimeSpan threeMinutes = new TimeSpan(0, 3, 0);
                                     DateTime now = DateTime.Now;
@@ -1182,6 +1192,7 @@ namespace Aid.AgriBusGTools
                                     if (threeMinutes < passedTime)
                                     {
                                         GToolsService.GnssCorrectionClientStop();
+                                        OnNtripClientStop(this, EventArgs.Empty);
                                     }
                                 }
                             }

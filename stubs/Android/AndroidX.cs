@@ -202,7 +202,7 @@ namespace AndroidX.Core.App
             private readonly Notification _notification = new() { ChannelId = channelId };
 
             public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetContentIntent(PendingIntent? intent) => this;
+            public Builder SetContentIntent(PendingIntent? intent) { _notification.ContentIntent = intent; return this; }
             public Builder SetSmallIcon(int icon) => this;
             public Builder SetStyle(Style? style)
             {
@@ -240,6 +240,7 @@ namespace AndroidX.Core.App
             var manager = (NotificationManager)Host.SystemService(Context.NotificationService)!;
             string? channel;
             lock (manager.Channels) channel = manager.Channels.GetValueOrDefault(notification.ChannelId ?? "")?.Name;
+            Host.Posted(id, notification);
             Host.Event($"NOTIFICATION {id} [{channel ?? notification.ChannelId}]: {notification.Title} | {notification.Text}");
         }
     }

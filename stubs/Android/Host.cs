@@ -1,8 +1,8 @@
 // Stand-in for Android itself (the system side of an app): starts the app's [Application] class and its
 // MainLauncher activity, keeps the activity stack and drives the lifecycle on the UI thread, shows dialogs
 // over their activity, resolves intents (an intent no activity of the app takes goes "outside": a browser,
-// the Bluetooth enable request), runs scheduled jobs, reads the app's resources back by name, and prints the
-// screen as text. The phone (stubs/Phone) and the tests drive the app through this class.
+// the Bluetooth enable request), runs scheduled jobs, starts a tapped notification's intent, reads the app's
+// resources back by name, and prints the screen as text. The phone (stubs/Phone) and the tests drive the app through this class.
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
@@ -28,6 +28,7 @@ namespace Android.StandIn
     {
         private static readonly List<object> _stack = new();
         private static readonly Dictionary<string, object?> _services = new();
+        private static readonly Dictionary<int, Notification> _notifications = new();
         private static Looper Ui => Looper.MainLooper;
 
         /// <summary>Where toasts, alerts, notifications, outside intents, jobs and crashes are printed.</summary>
@@ -282,6 +283,22 @@ namespace Android.StandIn
             });
             Idle();
             return jobs.Length;
+        }
+
+        internal static void Posted(int id, Notification notification)
+        {
+            lock (_notifications) _notifications[id] = notification;
+        }
+
+        /// <summary>Taps the posted notification with this id: it goes away and its content intent starts.</summary>
+        public static bool TapNotification(int id)
+        {
+            Notification? notification;
+            lock (_notifications) _notifications.Remove(id, out notification);
+            if (notification is null) return false;
+            if (notification.ContentIntent is { } pending) StartActivity(Application.Context, pending.Intent, -1);
+            Idle();
+            return true;
         }
 
         /// <summary>The screen as text: the top activity's visible views, then its dialogs (id name, type, text).</summary>

@@ -12,7 +12,7 @@ if (args.Length == 0 || args[0].StartsWith("--"))
 var app = Path.GetFullPath(args[0]);
 Host.Start(Assembly.LoadFrom(app), Option("--data") ?? Path.Combine(Path.GetDirectoryName(app)!, "phone-data"), Option("--bluetooth"));
 Console.Write(Host.Screen());
-Console.WriteLine("commands: tap ID|BUTTON-TEXT | type ID TEXT | back | allow | deny | wait MS | intent ACTION [data=URI] [from=PACKAGE] [KEY=VALUE ...] | jobs | quit");
+Console.WriteLine("commands: tap ID|BUTTON-TEXT | type ID TEXT | back | allow | deny | wait MS | intent ACTION [data=URI] [from=PACKAGE] [KEY=VALUE ...] | jobs | notification ID | quit");
 
 while (Console.ReadLine() is { } line)
 {
@@ -40,6 +40,7 @@ while (Console.ReadLine() is { } line)
             ok = Host.OpenIntent(words[1], data, from, pairs.Select(kv => KeyValuePair.Create(kv[0], kv[1])));
             break;
         case "jobs": Console.WriteLine($"{Host.RunJobs()} job(s) started"); break;
+        case "notification" when words.Length == 2 && int.TryParse(words[1], out var id): ok = Host.TapNotification(id); break;
         case "quit": return 0;
         default: Console.WriteLine("? unknown command"); continue;
     }

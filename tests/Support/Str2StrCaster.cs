@@ -20,14 +20,15 @@ public sealed class Str2StrCaster : IDisposable
     public const string User = "user";
     public const string Password = "pass";
 
-    public Str2StrCaster(string mountpoint = "RRSGD", int nmea = 1)
+    /// <summary>port 0: a free port; the app's own host names need 2101.</summary>
+    public Str2StrCaster(string mountpoint = "RRSGD", int nmea = 1, int port = 0, string user = User, string password = Password)
     {
         Mountpoint = mountpoint;
-        Port = FreePort();
+        Port = port == 0 ? FreePort() : port;
         int feedPort = FreePort();
         string sourceTable = $"{mountpoint};RTCM 3.3;1005(10),1077(1);2;GPS+GLO;SNIP;JPN;35.00;139.00;{nmea};0;sNTRIP;none;B;N;0;";
         _process = Process.Start(new ProcessStartInfo("str2str",
-            $"-in tcpsvr://:{feedPort} -out \"ntripc://{User}:{Password}@:{Port}/{mountpoint}:{sourceTable}\" -b 1")
+            $"-in tcpsvr://:{feedPort} -out \"ntripc://{user}:{password}@:{Port}/{mountpoint}:{sourceTable}\" -b 1")
         {
             RedirectStandardError = true,
             RedirectStandardOutput = true,

@@ -109,7 +109,10 @@ namespace GnssCorrection.Client
                         _connectionCts = new CancellationTokenSource();
                     }
 
-                    _connectionTask = RunTaskConnectionLoopAsync(_connectionCts.Token);
+                    // Run on the thread pool: started on a UI thread, the loop's awaits would come back to it, and
+                    // a Stop() called there (its Wait()) would then never return.
+                    CancellationToken cancellationToken = _connectionCts.Token;
+                    _connectionTask = Task.Run(() => RunTaskConnectionLoopAsync(cancellationToken));
                 }
             }
             catch (Exception ex)
