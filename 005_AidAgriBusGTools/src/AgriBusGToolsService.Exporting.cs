@@ -1191,7 +1191,7 @@ namespace Aid.AgriBusGTools
 						// command before returning OtherErrors.
 						NxpUpdateCommandMessage.ComandType = NxpUpdateCommandMessage.CommandTypeEnum.Canceled;
 						NxpUpdateCommandMessage.UpdateBinaryData();
-						await SendMessageWithAckAsync(NxpUpdateCommandMessage, cancellationToken);
+						await SendMessageWithAckAsync(NxpUpdateCommandMessage, CancellationToken.None);
 					}
 				}
 				catch (Exception)

@@ -362,13 +362,14 @@ public class BluetoothSppService
     }
 
     /// <summary>
-    /// Same contract as the synchronous Write, but waits for the lock asynchronously.
+    /// Same contract as the synchronous Write, but waits for the lock asynchronously; a cancelled wait throws
+    /// without taking the lock.
     /// </summary>
     public async Task<bool> WriteAsync(ReadOnlyMemory<byte> buffer, CancellationToken cancellationToken = default)
     {
+        await _writeLock.WaitAsync(cancellationToken);
         try
         {
-            await _writeLock.WaitAsync(cancellationToken);
             if (IsConnected && _writeStream is not null)
             {
                 await _writeStream.WriteAsync(buffer, cancellationToken);
