@@ -34,21 +34,9 @@ public sealed class Str2StrCaster : IDisposable
         })!;
         _process.BeginErrorReadLine();
         _process.BeginOutputReadLine();
-        var deadline = DateTime.UtcNow.AddSeconds(10);
-        while (true)
-        {
-            try
-            {
-                _feed.Connect(IPAddress.Loopback, feedPort);
-                using var probe = new TcpClient();
-                probe.Connect(IPAddress.Loopback, Port);
-                break;
-            }
-            catch (SocketException) when (DateTime.UtcNow < deadline)
-            {
-                Thread.Sleep(100);
-            }
-        }
+        var deadline = DateTime.UtcNow.AddSeconds(20);
+        Retry(() => _feed.Connect(IPAddress.Loopback, feedPort), deadline);
+        Retry(() => { using var probe = new TcpClient(); probe.Connect(IPAddress.Loopback, Port); }, deadline);
         _ = Task.Run(async () =>
         {
             var buffer = new byte[1024];
@@ -69,6 +57,22 @@ public sealed class Str2StrCaster : IDisposable
     public string Relayed
     {
         get { lock (_relayed) return Encoding.ASCII.GetString(_relayed.ToArray()); }
+    }
+
+    private static void Retry(Action connect, DateTime deadline)
+    {
+        while (true)
+        {
+            try
+            {
+                connect();
+                return;
+            }
+            catch (SocketException) when (DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(100);
+            }
+        }
     }
 
     public static int FreePort()
