@@ -1,6 +1,7 @@
 using Aid.AgriBusGTools;
 using Aid.Messages.AgriBus;
 using Android.StandIn;
+using Device.StandIn;
 
 namespace Aid.Tests.App;
 
@@ -15,26 +16,15 @@ public class PhoneCollection
 public class AppTests : IDisposable
 {
     private readonly List<string> _events = new();
-    private readonly DevicePeer _device = new();
-
-    private static byte[] Bytes(int length, params byte[] head)
-    {
-        var payload = new byte[length];
-        head.CopyTo(payload, 0);
-        return payload;
-    }
+    private DeviceStandIn _device = null!;
 
     /// <summary>A G2 in base mode, or a GMiniR in base mode with WiFi.</summary>
     private void Seed(bool gminir)
     {
-        _device.Text(MessageTypeEnum.DeviceSerialNumber, AddressEnum.Device, "AGB-SN-000123", 32)
-            .Value(MessageTypeEnum.DeviceFwVersion, gminir ? AddressEnum.Device : AddressEnum.MCU1, Bytes(8, 1, 2, 0, 0, 1, 0, 0, 0))
-            .Value(MessageTypeEnum.DeviceFwVersion, AddressEnum.MCU2, Bytes(8, 1, 1, 0, 0, 1, 0, 0, 5))
-            .Value(MessageTypeEnum.DeviceRtkMode, AddressEnum.Device, Bytes(8, (byte)DeviceModeEnum.Base))
-            .Value(MessageTypeEnum.GnssCorrectionServiceStatus, AddressEnum.NtripSettings, Bytes(1, 3))
-            .Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings, Bytes(GnssCorrectionSettingsMessage.GnssCorrectionServiceSettingsValueMessagePayloadLength))
-            .Value(MessageTypeEnum.WiFiState, AddressEnum.WiFi, Bytes(WiFiStatusMessage.WIFI_STATE_MESSAGE_PAYLOAD_LENGTH, 3))
-            .Value(MessageTypeEnum.WiFiConfigs, AddressEnum.WiFi, Bytes(64));
+        _device = new DeviceStandIn(gminir
+            ? "product GMiniR\nserial_number AGB-SN-000123\nfw.MAIN 1.2.0.0\nrtk_mode Base\nntrip_status Connected\nwifi.state Connected\nwifi.ap -48 3 FarmNet\n"
+            : "product G2\nserial_number AGB-SN-000123\nfw.ESP 1.2.0.0\nfw.NXP 1.1.0.0\nboot.NXP 1.0.0.5\nrtk_mode Base\nntrip_status Connected\n");
+        _device.Start();
     }
 
     private void StartApp(string deviceName, int port)
@@ -81,7 +71,7 @@ public class AppTests : IDisposable
         for (int i = 0; i < 4 && !Host.Screen().StartsWith("[home"); i++) Host.Back();
         Thread.Sleep(300);
         Host.Idle();
-        _device.Dispose();
+        _device?.Dispose();
     }
 
     [Fact]
@@ -108,7 +98,7 @@ public class AppTests : IDisposable
         Assert.True(Host.Tap("relativeLayoutMode"));
         Assert.True(Host.Tap("buttonRover"));
         WaitForEvent("ALERT: The mode is set.");
-        Assert.Contains(_device.Commands, c => c.Type == MessageTypeEnum.DeviceRtkMode && c.Address == AddressEnum.Device && c.Payload[0] == (byte)DeviceModeEnum.Rover);
+        Assert.Equal(DeviceModeEnum.Rover, _device.Read<RtkModeMessage>(MessageTypeEnum.DeviceRtkMode, AddressEnum.Device)!.Mode);
         Assert.True(Host.Tap("positive"));
         WaitFor("textViewModeState TextView \"Rover\"");
     }
@@ -140,7 +130,8 @@ public class AppTests : IDisposable
         Host.Tap("buttonSet");
         WaitForEvent("ALERT: Enter a port from 1 to 65535.");
 
-        Assert.DoesNotContain(_device.Commands, c => c.Type is MessageTypeEnum.WiFiConfigs or MessageTypeEnum.GnssCorrectionServiceSettings);
+        Assert.Null(_device.Value(MessageTypeEnum.WiFiConfigs, AddressEnum.WiFi));
+        Assert.Null(_device.Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings));
     }
 
     [Fact]

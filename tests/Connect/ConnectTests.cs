@@ -4,6 +4,7 @@ using Aid.AgriBusGTools;
 using Aid.Messages.AgriBus;
 using Aid.Tests.App;
 using Android.StandIn;
+using Device.StandIn;
 using Connect.Manager.Client.Model;
 
 namespace Aid.Tests.Connect;
@@ -14,7 +15,8 @@ public class ConnectTests : IDisposable
 {
     private const string Device = "AGBG2-BT-0001", Address = "00:11:22:33:44:01", Navi = "com.example.AgriBusNavi";
     private readonly List<string> _events = new();
-    private readonly DevicePeer _device = new();
+    // A G2 in base mode: ESP 1.2.0.0, NXP 1.1.0.0, bootloader 1.0.0.5.
+    private readonly DeviceStandIn _device = new("product G2\nfw.ESP 1.2.0.0\nfw.NXP 1.1.0.0\nboot.NXP 1.0.0.5\nrtk_mode Base\nntrip_status Connected\n");
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "connect-test-" + Guid.NewGuid());
 
     private string TokenFile => Path.Combine(_dir, "files", "user-token-info.local");
@@ -27,12 +29,7 @@ public class ConnectTests : IDisposable
         Setting("PHONE_ACCOUNTS", "accounts.txt", "rt-farmer-1 farmer1 casterpw1");
         Setting("PHONE_REMOTE_CONFIG", "remote-config.txt", "fw_version_g2_esp 1.3.0.0\nfw_version_g2_nxp 1.1.0.0\nfw_version_g2_boot 1.0.0.5");
         Environment.SetEnvironmentVariable("PHONE_NETWORK", "on");
-        // A G2 in base mode: ESP 1.2.0.0, NXP 1.1.0.0, bootloader 1.0.0.5.
-        _device.Value(MessageTypeEnum.DeviceFwVersion, AddressEnum.MCU1, [1, 2, 0, 0, 1, 0, 0, 0])
-            .Value(MessageTypeEnum.DeviceFwVersion, AddressEnum.MCU2, [1, 1, 0, 0, 1, 0, 0, 5])
-            .Value(MessageTypeEnum.DeviceRtkMode, AddressEnum.Device, [(byte)DeviceModeEnum.Base, 0, 0, 0, 0, 0, 0, 0])
-            .Value(MessageTypeEnum.GnssCorrectionServiceStatus, AddressEnum.NtripSettings, [3])
-            .Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings, new byte[GnssCorrectionSettingsMessage.GnssCorrectionServiceSettingsValueMessagePayloadLength]);
+        _device.Start();
     }
 
     private void Setting(string variable, string file, string text)
@@ -166,12 +163,12 @@ public class ConnectTests : IDisposable
 
         Host.Tap("buttonSet");
         WaitForEvent("ALERT: The caster needs a Standard plan.");
-        Assert.DoesNotContain(_device.Commands, c => c.Type == MessageTypeEnum.GnssCorrectionServiceSettings);
+        Assert.Null(_device.Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings));
 
         new AgriBusManagerClient().ReplaceAndroidPurchases(new AndroidPurchases { ProductId = "standard" }, "phone", Session.AccessToken);
         Host.Tap("positive");
         Host.Tap("buttonSet");
         WaitForEvent("ALERT: The caster is set.");
-        Assert.Contains(_device.Commands, c => c.Type == MessageTypeEnum.GnssCorrectionServiceSettings);
+        Assert.Equal("farmer1", _device.Read<GnssCorrectionSettingsMessage>(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings)!.Path.TrimEnd('\0'));
     }
 }

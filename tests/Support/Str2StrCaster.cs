@@ -36,8 +36,16 @@ public sealed class Str2StrCaster : IDisposable
         _process.BeginErrorReadLine();
         _process.BeginOutputReadLine();
         var deadline = DateTime.UtcNow.AddSeconds(20);
-        Retry(() => _feed.Connect(IPAddress.Loopback, feedPort), deadline);
-        Retry(() => { using var probe = new TcpClient(); probe.Connect(IPAddress.Loopback, Port); }, deadline);
+        try
+        {
+            Retry(() => _feed.Connect(IPAddress.Loopback, feedPort), deadline);
+            Retry(() => { using var probe = new TcpClient(); probe.Connect(IPAddress.Loopback, Port); }, deadline);
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
         _ = Task.Run(async () =>
         {
             var buffer = new byte[1024];
