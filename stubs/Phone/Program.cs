@@ -22,7 +22,7 @@ while (Console.ReadLine() is { } line)
     bool ok = true;
     switch (words[0])
     {
-        case "tap" when words.Length == 2: ok = Host.Tap(words[1]); break;
+        case "tap" when words.Length >= 2: ok = Host.Tap(line.Trim()[4..].Trim()); break;
         case "type" when words.Length >= 2: ok = Host.Type(words[1], words.Length == 3 ? words[2] : ""); break;
         case "back": Host.Back(); break;
         case "allow": ok = Host.Answer(true); break;
