@@ -2,6 +2,8 @@ using Aid.AgriBusGTools;
 using Aid.Messages.AgriBus;
 using Android.StandIn;
 using Device.StandIn;
+using Aid.Tests.Support;
+using static Aid.Tests.Support.PhoneApp;
 
 namespace Aid.Tests.App;
 
@@ -15,7 +17,7 @@ public class PhoneCollection
 [Collection("Phone")]
 public class AppTests : IDisposable
 {
-    private readonly List<string> _events = new();
+    private readonly PhoneApp _app = new();
     private DeviceStandIn _device = null!;
 
     /// <summary>A G2 in base mode, or a GMiniR in base mode with WiFi.</summary>
@@ -27,15 +29,8 @@ public class AppTests : IDisposable
         _device.Start();
     }
 
-    private void StartApp(string deviceName, int port)
-    {
-        var dir = Path.Combine(Path.GetTempPath(), "app-test-" + Guid.NewGuid());
-        Directory.CreateDirectory(dir);
-        var bluetooth = Path.Combine(dir, "bluetooth.txt");
-        File.WriteAllLines(bluetooth, ["enabled on", $"{deviceName} 00:11:22:33:44:01 127.0.0.1:{port}"]);
-        Host.Output = e => { lock (_events) _events.Add(e); };
-        Host.Start(typeof(AgriBusGToolsApplication).Assembly, dir, bluetooth);
-    }
+    private void StartApp(string deviceName, int port) =>
+        _app.Start(Path.Combine(Path.GetTempPath(), "app-test-" + Guid.NewGuid()), deviceName, port);
 
     private void Connect(string deviceName)
     {
@@ -45,32 +40,9 @@ public class AppTests : IDisposable
         WaitFor("textViewModeState TextView \"Base\"");
     }
 
-    private static string WaitFor(string text, int ms = 10000)
-    {
-        for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(100))
-        {
-            Host.Idle();
-            if (Host.Screen() is var screen && screen.Contains(text)) return screen;
-        }
-        throw new Xunit.Sdk.XunitException($"not shown: {text}\n{Host.Screen()}");
-    }
-
-    private void WaitForEvent(string text)
-    {
-        for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end; Thread.Sleep(100))
-        {
-            Host.Idle();
-            lock (_events) if (_events.Contains(text)) return;
-        }
-        throw new Xunit.Sdk.XunitException($"no event: {text}\n{string.Join("\n", _events)}");
-    }
-
-    /// <summary>Leaves the app, so that its link is closed before the next test.</summary>
     public void Dispose()
     {
-        for (int i = 0; i < 4 && !Host.Screen().StartsWith("[home"); i++) Host.Back();
-        Thread.Sleep(300);
-        Host.Idle();
+        PhoneApp.Leave();
         _device?.Dispose();
     }
 
@@ -97,7 +69,7 @@ public class AppTests : IDisposable
 
         Assert.True(Host.Tap("relativeLayoutMode"));
         Assert.True(Host.Tap("buttonRover"));
-        WaitForEvent("ALERT: The mode is set.");
+        _app.WaitForEvent("ALERT: The mode is set.");
         Assert.Equal(DeviceModeEnum.Rover, _device.Read<RtkModeMessage>(MessageTypeEnum.DeviceRtkMode, AddressEnum.Device)!.Mode);
         Assert.True(Host.Tap("positive"));
         WaitFor("textViewModeState TextView \"Rover\"");
@@ -112,23 +84,23 @@ public class AppTests : IDisposable
 
         Assert.True(Host.Tap("relativeLayoutWiFi"));
         Assert.True(Host.Tap("buttonSet"));
-        WaitForEvent("ALERT: Enter the SSID.");
+        _app.WaitForEvent("ALERT: Enter the SSID.");
         Host.Tap("positive");
         Host.Type("editTextSsid", "field-ap");
         Host.Type("editTextPassword", "short");
         Host.Tap("buttonSet");
-        WaitForEvent("ALERT: The password needs at least 8 characters.");
+        _app.WaitForEvent("ALERT: The password needs at least 8 characters.");
         Host.Tap("positive");
         Host.Back();
 
         Assert.True(Host.Tap("relativeLayoutNtrip"));
         Host.Tap("buttonSet");
-        WaitForEvent("ALERT: Enter the caster host (at most 79 characters).");
+        _app.WaitForEvent("ALERT: Enter the caster host (at most 79 characters).");
         Host.Tap("positive");
         Host.Type("editTextHost", "caster.example");
         Host.Type("editTextPort", "70000");
         Host.Tap("buttonSet");
-        WaitForEvent("ALERT: Enter a port from 1 to 65535.");
+        _app.WaitForEvent("ALERT: Enter a port from 1 to 65535.");
 
         Assert.Null(_device.Value(MessageTypeEnum.WiFiConfigs, AddressEnum.WiFi));
         Assert.Null(_device.Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings));
@@ -141,7 +113,7 @@ public class AppTests : IDisposable
         Connect("AGBG2-BT-0001");
 
         _device.Dispose();
-        WaitForEvent("TOAST: The connection to the device was lost.");
+        _app.WaitForEvent("TOAST: The connection to the device was lost.");
         WaitFor("[AgriBusGToolsMainActivity]");
     }
 
@@ -155,7 +127,7 @@ public class AppTests : IDisposable
         StartApp("AGBG2-BT-0001", port);
 
         Assert.True(Host.Tap("buttonDevice"));
-        WaitForEvent("TOAST: Could not connect to the device.");
+        _app.WaitForEvent("TOAST: Could not connect to the device.");
         Assert.StartsWith("[AgriBusGToolsMainActivity]", WaitFor("linearLayoutDevices"));
     }
 }

@@ -5,6 +5,8 @@ using Aid.Messages.AgriBus;
 using Aid.Tests.App;
 using Android.StandIn;
 using Device.StandIn;
+using Aid.Tests.Support;
+using static Aid.Tests.Support.PhoneApp;
 using Connect.Manager.Client.Model;
 
 namespace Aid.Tests.Connect;
@@ -14,7 +16,7 @@ namespace Aid.Tests.Connect;
 public class ConnectTests : IDisposable
 {
     private const string Device = "AGBG2-BT-0001", Address = "00:11:22:33:44:01", Navi = "com.example.AgriBusNavi";
-    private readonly List<string> _events = new();
+    private readonly PhoneApp _app = new();
     // A G2 in base mode: ESP 1.2.0.0, NXP 1.1.0.0, bootloader 1.0.0.5.
     private readonly DeviceStandIn _device = new("product G2\nfw.ESP 1.2.0.0\nfw.NXP 1.1.0.0\nboot.NXP 1.0.0.5\nrtk_mode Base\nntrip_status Connected\n");
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "connect-test-" + Guid.NewGuid());
@@ -40,34 +42,16 @@ public class ConnectTests : IDisposable
 
     private void Start(bool connect)
     {
-        var bluetooth = Path.Combine(_dir, "bluetooth.txt");
-        File.WriteAllLines(bluetooth, ["enabled on", $"{Device} {Address} 127.0.0.1:{_device.Port}"]);
-        Host.Output = e => { lock (_events) _events.Add(e); };
-        Host.Start(typeof(AgriBusGToolsApplication).Assembly, _dir, bluetooth);
+        _app.Start(_dir, Device, _device.Port, Address);
         if (connect) Assert.True(Host.Tap("buttonDevice"));
     }
 
     private static bool OpenLink(string from, string token) => Host.OpenIntent("android.intent.action.VIEW", "gtools://open", from,
         [new("RefreshToken", token), new("DeviceName", Device), new("DeviceAddress", Address)]);
 
-    private static void WaitUntil(Func<bool> done, string what)
-    {
-        for (var end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(100))
-        {
-            if (DateTime.Now > end) throw new Xunit.Sdk.XunitException($"not so: {what}\n{Host.Screen()}");
-            Host.Idle();
-        }
-    }
-
-    private void WaitFor(string text) => WaitUntil(() => Host.Screen().Contains(text), text);
-
-    private void WaitForEvent(string text) => WaitUntil(() => { lock (_events) return _events.Contains(text); }, text);
-
     public void Dispose()
     {
-        for (int i = 0; i < 4 && !Host.Screen().StartsWith("[home"); i++) Host.Back();
-        Thread.Sleep(300);
-        Host.Idle();
+        PhoneApp.Leave();
         _device.Dispose();
         foreach (var variable in new[] { "PHONE_ACCOUNTS", "PHONE_REMOTE_CONFIG", "PHONE_NETWORK" })
             Environment.SetEnvironmentVariable(variable, null);
@@ -116,16 +100,16 @@ public class ConnectTests : IDisposable
 
         foreach (var row in new[] { "relativeLayoutManual", "relativeLayoutProductDetails" })
         {
-            lock (_events) _events.Clear();
+            _app.ClearEvents();
             Assert.True(Host.Tap(row));
-            WaitForEvent("ALERT: The phone is not online.");
+            _app.WaitForEvent("ALERT: The phone is not online.");
             Host.Tap("positive");
         }
 
         Environment.SetEnvironmentVariable("PHONE_NETWORK", "on");
         WaitUntil(() => Session.NetworkStatus == NetworkStatusEnum.Up, "online");
         Host.Tap("relativeLayoutManual");
-        WaitForEvent("INTENT to outside: android.intent.action.VIEW https://manual.example/g2");
+        _app.WaitForEvent("INTENT to outside: android.intent.action.VIEW https://manual.example/g2");
     }
 
     [Fact]
@@ -151,7 +135,7 @@ public class ConnectTests : IDisposable
         Host.Type("editTextPassword", "casterpw1");
 
         Host.Tap("buttonSet");
-        WaitForEvent("ALERT: Sign in to your AgriBus account to use the caster.");
+        _app.WaitForEvent("ALERT: Sign in to your AgriBus account to use the caster.");
         Host.Tap("positive");
         Host.Tap("relativeLayoutNtrip");
         Host.Type("editTextHost", AgriBusCaster.Host);
@@ -162,13 +146,13 @@ public class ConnectTests : IDisposable
         WaitUntil(() => Session.IsSignedIn, "signed in");
 
         Host.Tap("buttonSet");
-        WaitForEvent("ALERT: The caster needs a Standard plan.");
+        _app.WaitForEvent("ALERT: The caster needs a Standard plan.");
         Assert.Null(_device.Value(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings));
 
         new AgriBusManagerClient().ReplaceAndroidPurchases(new AndroidPurchases { ProductId = "standard" }, "phone", Session.AccessToken);
         Host.Tap("positive");
         Host.Tap("buttonSet");
-        WaitForEvent("ALERT: The caster is set.");
+        _app.WaitForEvent("ALERT: The caster is set.");
         Assert.Equal("farmer1", _device.Read<GnssCorrectionSettingsMessage>(MessageTypeEnum.GnssCorrectionServiceSettings, AddressEnum.NtripSettings)!.Path.TrimEnd('\0'));
     }
 }

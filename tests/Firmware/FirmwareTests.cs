@@ -2,6 +2,8 @@ using Aid.AgriBusGTools;
 using Aid.Messages.AgriBus;
 using Android.StandIn;
 using Device.StandIn;
+using Aid.Tests.Support;
+using static Aid.Tests.Support.PhoneApp;
 using static Aid.AgriBusGTools.AgriBusGToolsService;
 
 namespace Aid.Tests.Firmware;
@@ -18,7 +20,7 @@ public class FirmwareTests : IDisposable
     private const string NxpAsset = "G2_NXP_2.2.0.0_6F0E3A03.zip";
     private const string BootAsset = "G2_BOOT_1.1.0.0_A511C156.zip";
 
-    private readonly List<string> _events = new();
+    private readonly PhoneApp _app = new();
     private readonly List<string> _deviceLog = new();
     private DeviceStandIn? _device;
 
@@ -39,38 +41,15 @@ public class FirmwareTests : IDisposable
         Directory.CreateDirectory(dir);
         File.WriteAllText(Path.Combine(dir, "remote-config.txt"), latest);
         Environment.SetEnvironmentVariable("PHONE_REMOTE_CONFIG", Path.Combine(dir, "remote-config.txt"));
-        var bluetooth = Path.Combine(dir, "bluetooth.txt");
-        File.WriteAllLines(bluetooth, ["enabled on", $"{(seed.StartsWith("product G2") ? "AGBG2" : "AGBGMR")}-BT-0001 00:11:22:33:44:01 127.0.0.1:{_device.Port}"]);
-        Host.Output = e => { lock (_events) _events.Add(e); };
-        Host.Start(typeof(AgriBusGToolsApplication).Assembly, dir, bluetooth);
+        _app.Start(dir, $"{(seed.StartsWith("product G2") ? "AGBG2" : "AGBGMR")}-BT-0001", _device.Port);
         Assert.True(Host.Tap("buttonDevice"));
         WaitFor("textViewFirmwareEspState2 TextView");
     }
 
-    private static string WaitFor(string text, int ms = 10000)
-    {
-        for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(50))
-        {
-            Host.Idle();
-            if (Host.Screen() is var screen && screen.Contains(text)) return screen;
-        }
-        throw new Xunit.Sdk.XunitException($"not shown: {text}\n{Host.Screen()}");
-    }
-
-    private void WaitForEvent(Func<string, bool> match, string what, int seconds = 15)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(50))
-        {
-            Host.Idle();
-            lock (_events) if (_events.Any(match)) return;
-        }
-        throw new Xunit.Sdk.XunitException($"no event: {what}\n{string.Join("\n", _events)}");
-    }
-
-    private void WaitForAlert(string text) => WaitForEvent(e => e == "ALERT: " + text, text);
+    private void WaitForAlert(string text) => _app.WaitForEvent(e => e == "ALERT: " + text, text, 15);
 
     private void WaitForFailure(int errorCode) =>
-        WaitForEvent(e => e.StartsWith("ALERT: The update failed.") && e.EndsWith($"Error code({errorCode})"), $"failed alert ({errorCode})");
+        _app.WaitForEvent(e => e.StartsWith("ALERT: The update failed.") && e.EndsWith($"Error code({errorCode})"), $"failed alert ({errorCode})", 15);
 
     /// <summary>Opens the row's dialog and confirms the update.</summary>
     private static void Update(string row)
@@ -101,9 +80,7 @@ public class FirmwareTests : IDisposable
 
     public void Dispose()
     {
-        for (int i = 0; i < 4 && !Host.Screen().StartsWith("[home"); i++) Host.Back();
-        Thread.Sleep(300);
-        Host.Idle();
+        PhoneApp.Leave();
         _device?.Dispose();
         Environment.SetEnvironmentVariable("PHONE_REMOTE_CONFIG", null);
     }

@@ -21,7 +21,7 @@ public class NtripTests : IDisposable
     // NAV-HPPOSECEF, the base's current position accuracy (15.7 mm).
     private const string HpposEcef = "B5 62 01 13 1C 00 00 00 00 00 40 54 89 00 80 B2 47 EA A0 43 38 11 A0 BC D9 19 00 00 00 00 9D 00 00 00 C7 02";
 
-    private readonly List<string> _events = new();
+    private readonly PhoneApp _app = new();
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "ntrip-test-" + Guid.NewGuid());
     private readonly DeviceStandIn _device = new(Seed);
     private Str2StrCaster? _caster;
@@ -49,10 +49,7 @@ public class NtripTests : IDisposable
 
     private void Start(bool connect)
     {
-        var bluetooth = Path.Combine(_dir, "bluetooth.txt");
-        File.WriteAllLines(bluetooth, ["enabled on", $"{DeviceName} 00:11:22:33:44:01 127.0.0.1:{_device.Port}"]);
-        Host.Output = e => { lock (_events) _events.Add(e); };
-        Host.Start(typeof(AgriBusGToolsApplication).Assembly, _dir, bluetooth);
+        _app.Start(_dir, DeviceName, _device.Port);
         WaitUntil(() => Service.ConnectSession.IsSignedIn, "signed in");
         if (connect)
         {
@@ -61,25 +58,11 @@ public class NtripTests : IDisposable
         }
     }
 
-    private static void WaitUntil(Func<bool> done, string what, int seconds = 15)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); !done(); Thread.Sleep(100))
-        {
-            if (DateTime.Now > end) throw new Xunit.Sdk.XunitException($"not so: {what}\n{Host.Screen()}");
-            Host.Idle();
-        }
-    }
-
-    private bool Posted(string text)
-    {
-        lock (_events) return _events.Contains(text);
-    }
+    private static void WaitUntil(Func<bool> done, string what) => PhoneApp.WaitUntil(done, what, 15);
 
     public void Dispose()
     {
-        for (int i = 0; i < 4 && !Host.Screen().StartsWith("[home"); i++) Host.Back();
-        Thread.Sleep(300);
-        Host.Idle();
+        PhoneApp.Leave();
         _device.Dispose();
         _caster?.Dispose();
         Environment.SetEnvironmentVariable("PHONE_ACCOUNTS", null);
@@ -139,15 +122,15 @@ public class NtripTests : IDisposable
         Start(connect: false);
 
         Assert.Equal(1, Host.RunJobs());
-        WaitUntil(() => Posted("JOB 1 finished"), "job finished");
+        WaitUntil(() => _app.Posted("JOB 1 finished"), "job finished");
         Assert.Equal(CheckMyBaseStationStatus.MyBaseStationStatusEnum.online, CheckMyBaseStationStatus.GetPreferenceMyBaseStationStatus());
 
         Caster("RRSGD");
-        lock (_events) _events.Clear();
+        _app.ClearEvents();
         Host.RunJobs();
-        WaitUntil(() => Posted("JOB 1 finished"), "job finished");
+        WaitUntil(() => _app.Posted("JOB 1 finished"), "job finished");
         Assert.Equal(CheckMyBaseStationStatus.MyBaseStationStatusEnum.offline, CheckMyBaseStationStatus.GetPreferenceMyBaseStationStatus());
-        Assert.True(Posted("NOTIFICATION 1000 [My base station]: My base station | Your base station is no longer on the caster."));
+        Assert.True(_app.Posted("NOTIFICATION 1000 [My base station]: My base station | Your base station is no longer on the caster."));
 
         Host.Back();
         Assert.True(Host.TapNotification(1000));
