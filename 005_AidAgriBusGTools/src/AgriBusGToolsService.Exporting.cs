@@ -578,6 +578,7 @@ namespace Aid.AgriBusGTools
 						await RequestGnssCorrectionServiceStatus();
 						await RequestGnssCorrectionServiceSettings();
 						await RequestUbxCfgVal(UbxCfgKeyEnum.CFG_TMODE_MODE);
+						await RequestUbxCfgVal(UbxCfgKeyEnum.CFG_TMODE_FIXED_POS_ACC);
 					}
 					break;
 				case AgriBusProduct.gminir:

@@ -892,7 +892,7 @@ namespace Aid.GeoInfo
 		}
 
 		/// <summary>
-		/// 図形を構成する点の削除前
+		/// 図形を構成する点の削除後
 		/// </summary>
 		/// <param name="point"></param>
 		private void UpdatePointMinMaxOnRemoving(GeoPoint point)
@@ -1022,7 +1022,7 @@ namespace Aid.GeoInfo
 		}
 
 		/// <summary>
-		/// 図形を構成する点の削除前
+		/// 図形を構成する点の削除後
 		/// </summary>
 		/// <param name="point"></param>
 		private void UpdateAttributeMinMaxOnRemoving(GeoPoint point)

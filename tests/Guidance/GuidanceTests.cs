@@ -165,18 +165,19 @@ public class GuidanceTests
         }
     }
 
-    // A route climbing 20 m over 100 m north: 1 m east of it the cross-track error is +1 m on the first cycle (its side
-    // comes from this cycle's offset, and the climb does not count because the route is flattened).
+    // A route climbing 20 m over 100 m north, then reversing south-east: 1 m east of it the cross-track error is +1 m on
+    // the first cycle (its side comes from this cycle's offset, and the climb does not count because the route is
+    // flattened). 3 m east of its top the target stays on the forward pass (+3 m), not on the nearer reversing leg.
     [Fact]
     public void PathTrackingCrossTrackErrorOnAClimbingRoute()
     {
         var module = NewModule();
         var route = new Polyline(AutoDrivePathNumericAttributeInfo());
-        for (int i = 0; i <= 4; i++)
+        foreach (var (east, north, up, direction) in new[] { (0, 0, 0, 1), (0, 25, 5, 1), (0, 50, 10, 1), (0, 75, 15, 1), (0, 100, 20, -1), (20, 80, 20, -1) })
         {
-            var point = route.AddNew(At(0, 25 * i, 5 * i));
-            route.SetNumericAttributeValue(point, AutoDriveModule.DirectionInfoName, 1);
-            route.SetNumericAttributeValue(point, AutoDriveModule.TargetPointLockInfoName, 1);
+            var point = route.AddNew(At(east, north, up));
+            route.SetNumericAttributeValue(point, AutoDriveModule.DirectionInfoName, direction);
+            route.SetNumericAttributeValue(point, AutoDriveModule.TargetPointLockInfoName, 0);
         }
         module.RefLine = new RefLineItem(new GeoInfoModule(route), "user", "session", "", 10, false)
         {
@@ -187,6 +188,9 @@ public class GuidanceTests
 
         Assert.Equal(1.0, module.CrossTrackError, 6);
         Assert.True(module.SteeringAngle.TargetValue > 0);
+
+        module.DoTasks(100, new Pose { Position = At(3, 98, 20) });
+        Assert.Equal(3.0, module.CrossTrackError, 6);
 
         static Dictionary<string, NumericAttributeInfo> AutoDrivePathNumericAttributeInfo() =>
             Aid.TelvoViaNavi.Guidance.AutoDrivePathNumericAttributeInfo.NumericAttriuteSettings;

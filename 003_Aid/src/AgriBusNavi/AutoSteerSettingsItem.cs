@@ -491,6 +491,8 @@ namespace Aid.AgriBusNavi
             this.RearPtoEngagementCommandOnMoving = ((AutoSteerSettingsItem)item).RearPtoEngagementCommandOnMoving;
             this.RearPtoModeCommandOnMoving = ((AutoSteerSettingsItem)item).RearPtoModeCommandOnMoving;
             this.RearPtoEcoModeCommandOnMoving = ((AutoSteerSettingsItem)item).RearPtoEcoModeCommandOnMoving;
+            this.RefPointType = ((AutoSteerSettingsItem)item).RefPointType;
+            this.SteeringSystem = ((AutoSteerSettingsItem)item).SteeringSystem;
             this.SteerGyroRatio = ((AutoSteerSettingsItem)item).SteerGyroRatio;
         }
 

@@ -86,15 +86,15 @@ namespace Aid.AgriBusGTools
             {
                 OnNtripInvalidPassword?.Invoke(this, EventArgs.Empty);
             }
-            else if (host == AgriBusCaster.Host && GToolsService.ConnectSession.NetworkStatus != NetworkStatusEnum.Up)
+            else if (string.Equals(host, AgriBusCaster.Host, StringComparison.OrdinalIgnoreCase) && GToolsService.ConnectSession.NetworkStatus != NetworkStatusEnum.Up)
             {
                 OnNtripNotOnlineError?.Invoke(this, EventArgs.Empty);
             }
-            else if (host == AgriBusCaster.Host && !GToolsService.ConnectSession.IsSignedIn)
+            else if (string.Equals(host, AgriBusCaster.Host, StringComparison.OrdinalIgnoreCase) && !GToolsService.ConnectSession.IsSignedIn)
             {
                 OnNtripRequiredAgriBusWebLogin?.Invoke(this, EventArgs.Empty);
             }
-            else if (host == AgriBusCaster.Host && (await Task.Run(GToolsService.ConnectSession.GetUserInfo))?.Plan != StandardPlan)
+            else if (string.Equals(host, AgriBusCaster.Host, StringComparison.OrdinalIgnoreCase) && (await Task.Run(GToolsService.ConnectSession.GetUserInfo))?.Plan != StandardPlan)
             {
                 OnNtripRequiredStandardPlan?.Invoke(this, EventArgs.Empty);
             }

@@ -1056,10 +1056,10 @@ namespace Aid.AgriBusNavi.Guidance
           else {
             nextDirectionSignal = 1;
           }
+          if (nextDirectionSignal != baseDirectionSignal) {
+            break;
+          }
           if (targetSearchEndIndex == this.TargetSearchStartIndex) {
-            if (nextDirectionSignal != baseDirectionSignal) {
-              break;
-            }
             continue;
           }
           if (refLineShape.TryGetNumericAttributeValueAsInt32(nextPoint, TargetPointLockInfoName,

@@ -238,7 +238,7 @@ public class BluetoothSppService
                         }
 
                         // Reached only when the input stream is missing or unreadable. A receive
-                        // loop ending in an error goes to the catch and moves on to the next UUID.
+                        // loop ending in an error goes to the catch, which reports the link lost and stops.
                         break;
                     }
                 }
