@@ -96,27 +96,22 @@ namespace AndroidX.AppCompat.App
     {
         private AlertDialog(Context context) : base(context) { }
 
-        private protected override string? Alert() => string.Join(" | ",
-            new[] { "title", "message" }.Select(n => (Content as ViewGroup)?.Children.FirstOrDefault(v => v.IdName == n))
-                .OfType<TextView>().Select(t => t.Text));
+        private protected override string? Alert() =>
+            ((Content as ViewGroup)?.Children.FirstOrDefault(v => v.IdName == "message") as TextView)?.Text ?? "";
 
         /// <summary>
-        /// Lays the dialog out as views named title, message, the custom view, then the buttons positive and
-        /// negative, so that the phone prints and taps them like any other view.
+        /// Lays the dialog out as a view named message, then the positive button, so that the phone prints and taps
+        /// them like any other view.
         /// </summary>
         public class Builder(Context context) : Java.Lang.Object
         {
-            private string? _title, _message;
-            private View? _view;
+            private string? _message;
             private bool _cancelable = true;
             private readonly List<(string Name, string Text, EventHandler<DialogClickEventArgs>? Handler, int Which)> _buttons = new();
 
-            public Builder SetTitle(string? title) { _title = title; return this; }
             public Builder SetMessage(string? message) { _message = message; return this; }
-            public Builder SetView(View view) { _view = view; return this; }
             public Builder SetCancelable(bool cancelable) { _cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs>? handler) => Button("positive", text, handler, -1);
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs>? handler) => Button("negative", text, handler, -2);
 
             private Builder Button(string name, string text, EventHandler<DialogClickEventArgs>? handler, int which)
             {
@@ -128,9 +123,7 @@ namespace AndroidX.AppCompat.App
             {
                 var dialog = new AlertDialog(context) { Cancelable = _cancelable };
                 var root = new LinearLayout(context);
-                if (_title is not null) root.AddView(new TextView(context) { IdName = "title", Text = _title });
                 if (_message is not null) root.AddView(new TextView(context) { IdName = "message", Text = _message });
-                if (_view is not null) root.AddView(_view);
                 foreach (var (name, text, handler, which) in _buttons)
                 {
                     var button = new Android.Widget.Button(context) { IdName = name, Text = text };

@@ -34,7 +34,6 @@ namespace Android.App
         public bool IsFinishing { get; private set; }
         internal bool Resumed;
         internal View? Content => _content;
-        internal IMenu? Menu;
 
         protected virtual void OnCreate(Bundle? savedInstanceState) { }
         protected virtual void OnResume() { }
@@ -82,22 +81,22 @@ namespace Android.App
 
         public Dialog(Context context) => _owner = context as Activity ?? throw new InvalidOperationException("A dialog needs an activity context.");
 
-        public bool IsShowing { get; private set; }
+        private bool _showing;
 
         public View? FindViewById(int id) => Content?.FindViewById(id);
         public void Show() => Host.OnUi(() =>
         {
-            if (IsShowing || Content is null) return;
-            IsShowing = true;
+            if (_showing || Content is null) return;
+            _showing = true;
             Host.ShowWindow(_owner, new Window(GetType().Name, Content, () => { if (Cancelable) Dismiss(); }), Alert());
         });
 
-        /// <summary>What the phone prints when the dialog is shown (an AlertDialog's title and message).</summary>
+        /// <summary>What the phone prints when the dialog is shown (an AlertDialog's message).</summary>
         private protected virtual string? Alert() => null;
 
         public void Dismiss() => Host.OnUi(() =>
         {
-            IsShowing = false;
+            _showing = false;
             Host.CloseWindow(_owner, Content);
         });
     }

@@ -84,7 +84,6 @@ namespace Android.Bluetooth
         /// <summary>The devices here offer the serial port profile only.</summary>
         public ParcelUuid[] GetUuids() => [new ParcelUuid(Spp)];
 
-        public BluetoothSocket CreateRfcommSocketToServiceRecord(UUID uuid) => new(this);
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(UUID uuid) => new(this);
 
         internal async Task<TcpClient> ConnectTcpAsync()
@@ -115,8 +114,6 @@ namespace Android.Bluetooth
         public bool IsConnected { get; private set; }
         public Stream? InputStream { get; private set; }
         public Stream? OutputStream { get; private set; }
-
-        public void Connect() => ConnectAsync().GetAwaiter().GetResult();
 
         public async Task ConnectAsync()
         {

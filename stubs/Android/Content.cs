@@ -190,15 +190,10 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
-        internal ColorStateList(string name, string color)
-        {
-            Name = name;
-            Color = color;
-        }
+        internal ColorStateList(string name) => Name = name;
 
-        /// <summary>The colour's resource name and its value in values/colors.xml.</summary>
+        /// <summary>The colour's resource name in values/colors.xml.</summary>
         internal string Name { get; }
-        internal string Color { get; }
     }
 
     public class AssetManager : Java.Lang.Object

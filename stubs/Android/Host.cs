@@ -400,7 +400,8 @@ namespace Android.StandIn
         public ColorStateList GetColor(int id)
         {
             var name = Name("Color", id);
-            return new ColorStateList(name, Value("color", name));
+            _ = Value("color", name);
+            return new ColorStateList(name);
         }
 
         private string Value(string kind, string name) =>

@@ -37,9 +37,7 @@ namespace Microsoft.Maui.ApplicationModel
 {
     public static class Platform
     {
-        public static Activity? CurrentActivity { get; private set; }
-
-        /// <summary>Sets the activity later Essentials calls act on.</summary>
-        public static void Init(Activity activity, Bundle? bundle) => CurrentActivity = activity;
+        /// <summary>Sets the activity later Essentials calls act on; the stand-ins here act on none.</summary>
+        public static void Init(Activity activity, Bundle? bundle) { }
     }
 }

@@ -38,9 +38,9 @@ internal sealed class DeviceSeed
                 switch (part[0])
                 {
                     case "product" when value is "G2" or "GMiniR": seed.Product = value; break;
-                    case "serial_number": seed.Values[(MessageTypeEnum.DeviceSerialNumber, AddressEnum.Device)] = new DeviceSerialNumberMessage(value, AddressEnum.Device).Payload.ToArray(); break;
-                    case "imei": seed.Values[(MessageTypeEnum.DeviceImei, AddressEnum.Cellular)] = new DeviceImeiMessage(value, AddressEnum.Cellular).Payload.ToArray(); break;
-                    case "imsi": seed.Values[(MessageTypeEnum.DeviceImsi, AddressEnum.Cellular)] = new DeviceImsiMessage(value, AddressEnum.Cellular).Payload.ToArray(); break;
+                    case "serial_number": seed.Values[(MessageTypeEnum.DeviceSerialNumber, AddressEnum.Device)] = Text(value, DeviceSerialNumberMessage.SerialNumberLength); break;
+                    case "imei": seed.Values[(MessageTypeEnum.DeviceImei, AddressEnum.Cellular)] = Text(value, DeviceImeiMessage.ImeiLength); break;
+                    case "imsi": seed.Values[(MessageTypeEnum.DeviceImsi, AddressEnum.Cellular)] = Text(value, DeviceImsiMessage.ImsiLength); break;
                     case "fw" or "boot":
                         Version(value).CopyTo(seed.Get(MessageTypeEnum.DeviceFwVersion, Unit(), FwVersionMessage.FwVersionMessagePayloadLength), part[0] == "fw" ? 0 : 4);
                         break;
@@ -142,6 +142,15 @@ internal sealed class DeviceSeed
     {
         var parts = text.Split('.').Select(byte.Parse).ToArray();
         return parts.Length == 4 ? parts : throw new FormatException();
+    }
+
+    /// <summary>ASCII text in a field of fixed width, cut to it and padded with NUL bytes.</summary>
+    private static byte[] Text(string text, int width)
+    {
+        var field = new byte[width];
+        var bytes = Encoding.ASCII.GetBytes(text);
+        bytes.AsSpan(0, Math.Min(bytes.Length, width)).CopyTo(field);
+        return field;
     }
 
     private static byte[] Ip(string text) => System.Net.IPAddress.Parse(text).GetAddressBytes();

@@ -1,5 +1,5 @@
 // Stand-in for the ISO 11783 (ISOBUS) virtual terminal network library `Aid.IsoNetwork`, which is not in this tree.
-// The device forwards VT working-set frames; here the VT server only keeps what it is handed.
+// The device forwards VT working-set frames; here the VT server takes them and shows nothing.
 namespace Aid.IsoNetwork
 {
     /// <summary>An ISO 11783 transfer: its data bytes and their count.</summary>
@@ -22,15 +22,10 @@ namespace Aid.IsoNetwork
         public uint RemainingDataSize { get; set; }
     }
 
-    /// <summary>Plain stand-in for the VT server: keeps a copy of each message handed to it.</summary>
+    /// <summary>Plain stand-in for the VT server: takes each message handed to it and shows nothing.</summary>
     public class VTServer
     {
-        public List<byte[]> ReceivedData { get; } = new();
-
-        public void HandleMessage(IsoMessage message)
-        {
-            lock (ReceivedData) ReceivedData.Add(message.BinaryData.AsSpan(0, message.DataSize).ToArray());
-        }
+        public void HandleMessage(IsoMessage message) { }
     }
 
     public class IsoNetworkProxy

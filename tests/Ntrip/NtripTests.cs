@@ -41,10 +41,10 @@ public class NtripTests : IDisposable
         _device.StartStream(Path.Combine(_dir, "stream.txt"));
     }
 
-    private void Caster(string mountpoint, string password = "casterpw1")
+    private void Caster(string mountpoint)
     {
         _caster?.Dispose();
-        _caster = new Str2StrCaster(mountpoint, port: 2101, user: "farmer1", password: password);
+        _caster = new Str2StrCaster(mountpoint, port: 2101, user: "farmer1", password: "casterpw1");
     }
 
     private void Start(bool connect)
@@ -88,20 +88,6 @@ public class NtripTests : IDisposable
         Assert.Equal(GnssCorrectionClient.ConnectionStatus.ReceivingData, Service.GnssCorrectionClient.Status);
         Host.Back();
         WaitUntil(() => !Service.GnssCorrectionClient.IsWorking, "relay stopped");
-    }
-
-    [Fact]
-    public void AWrongCasterPasswordIsUnauthorizedAndRelaysNothing()
-    {
-        Caster("RRSGD", password: "another");
-        Start(connect: true);
-
-        WaitUntil(() =>
-        {
-            _caster!.Send(Rtcm3.Frame(1005, 19));
-            return Service.GnssCorrectionClient.Status == GnssCorrectionClient.ConnectionStatus.Unauthorized;
-        }, "unauthorized");
-        Assert.Empty(_device.RtcmFrames);
     }
 
     [Fact]

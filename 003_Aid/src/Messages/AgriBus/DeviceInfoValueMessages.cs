@@ -11,13 +11,6 @@ public abstract class DeviceTextValueMessage : AgriBusMessage {
     protected DeviceTextValueMessage(int payloadLength, MessageTypeEnum messageType)
         : base(payloadLength, messageType, MessageFunctionEnum.Value, AddressEnum.App, AddressEnum.Device) { }
 
-    /// <summary>Builds the reply (as a device sends it), cut to the field's width.</summary>
-    protected DeviceTextValueMessage(int payloadLength, MessageTypeEnum messageType, string text, AddressEnum srcAddress)
-        : base(payloadLength, messageType, MessageFunctionEnum.Value, AddressEnum.App, srcAddress) {
-        Text = text;
-        UpdateBinaryData();
-    }
-
     public override void UpdateBinaryData() {
         base.UpdateBinaryData();
         Payload.Clear();
@@ -46,8 +39,6 @@ public class DeviceSerialNumberMessage : DeviceTextValueMessage {
     public string SerialNumber => Text;
 
     public DeviceSerialNumberMessage() : base(SerialNumberLength, MessageTypeEnum.DeviceSerialNumber) { }
-    public DeviceSerialNumberMessage(string serialNumber, AddressEnum srcAddress)
-        : base(SerialNumberLength, MessageTypeEnum.DeviceSerialNumber, serialNumber, srcAddress) { }
 }
 
 /// <summary>IMEI of the device's cellular modem: 15 digits.</summary>
@@ -56,7 +47,6 @@ public class DeviceImeiMessage : DeviceTextValueMessage {
     public string Imei => Text;
 
     public DeviceImeiMessage() : base(ImeiLength, MessageTypeEnum.DeviceImei) { }
-    public DeviceImeiMessage(string imei, AddressEnum srcAddress) : base(ImeiLength, MessageTypeEnum.DeviceImei, imei, srcAddress) { }
 }
 
 /// <summary>IMSI of the SIM in the device's cellular modem: 15 digits.</summary>
@@ -65,5 +55,4 @@ public class DeviceImsiMessage : DeviceTextValueMessage {
     public string Imsi => Text;
 
     public DeviceImsiMessage() : base(ImsiLength, MessageTypeEnum.DeviceImsi) { }
-    public DeviceImsiMessage(string imsi, AddressEnum srcAddress) : base(ImsiLength, MessageTypeEnum.DeviceImsi, imsi, srcAddress) { }
 }

@@ -4,7 +4,8 @@ namespace Aid.Messages.AgriBus;
 using Aid.GeoInfo;
 
 /// <summary>
-/// High-precision latitude and longitude frame (UBX-NAV-HPPOSLLH); the position is kept as lat/lon and as UTM.
+/// High-precision latitude and longitude frame; the position properties are only ever set to their
+/// zero values by the code here.
 /// </summary>
 public class UbxNavHpposLlhMessage : AgriBusMessage
 {
@@ -32,20 +33,6 @@ public class UbxNavHpposLlhMessage : AgriBusMessage
 
     #region Function
     public override void UpdateBinaryData() { }
-
-    public override void UpdateFromBinaryData()
-    {
-        base.UpdateFromBinaryData();
-
-        // Body after the 6-byte UBX header: lon, lat (1e-7 deg), hMSL (mm) and their high-precision parts
-        // (1e-9 deg, 0.1 mm).
-        ReadOnlySpan<byte> data = Payload[6..];
-        double lon = BitConverter.ToInt32(data[8..]) * 1e-7 + (sbyte)data[24] * 1e-9;
-        double lat = BitConverter.ToInt32(data[12..]) * 1e-7 + (sbyte)data[25] * 1e-9;
-        double hMsl = BitConverter.ToInt32(data[20..]) * 1e-3 + (sbyte)data[27] * 1e-4;
-        LatLonPoint = new LatLonPoint(lat, lon, hMsl);
-        UtmPoint = LatLonPoint.ToUtmPoint();
-    }
     /// <summary>
     /// Frame length must be 44, the 36-byte body plus 6 header and 2 checksum bytes; a wrong type
     /// or length throws.
