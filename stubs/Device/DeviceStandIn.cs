@@ -1,9 +1,9 @@
 // Stand-in for a G2 / GMiniR GNSS receiver and its firmware (the maker's device), reached over loopback TCP in
 // place of Bluetooth SPP. It speaks the AgriBus frames of 003_Aid/src/Messages/AgriBus: answers each Request
 // with the value it holds for that (type, unit), ACKs each command and keeps its payload as that type's value,
-// answers UBX polls sent as serial data to its GNSS units, takes ESP and NXP firmware images chunk by chunk and
-// checks them, counts the raw RTCM3 frames relayed to it, and can stream NMEA/UBX lines from a file. Every
-// value comes from its seed text (DeviceSeed) or from the commands it received.
+// answers UBX polls sent as serial data to its GNSS units, reports NAV-SVIN while surveying in, takes ESP and NXP
+// firmware images chunk by chunk and checks them, counts the raw RTCM3 frames relayed to it, and can stream NMEA/UBX
+// lines from a file. Every value comes from its seed text (DeviceSeed) or from the commands it received.
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -34,6 +34,8 @@ public sealed class DeviceStandIn : IDisposable
     private Task? _serving, _statusReports;
     private Transfer? _esp, _nxp;
     private NxpUpdateStatusMessage.StatusEnum? _nxpStatus;
+    private DateTime _surveyInStart = DateTime.UtcNow;
+    private uint _surveyInMinDuration, _surveyInAccLimit;
 
     public DeviceStandIn(string seedText)
     {
@@ -47,13 +49,12 @@ public sealed class DeviceStandIn : IDisposable
     /// <summary>G2 or GMiniR, from the seed.</summary>
     public string Product => _seed.Product;
     public int Port { get; private set; }
-    public bool IsConnected => _link != null;
     /// <summary>Each request, command and value change, one line each.</summary>
     public event Action<string>? Log;
 
     /// <summary>CFG-TMODE-MODE the GNSS reports (0 disabled, 1 survey-in, 2 fixed) and CFG-TMODE-FIXED_POS_ACC (0.1 mm).</summary>
-    public byte TmodeMode { get; private set; }
-    public uint TmodeFixedPosAcc { get; private set; }
+    private byte TmodeMode { get; set; }
+    private uint TmodeFixedPosAcc { get; set; }
 
     /// <summary>ACK only the first N chunks of each firmware transfer, then stay silent (null: ACK all).</summary>
     public int? StopAckingAfterChunks { get; set; }
@@ -71,7 +72,7 @@ public sealed class DeviceStandIn : IDisposable
         _run = new CancellationTokenSource();
         Listen(port);
         _serving = Task.Run(() => ServeAsync(_run.Token));
-        _statusReports = Task.Run(() => ReportNxpStatusAsync(_run.Token));
+        _statusReports = Task.Run(() => ReportStatusAsync(_run.Token));
     }
 
     /// <summary>Closes the link and stops listening, as a device switched off.</summary>
@@ -89,27 +90,6 @@ public sealed class DeviceStandIn : IDisposable
     }
 
     public void Dispose() => Stop();
-
-    /// <summary>While true nothing listens on Port, so a connect is refused; false listens again.</summary>
-    public bool RefuseConnections
-    {
-        get { lock (_gate) return _listener == null; }
-        set
-        {
-            lock (_gate)
-            {
-                if (value)
-                {
-                    _listener?.Stop();
-                    _listener = null;
-                }
-                else if (_listener == null)
-                {
-                    Listen(Port);
-                }
-            }
-        }
-    }
 
     /// <summary>The payload the device would answer a Request for (type, unit) with; null when it holds none.</summary>
     public byte[]? Value(MessageTypeEnum type, AddressEnum unit)
@@ -299,6 +279,7 @@ public sealed class DeviceStandIn : IDisposable
                 {
                     case DeviceSurveyInModeEnum.SurveyIn:
                         TmodeMode = (byte)UbxCfgValgetMessage.TmodeModeEnum.SurveyIn;
+                        (_surveyInStart, _surveyInMinDuration, _surveyInAccLimit) = (DateTime.UtcNow, BitConverter.ToUInt32(payload, 1), BitConverter.ToUInt32(payload, 5));
                         break;
                     case DeviceSurveyInModeEnum.Fix:
                         TmodeMode = (byte)UbxCfgValgetMessage.TmodeModeEnum.FixedMode;
@@ -503,10 +484,13 @@ public sealed class DeviceStandIn : IDisposable
         Say($"{transfer.Kind} update finished: {transfer.Image.Length} of {transfer.Length} B in {transfer.Chunks} chunks, {result}");
     }
 
-    /// <summary>While an NXP update waits, its status goes to the app twice a second.</summary>
-    private async Task ReportNxpStatusAsync(CancellationToken ct)
+    /// <summary>
+    /// While an NXP update waits, its status goes to the app twice a second; while TMODE is survey-in, the GNSS
+    /// sends NAV-SVIN once a second.
+    /// </summary>
+    private async Task ReportStatusAsync(CancellationToken ct)
     {
-        while (!ct.IsCancellationRequested)
+        for (int tick = 0; !ct.IsCancellationRequested; tick++)
         {
             try { await Task.Delay(500, ct); } catch (OperationCanceledException) { break; }
             NxpUpdateStatusMessage.StatusEnum? status;
@@ -515,7 +499,35 @@ public sealed class DeviceStandIn : IDisposable
             {
                 Send(new Frame(MessageTypeEnum.FWUpdateStatus, MessageFunctionEnum.Value, AddressEnum.App, AddressEnum.MCU2, [(byte)status]).BinaryData);
             }
+            if (tick % 2 == 1 && TmodeMode == (byte)UbxCfgValgetMessage.TmodeModeEnum.SurveyIn)
+            {
+                Send(new Frame(MessageTypeEnum.SerialData, MessageFunctionEnum.Value, AddressEnum.App, AddressEnum.Gnss1, SurveyInStatus()).BinaryData);
+            }
         }
+    }
+
+    /// <summary>
+    /// NAV-SVIN of the survey-in the device took: seconds observed since the command, a mean accuracy (0.1 mm) of
+    /// 3 m shrinking as 1 / (1 + seconds), valid once the minimum duration has passed with the accuracy within the
+    /// limit, active until then.
+    /// </summary>
+    private byte[] SurveyInStatus()
+    {
+        var body = new byte[40];
+        uint seconds, meanAcc;
+        bool valid;
+        lock (_gate)
+        {
+            seconds = (uint)(DateTime.UtcNow - _surveyInStart).TotalSeconds;
+            meanAcc = 30000 / (1 + seconds);
+            valid = seconds >= _surveyInMinDuration && meanAcc <= _surveyInAccLimit;
+        }
+        BitConverter.TryWriteBytes(body.AsSpan(8), seconds);
+        BitConverter.TryWriteBytes(body.AsSpan(28), meanAcc);
+        BitConverter.TryWriteBytes(body.AsSpan(32), seconds);
+        body[36] = (byte)(valid ? UbxNavSvinMessage.ValidEnum.Valid : UbxNavSvinMessage.ValidEnum.Invalid);
+        body[37] = (byte)(valid ? UbxNavSvinMessage.ActiveEnum.NotInProgress : UbxNavSvinMessage.ActiveEnum.InProgress);
+        return Ubx((byte)UbloxMessage.UbxClass.NAV, (byte)UbloxMessage.UbxNAV.SVIN, body);
     }
 
     private void Send(byte[] bytes)
