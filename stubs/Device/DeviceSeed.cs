@@ -121,8 +121,7 @@ internal sealed class DeviceSeed
             search[0] = (byte)accessPoints.Count;
             for (int i = 0; i < accessPoints.Count; i++)
             {
-                var name = Encoding.ASCII.GetBytes(accessPoints[i].Ssid);
-                name.AsSpan(0, Math.Min(name.Length, 32)).CopyTo(search.AsSpan(1 + i * 35));
+                Text(accessPoints[i].Ssid, 32).CopyTo(search, 1 + i * 35);
                 search[1 + i * 35 + 33] = accessPoints[i].Auth;
                 search[1 + i * 35 + 34] = (byte)accessPoints[i].Rssi;
             }

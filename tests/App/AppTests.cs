@@ -106,9 +106,11 @@ public class AppTests : IDisposable
         Host.Type("editTextLat", "43.0621");
         Host.Type("editTextLon", "141.3544");
         Host.Type("editTextAcc", "15");
+        _app.ClearEvents();
         Host.Tap("buttonFix");
-        _app.WaitForEvent(e => e == "ALERT: The survey-in is set." && _device.Value(MessageTypeEnum.DeviceSurveyIn, AddressEnum.Device)![0] == (byte)DeviceSurveyInModeEnum.Fix, "fixed base set");
-        Assert.Equal(150u, BitConverter.ToUInt32(_device.Value(MessageTypeEnum.DeviceSurveyIn, AddressEnum.Device)!, 25));
+        _app.WaitForEvent("ALERT: The survey-in is set.");
+        command = _device.Value(MessageTypeEnum.DeviceSurveyIn, AddressEnum.Device)!;
+        Assert.Equal(((byte)DeviceSurveyInModeEnum.Fix, 150u), (command[0], BitConverter.ToUInt32(command, 25)));
         Host.Tap("positive");
         WaitFor("textViewSurveyInState2 TextView \"15mm\"");
     }
