@@ -164,8 +164,10 @@ namespace Aid.AgriBusCore
                         {
                             // A match is consumed here, so each stored acknowledgement is returned
                             // at most once.
+                            var matched = new AckMessage();
+                            matched.OverWriteWith(element.Message);
                             element.IsActive = false;
-                            return element.Message;
+                            return matched;
                         }
                     }
                 }
