@@ -647,9 +647,11 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                         // resets the rate and its low-pass, so a gap is never differentiated.
                         if(MultiAntennaHeading.HasValue == true && newMultiAntennaHeading.HasValue == true &&  0<deviceTimeStampDiff)
                         {
-                            // The headings are not wrapped before subtracting. A step across ±180
-                            // shows up here as a rate near ±360 per interval.
+                            // The heading difference is wrapped into (-180, 180] so a step across
+                            // ±180 gives the short-way rate.
                             float headingDiff = (newMultiAntennaHeading.Value - MultiAntennaHeading.Value);
+                            headingDiff = (headingDiff % 360 + 360) % 360;
+                            headingDiff = (180 < headingDiff) ? headingDiff - 360 : headingDiff;
                             float gyroZ = headingDiff / (deviceTimeStampDiff / 1000.0f);
                             MultiAntennaGyroZ = gyroZ;
                             MultiAntennaGyroZLowPass.SetNewValue(gyroZ);
@@ -1011,7 +1013,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         // Seconds of IMU device time since the last RELPOSNED frame. The gyro-integral correction
         // is applied only when this is within (0, 0.4) s. Otherwise the correction is zero, so
         // stale or out-of-order timestamps add no rotation.
-        double debugRelativePositionElapsedTime = ((double)ImuDataMessage.DeviceTimeStamp - (double)RelativePositionReceivedTimeStamp)/1000.0;
+        double debugRelativePositionElapsedTime = ((double)ImuTimeStamp - (double)RelativePositionReceivedTimeStamp)/1000.0;
 
         Attitude compensatedRawDiffAngle;
         if(0.0 < debugRelativePositionElapsedTime && debugRelativePositionElapsedTime < 0.400)
@@ -1031,7 +1033,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
             if(LastPositionForSingleAntennaHeading == null)
             {
                 LastPositionForSingleAntennaHeading = Gnss1Properties.UtmPoint;
-                Gnss1Properties.SingleAntennaHeading = Gnss1Properties.SingleAntennaHeading;
+                SingleAntennaHeadingFromPosition = Gnss1Properties.SingleAntennaHeading.Value;
             }
             else
             {
