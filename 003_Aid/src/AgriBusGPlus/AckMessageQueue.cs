@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Aid.AgriBusGPlus
 {
@@ -52,6 +53,7 @@ namespace Aid.AgriBusGPlus
         /// Fills the first inactive slot. If none is free, it reuses the slot with the greatest
         /// age, active or not.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterAckMessage(AckMessage ackMessage)
         {
             QueueElement toBeUpdated = null;
@@ -95,6 +97,7 @@ namespace Aid.AgriBusGPlus
             toBeUpdated.Message.OverWriteWith(ackMessage);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public AckMessage GetMatched(AgriBusGPlusMessage message)
         {
             AckMessage foundAck = null;
@@ -114,7 +117,8 @@ namespace Aid.AgriBusGPlus
                         // Deactivating the slot means each ack can be matched only once; the first
                         // matching slot in list order wins.
                         element.IsActive = false;
-                        foundAck = element.Message;
+                        foundAck = new AckMessage();
+                        foundAck.OverWriteWith(element.Message);
                         break;
                     }
                 }
@@ -144,6 +148,7 @@ namespace Aid.AgriBusGPlus
         /// <summary>
         /// Must be called periodically, otherwise stale acks stay matchable indefinitely.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Update()
         {
             ulong currentTimeStamp = Utility.TimerCountUtility.TimerCount;
