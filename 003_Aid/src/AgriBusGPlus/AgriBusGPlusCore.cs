@@ -854,7 +854,9 @@ namespace Aid.AgriBusGPlus
                         // learning in Update stops until headings resume.
                         if (this.MultiAntennaHeading != null && this.UbxNavRelposNedMessage.MultiAntennaHeading != null && 0 < elapsedTime)
                         {
-                            this.MultiAntennaGyroZ = (this.UbxNavRelposNedMessage.MultiAntennaHeading - (float)this.MultiAntennaHeading) / ((float)elapsedTime / 1000);
+                            float headingDelta = (float)this.UbxNavRelposNedMessage.MultiAntennaHeading - (float)this.MultiAntennaHeading;
+                            headingDelta = ((headingDelta % 360) + 540) % 360 - 180;
+                            this.MultiAntennaGyroZ = headingDelta / ((float)elapsedTime / 1000);
                             this.MultiAntennaGyroZLowPass.SetNewValue((double)this.MultiAntennaGyroZ);
                         }
                         else
@@ -1004,7 +1006,7 @@ namespace Aid.AgriBusGPlus
 			// normalized next to give the new Y axis.
 			Vector3 v3 = v_y - v_z1;
 			double ip = Vector3.InnerProduct(v2, v3);
-			double ii = v2.L / ip;
+			double ii = v3.L / ip;
 			Vector3 v_y1 = v3.Normalize() * ii - v2;
 			Vector3 v_y2 = v_y1.Normalize();
 
@@ -1029,9 +1031,9 @@ namespace Aid.AgriBusGPlus
 
 			// Convert
 			Matrix3 m = matMountingAttitudeOffset * z1 * matMountingAttitudeOffset.Inverse * this.ImuMountingAttitudeMatrix.Inverse;
-			// Multiplying the inverse mounting matrix back gives the conjugation M * z1 * M^-1
+			// Multiplying the mounting matrix on the left gives the conjugation M * z1 * M^-1
 			// expressed in the mounting frame.
-			m = m * this.ImuMountingAttitudeMatrix;
+			m = this.ImuMountingAttitudeMatrix * m;
 
 			this.ImuAccelRawConvertedMatrix = m;
 			// The third column is the converted gravity (Z) axis.
@@ -1197,7 +1199,7 @@ namespace Aid.AgriBusGPlus
 
         public virtual void Update(ulong elapsedTime)
         {
-            if (elapsedTime < 0) { return; }
+            if (elapsedTime == 0) { return; }
 
             // Acceleration is smoothed first, so ImuRoll and ImuPitch are current when they are
             // used below.
@@ -1254,7 +1256,7 @@ namespace Aid.AgriBusGPlus
             }
 
             // IMUのDeviceTimeStamp と マルチアンテナ相対位置受信の差分（経過時間）を用いて補正積分値を取得する
-            double xTs = ((double)ImuDataMessage.DeviceTimeStamp - (double)RelativePositionReceivedTimeStamp) / 1000;
+            double xTs = ((double)this.ImuTimeStamp - (double)RelativePositionReceivedTimeStamp) / 1000;
             Attitude corrected;
             // The gyro integral is applied only when the relative position is fresh, between 0 and
             // 0.4 s old. Otherwise there is no correction.
