@@ -160,7 +160,7 @@ namespace Aid.AgriBusNavi.Guidance
 				AddSettingsPoint(
 					settingsShape, fieldBoundary,
 					xPathCount, yPathCount,
-					targetlock, implementswitch, 1, 0,
+					direction, implementswitch, targetlock, 0,
 					drivingMode);
 			}
 		}
