@@ -305,11 +305,10 @@ namespace Aid.AgriBusNavi.Guidance
                 orderby this.TrackPointAttributeInfo[key].AttributeIndex
                 select this.TrackPointAttributeInfo[key];
 
-            // Each key is checked against the shape it came from, so a track that does not match
-            // this module's attributes may still be accepted.
-            foreach (KeyValuePair<string, NumericAttributeInfo> infoPair in trackModule.Shape.NumericAttributeInfo)
+            // Each of this module's attributes must be present in the track's shape.
+            foreach (NumericAttributeInfo n in attInfoEnum)
             {
-                if (!trackModule.Shape.ContainsNumericAttributeInfo(infoPair.Key))
+                if (!trackModule.Shape.ContainsNumericAttributeInfo(n.Name))
                 {
                     throw new InvalidOperationException();
                 }
