@@ -64,7 +64,8 @@ namespace Aid.AgriBusNavi.Guidance
 			get { return m_VehicleSpeed; }
 			set
 			{
-				if (m_VehicleSpeed.IsTargetValueValid)
+				m_VehicleSpeed.IsTargetValueValid = value.IsTargetValueValid;
+				if (value.IsTargetValueValid)
 				{
 					m_VehicleSpeed.TargetValue = value.TargetValue;
 				}
@@ -76,7 +77,8 @@ namespace Aid.AgriBusNavi.Guidance
 			get { return m_Direction; }
 			set
 			{
-				if (m_Direction.IsTargetValueValid)
+				m_Direction.IsTargetValueValid = value.IsTargetValueValid;
+				if (value.IsTargetValueValid)
 				{
 					m_Direction.TargetValue = value.TargetValue;
 				}
