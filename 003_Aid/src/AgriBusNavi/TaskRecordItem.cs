@@ -663,8 +663,8 @@ namespace Aid.AgriBusNavi
 
         /// <summary>
         /// Copies the stored fields without going through the setters, so no change flag is raised
-        /// here. ImplmentOffset, UseSectionControl, NumOfSections and the section widths are not
-        /// copied.
+        /// here. ImplmentOffset, UseSectionControl, NumOfSections and the section widths are
+        /// copied too.
         /// </summary>
         public void OverWriteExceptIdWith(TaskRecordItem item)
         {
@@ -691,6 +691,10 @@ namespace Aid.AgriBusNavi
             _OutOfFieldAreaOnEnded = item._OutOfFieldAreaOnEnded;
             _FieldArea = item._FieldArea;
             _GnssSource = item._GnssSource;
+            _ImplmentOffset = item._ImplmentOffset;
+            _UseSectionControl = item._UseSectionControl;
+            _NumOfSections = item._NumOfSections;
+            _SectionWidthList = (double[])item._SectionWidthList?.Clone();
         }
     }
 }
