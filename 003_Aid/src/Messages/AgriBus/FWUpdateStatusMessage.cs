@@ -35,7 +35,7 @@ namespace Aid.Messages.AgriBus
         }
 
         public FWUpdateStatusMessage(MessageFunctionEnum messageFunction, AddressEnum dstAddress, AddressEnum srcAddress)
-            : base(FWUpdateStatusPayloadLength, MessageTypeEnum.FWUpdate, messageFunction, dstAddress, srcAddress)
+            : base(FWUpdateStatusPayloadLength, MessageTypeEnum.FWUpdateStatus, messageFunction, dstAddress, srcAddress)
         {
 
         }
