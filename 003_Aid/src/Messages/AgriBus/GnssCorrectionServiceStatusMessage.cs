@@ -51,8 +51,8 @@ namespace Aid.Messages.AgriBus
 
         public override void UpdateBinaryData()
         {
-            // Payload byte 0 is always sent as 0, whatever the current Status is.
-            Payload[0] = 0;
+            // Payload byte 0 carries the current Status.
+            Payload[0] = (byte)Status;
 
             base.UpdateBinaryData();
             UpdateCrc24();
