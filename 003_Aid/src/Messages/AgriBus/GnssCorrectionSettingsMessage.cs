@@ -162,8 +162,10 @@ namespace Aid.Messages.AgriBus
 
             try
             {
-                // SendGga and EGCast are not read back from byte 1.
+                // SendGga (bit 0) and EGCast (bit 7) are read back from byte 1.
                 DataSource = (GnssCorrectionDataSourceEnum)Payload[0];
+                SendGga = (Payload[1] & 1) != 0;
+                EGCast = (Payload[1] & 128) != 0;
                 _ServerFlags = (ServerFlagsEnum)Payload[2];
                 // The port is read little-endian, matching how UpdateBinaryData writes it.
                 Port = (ushort)(Payload[PortStartIndex + 0] | (Payload[PortStartIndex + 1] << 8));
