@@ -559,7 +559,7 @@ namespace Aid.Messages.AgriBus
         /// Constructor
         /// </summary>
         public ImuDataNewMessage(MessageFunctionEnum messageFunction, AddressEnum dstAddress = AddressEnum.Null, AddressEnum srcAddress = AddressEnum.NoAddress) :
-            base((byte)ImuMessagePayloadLength, MessageTypeEnum.ImuData, messageFunction, dstAddress, srcAddress)
+            base((byte)ImuMessagePayloadLength, MessageTypeEnum.ImuDataNew, messageFunction, dstAddress, srcAddress)
         {
         }
         #endregion
@@ -729,11 +729,15 @@ namespace Aid.Messages.AgriBus
         public override void UpdateBinaryData()
         {
             base.UpdateBinaryData();
-            // Only Address and Identifier are written on transmit. Pgn, DataSize and the data
-            // bytes are left as base.UpdateBinaryData leaves them.
+            // Address, Identifier, Pgn, DataSize and DataSize bytes of WsMessage data are written
+            // on transmit, mirroring the layout read in UpdateFromBinaryData.
             Payload[0] = Address;
             Payload[1] = Identifier;
+            BitConverter.GetBytes(this.Pgn).CopyTo(Payload[4..]);
+            BitConverter.GetBytes(this.DataSize).CopyTo(Payload[8..]);
+            ((IsoMessage)this.WsMessage).BinaryData.AsSpan(0, (int)this.DataSize).CopyTo(Payload[IsoWSDataInfoLength..]);
 
+            this.UpdateCrc24();
         }
 
         /// <summary>
