@@ -50,8 +50,8 @@ public class UbxNavRelposNedMessage : AgriBusMessage
 
         ReadOnlySpan<byte> buffer = Payload[6..];
         byte _version = buffer[0];
-        // Body bytes 24 to 27 hold heading in 1e-5 degree units; the same offset is read for both
-        // versions.
+        // Body bytes 24 to 27 hold heading in 1e-5 degree units in version 1 only; version 0 has
+        // an accuracy field there, so heading is not used for version 0.
         int _headVeh = BitConverter.ToInt32(buffer[24..]);
 
         uint _flags = 0;
@@ -96,9 +96,9 @@ public class UbxNavRelposNedMessage : AgriBusMessage
         }
         // From vehicle view
         this.Heading = null;
-        // Heading is given only with a fixed carrier solution; float or differential leave it
-        // null.
-        if (this.HeadingStatus == GnssMblStatusEnum.Fixed)
+        // Heading is given only with a fixed carrier solution in version 1; float, differential
+        // or version 0 leave it null.
+        if (this.HeadingStatus == GnssMblStatusEnum.Fixed && _version == 1)
         {
             // Wraps into -180 to 180 then flips sign; 27000000 raw is 270 degrees, becomes -90,
             // and is reported as 90.
