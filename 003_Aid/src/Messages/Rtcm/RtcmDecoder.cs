@@ -71,6 +71,8 @@ namespace Aid.Messages.Rtcm
 						// frame.
 						StoredRawBytes.Clear();
 						RtcmMessage msg = RtcmMessage.CreateFrom(rawBytes, 0, rawBytes.Length, MessageDictionary);
+						// Each queued message keeps its own instance; the next frame gets a new one.
+						MessageDictionary.Clear();
 
 						if (null != msg)
 						{
