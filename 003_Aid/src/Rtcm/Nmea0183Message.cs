@@ -145,7 +145,7 @@ namespace Aid.Rtcm
             }
 
             //$XXチェックサム値と文字列チェックサム値チェック
-            if (checkSum != rawData[startIndex + rawDataLength - 2])
+            if ((value1 < 0 || value2 < 0) && checkSum != rawData[startIndex + rawDataLength - 2])
             {
                 return false;
             }
