@@ -80,7 +80,7 @@ namespace Aid.Rtcm
                 return null;
             }
             // Returns the shared instance, which the next call overwrites.
-            Singleton.OverwriteWith(rawData, 0, rawDataLength);
+            Singleton.OverwriteWith(rawData, startIndex, rawDataLength);
             return Singleton;
         }
 
