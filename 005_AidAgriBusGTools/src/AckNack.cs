@@ -80,9 +80,9 @@ namespace Aid.AgriBusGTools
         /// </summary>
         public override void UpdateBinaryData()
         {
-            // The payload bytes are zeroed before the base header is written and the CRC is
-            // computed, so the CRC always covers these zeros.
-            BinaryData[12] = 0;
+            // The payload bytes are set before the base header is written and the CRC is
+            // computed, so the CRC always covers them.
+            BinaryData[12] = (byte)Result;
             BinaryData[13] = 0;
 
             // ベースクラスの共通データを設定
