@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace Aid.AgriBusGTools
@@ -83,6 +84,7 @@ namespace Aid.AgriBusGTools
         /// 要素の満杯時は古い時刻のメッセージが上書きされます。
         /// </summary>
         /// <param name="ackNack">上書きするACKメッセージ。</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterAckNack(AckNack ackNack)
         {
             // 空きアイテムか、値が最も古いアイテムを探す
@@ -135,6 +137,7 @@ namespace Aid.AgriBusGTools
         /// </summary>
         /// <param name="message">メッセージ。</param>
         /// <returns>合致するメッセージ。 無い場合はnull.</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public AckNack GetMatched(AgriBusMessage message)
         {
             // 返却メッセージ
@@ -200,6 +203,7 @@ namespace Aid.AgriBusGTools
         /// <summary>
         /// キューのタイムアウト処理を実行します。
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Update()
         {
             // 現在時刻を取得
