@@ -70,6 +70,8 @@ namespace Aid.AgriBusGTools
 
         private bool IsRunning { get; set; }
 
+        private int RefreshGeneration { get; set; }
+
         /// <summary>Whether the correction relay was started on this screen; it starts only once.</summary>
         private bool IsNtripClientStarted { get; set; }
 
@@ -100,6 +102,7 @@ namespace Aid.AgriBusGTools
             GToolsService.RequestEnableBluetooth(this);
 
             IsRunning = true;
+            RefreshGeneration++;
             RefreshUITask();
         }
 
@@ -1388,17 +1391,18 @@ namespace Aid.AgriBusGTools
         {
             // The loop runs on a thread-pool thread. It reads IsRunning, which the UI thread
             // writes in OnResume and OnPause.
+            int generation = RefreshGeneration;
             Task.Run(async () =>
             {
                 uint count = 0;
-                while (IsRunning)
+                while (IsRunning && generation == RefreshGeneration)
                 {
                     count++;
                     await Task.Delay(1000);
                     // IsRunning is checked again after the delay because the activity may have
                     // paused while this pass was waiting. Without this check, one more device
                     // request and UI update would run after OnPause has stopped Bluetooth.
-                    if (!IsRunning)
+                    if (!IsRunning || generation != RefreshGeneration)
                         break;
 
                     if (count % 1 == 0)
