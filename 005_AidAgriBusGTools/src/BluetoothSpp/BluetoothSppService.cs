@@ -142,6 +142,11 @@ namespace BluetoothSpp
 		/// </summary>
 		private Object OutStreamLockObject { get; } = new Object();
 
+		/// <summary>
+		/// Connectedスレッド切替排反制御用のlockオブジェクト
+		/// </summary>
+		private Object ConnectedLockObject { get; } = new Object();
+
 		//--------------------
 		/// <summary>
 		/// 受信したバイト列のハンドラ
@@ -247,23 +252,28 @@ namespace BluetoothSpp
 		/// </summary>
 		private void Connected(BluetoothSocket socket, BluetoothDevice device)
 		{
-			ConnectionState = ConnectionStateEnum.Connected;
-
-			// Fetch the device that the connection was made to
-			Message msg = Handler.ObtainMessage(MESSAGE_CONNECTED);
-			Bundle bundle = new Bundle();
-			bundle.PutString(DEVICE_NAME, device.Name);
-			msg.Data = bundle;
-
-			Handler.SendMessage(msg);
-
-			CancelConnectedThreadTask();
-
-			// Connectedスレッドのタスクを開始~終了まで実行
-			ConnectedThreadResult = ThreadPool.QueueWorkItem(()=>
+			lock (ConnectedLockObject)
 			{
-				ConnectedThreadRun(socket, device);
-			});
+				ConnectionState = ConnectionStateEnum.Connected;
+
+				// Fetch the device that the connection was made to
+				Message msg = Handler.ObtainMessage(MESSAGE_CONNECTED);
+				Bundle bundle = new Bundle();
+				bundle.PutString(DEVICE_NAME, device.Name);
+				msg.Data = bundle;
+
+				Handler.SendMessage(msg);
+
+				CancelConnectedThreadTask();
+
+				BluetoothSocketConnected = socket;
+
+				// Connectedスレッドのタスクを開始~終了まで実行
+				ConnectedThreadResult = ThreadPool.QueueWorkItem(()=>
+				{
+					ConnectedThreadRun(socket, device);
+				});
+			}
 		}
 
 		//========================================
@@ -445,8 +455,15 @@ namespace BluetoothSpp
 			catch
 			{
                 // 例外(リモート機器との切断)
-				CancelConnectedThreadTask();
-				ConnectionLost(device);
+				lock (ConnectedLockObject)
+				{
+					if (BluetoothSocketConnected != socket)
+					{
+						return;
+					}
+					CancelConnectedThreadTask();
+					ConnectionLost(device);
+				}
 			}		
 		}
 
