@@ -95,16 +95,16 @@ namespace Aid.AgriBusGTools
         /// </summary>
         public override void UpdateBinaryData()
         {
-            // The eight payload bytes are written as zeros, whatever values the version properties
-            // currently hold. The CRC is then computed over those zeros.
-            BinaryData[12] = 0;
-            BinaryData[13] = 0;
-            BinaryData[14] = 0;
-            BinaryData[15] = 0;
-            BinaryData[16] = 0;
-            BinaryData[17] = 0;
-            BinaryData[18] = 0;
-            BinaryData[19] = 0;
+            // The eight payload bytes are written from the version properties.
+            // The CRC is then computed over those bytes.
+            BinaryData[12] = FwVerMajor;
+            BinaryData[13] = FwVerMinor;
+            BinaryData[14] = FwVerBuild;
+            BinaryData[15] = FwVerRevision;
+            BinaryData[16] = BootVerMajor;
+            BinaryData[17] = BootVerMinor;
+            BinaryData[18] = BootVerBuild;
+            BinaryData[19] = BootVerRevision;
 
             // ベースクラスの共通データを設定
             base.UpdateBinaryData();
