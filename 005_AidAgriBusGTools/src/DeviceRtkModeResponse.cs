@@ -24,12 +24,12 @@ namespace Aid.AgriBusGTools
         }
 
         /// <summary>
-        /// Encodes an all-zero payload, not the Mode property; the header is written and the CRC is
-        /// computed afterwards so it covers the zeros.
+        /// Encodes Mode in byte 0 and zeros in the rest of the payload; the header is written and the CRC is
+        /// computed afterwards so it covers the payload.
         /// </summary>
         public override void UpdateBinaryData()
         {
-            BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 0] = 0;
+            BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 0] = Mode;
             BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 1] = 0;
             BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 2] = 0;
             BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 3] = 0;
