@@ -229,7 +229,7 @@ namespace Aid.AgriBusGTools
         //------------------------------------------------------------------------
         public void Start()
         {
-            if (IsRunningConnectionLoop)
+            if (IsRunningConnectionLoop && IsWorking)
             {
                 return;
             }
@@ -240,6 +240,11 @@ namespace Aid.AgriBusGTools
 
 
             OnNtripClientStart?.Invoke(this, EventArgs.Empty);
+
+            if (IsRunningConnectionLoop)
+            {
+                return;
+            }
 
             var task = ThreadPool.QueueWorkItem(() =>
             {
