@@ -23,12 +23,12 @@ namespace Aid.AgriBusGTools
         }
 
         /// <summary>
-        /// Always encodes 0 regardless of OffOn; the CRC is computed after the header so it covers
+        /// Encodes OffOn as the payload byte; the CRC is computed after the header so it covers
         /// the final bytes.
         /// </summary>
         public override void UpdateBinaryData()
         {
-            BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 0] = 0;
+            BinaryData[(Int32)MessageBinaryPosition.PAYLOAD_INDEX + 0] = OffOn;
             base.UpdateBinaryData();
             UpdateCrc24();
         }
