@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 using System.Threading;
 
@@ -39,6 +40,7 @@ namespace Aid.AgriBusGTools
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterResponse(AgriBusMessage message)
         {
             QueueElement freeElement = null;
@@ -94,6 +96,7 @@ namespace Aid.AgriBusGTools
         /// Returns the first active reply whose type matches and whose addresses are the request's
         /// swapped, or null.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public AgriBusMessage GetMatched(AgriBusMessage message)
         {
             AgriBusMessage matchedMessage = null;
@@ -108,9 +111,11 @@ namespace Aid.AgriBusGTools
                     (element.Response.DestinationAddress == message.SourceAddress))
                 {
                     // Claiming frees the slot, so each reply is handed out only once; the returned
-                    // object is the slot's own buffer and is reused by later registrations.
+                    // object is the slot's own buffer, and the slot takes a new one for later
+                    // registrations.
                     element.IsActive = false;
                     matchedMessage = element.Response;
+                    element.Response = new AgriBusMessage();
                     break;
                 }
             }
@@ -141,6 +146,7 @@ namespace Aid.AgriBusGTools
         /// <summary>
         /// Must be called periodically; otherwise stale replies stay matchable until evicted.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Update()
         {
             UInt64 timerCounter = TimerCountUtility.TimerCount;
@@ -165,7 +171,7 @@ namespace Aid.AgriBusGTools
         {
             public UInt64 ReceivedTimerCount { get; set; }
             public Boolean IsActive { get; set; }
-            public AgriBusMessage Response { get; } = new AgriBusMessage();
+            public AgriBusMessage Response { get; set; } = new AgriBusMessage();
         }
 
     }
