@@ -136,10 +136,8 @@ namespace Aid.AgriBusGTools
         {
             // WPA-style PSK derivation: PBKDF2-HMAC-SHA1 with the ASCII SSID as salt, 4096
             // iterations and a 32-byte output. Non-ASCII SSID characters become '?' in the salt.
-            using (Rfc2898DeriveBytes rfc2898DeriveBytes = new Rfc2898DeriveBytes(password, Encoding.ASCII.GetBytes(ssid), 4096))
-            {
-                return rfc2898DeriveBytes.GetBytes(PSK_LENGTH);
-            }
+            // The static call takes a salt of any length, so a network name under eight characters works too.
+            return Rfc2898DeriveBytes.Pbkdf2(password, Encoding.ASCII.GetBytes(ssid), 4096, HashAlgorithmName.SHA1, PSK_LENGTH);
         }
 
         #endregion
