@@ -131,8 +131,8 @@ namespace Aid.GeoInfo
             var diffVectorToOther = TransformingMatrix * (RefUtmPoint - polyshape.RefUtmPoint);
             // Bounding-box test after moving the other shape into this shape's frame by the
             // difference of reference points.
-            var diffMin = Min - polyshape.Max - diffVectorToOther;
-            var diffMax = Max - polyshape.Min - diffVectorToOther;
+            var diffMin = Min - polyshape.Max + diffVectorToOther;
+            var diffMax = Max - polyshape.Min + diffVectorToOther;
 
             if (diffMin.X > 0 || diffMax.X < 0 || diffMin.Y > 0 || diffMax.Y < 0) {
                 return false;
