@@ -211,8 +211,8 @@ namespace Aid.GeoInfo
 
             List<int> containingIndexes = new List<int>();
             for (int i = 0; i < Points.Count; i++) {
-                // The matrix is applied to the points here, although points already carry it.
-                Vector3 vector = TransformingMatrix * Points[i];
+                // Points already carry the matrix, so they are used as stored.
+                Vector3 vector = Points[i];
                 if (polygon.Contains(vector - diffVectorToOther)) {
                     containingIndexes.Add(i);
                 }
