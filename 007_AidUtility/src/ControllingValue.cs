@@ -159,8 +159,11 @@ namespace Aid.Utility {
         public void OverwriteWith(ControllingValue<T> source) {
 
             // The order matters: the limits are copied before the target so the target is clamped
-            // against the source's range. Each limit setter can still swap against the values
-            // already present on this instance.
+            // against the source's range. The maximum is raised first when needed, so the limit
+            // setters do not swap against the values already present on this instance.
+            if (source.MinTargetValue.CompareTo(MaxTargetValue) > 0) {
+                MaxTargetValue = source.MaxTargetValue;
+            }
             MinTargetValue = source.MinTargetValue;
             MaxTargetValue = source.MaxTargetValue;
             MeasuredValue = source.MeasuredValue;
