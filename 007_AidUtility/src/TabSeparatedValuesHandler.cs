@@ -85,7 +85,7 @@ namespace Aid.Utility {
                             if (trimmedTabLength < lastDepthValue) {
 
                                 // 階層を減らす
-                                for (int j = 0; j < lastDepthValue - trimmedTabLength; j++) {
+                                while (dictPointerStack.Count > trimmedTabLength - Math.Max(startColumn - 1, 0) + 1) {
 
                                     dictPointerStack.Pop();
                                     keyPointerStack.Pop();
@@ -112,7 +112,9 @@ namespace Aid.Utility {
                             // 2. 子供の値が記録された場合
 
                             // 子供の配列を生み出す
-                            ((Dictionary<string, object>)dictPointerStack.Peek()).Add((string)keyPointerStack.Peek(), new List<object>());
+                            if (!((Dictionary<string, object>)dictPointerStack.Peek()).ContainsKey((string)keyPointerStack.Peek())) {
+                                ((Dictionary<string, object>)dictPointerStack.Peek()).Add((string)keyPointerStack.Peek(), new List<object>());
+                            }
 
                             // レストア用の子供の値を保存
                             ((List<object>)((Dictionary<string, object>)dictPointerStack.Peek())[(string)keyPointerStack.Peek()]).Add(trimmedRow);
