@@ -53,7 +53,7 @@ namespace Aid.AgriBusGTools
             /// Each slot owns its own AckNack instance. Registering copies bytes into it, so the
             /// caller's object is not kept.
             /// </summary>
-            public AckNack AckNack { get; } = new AckNack();
+            public AckNack AckNack { get; set; } = new AckNack();
         }
 
 
@@ -162,9 +162,10 @@ namespace Aid.AgriBusGTools
                 //--------------------
                 // 取り出したアイテムを無効化する
                 queueElement.IsActive = false;
-                // The returned object is the slot's own instance. A later RegisterAckNack that
-                // reuses this slot overwrites its contents.
+                // The returned object is the slot's own instance; the slot takes a new one, so a
+                // later RegisterAckNack that reuses this slot does not overwrite it.
                 matched = queueElement.AckNack;
+                queueElement.AckNack = new AckNack();
 
                 break; // ループからの離脱を指示する
             }
