@@ -1,5 +1,6 @@
 using Aid.Messages.AgriBus;
 using Aid.Utility;
+using System.Runtime.CompilerServices;
 
 namespace Aid.AgriBusCore
 {
@@ -80,6 +81,7 @@ namespace Aid.AgriBusCore
         /// 空きがなければ一番古い要素を利用する
         /// </summary>
         /// <param name="ackMessage">Ackメッセージ</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterAckMessage(AckMessage ackMessage)
         {
             QueueElement? freeElement = null;
@@ -146,6 +148,7 @@ namespace Aid.AgriBusCore
         /// </summary>
         /// <param name="message">チェックするメッセージ</param>
         /// <returns>一致するものがあればそれを返し、一致するものがなければnull</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public AckMessage? GetMatched(AgriBusMessage message)
         {
             // The first active match in list order wins. Matching compares only the type and the
