@@ -973,7 +973,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
     /// </summary>
     public virtual void Update(ulong elapsedTime/*[ms]*/)
     {
-        if(elapsedTime < 0)
+        if(elapsedTime == 0)
         {
             return;
         }
