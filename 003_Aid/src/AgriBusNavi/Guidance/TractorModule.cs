@@ -90,7 +90,8 @@ namespace Aid.AgriBusNavi.Guidance
 			get { return m_PtoGearPosition; }
 			set
 			{
-				if (m_PtoGearPosition.IsTargetValueValid)
+				m_PtoGearPosition.IsTargetValueValid = value.IsTargetValueValid;
+				if (value.IsTargetValueValid)
 				{
 					m_PtoGearPosition.TargetValue = value.TargetValue;
 				}
@@ -102,7 +103,8 @@ namespace Aid.AgriBusNavi.Guidance
 			get { return m_HitchPosition; }
 			set
 			{
-				if (m_HitchPosition.IsTargetValueValid)
+				m_HitchPosition.IsTargetValueValid = value.IsTargetValueValid;
+				if (value.IsTargetValueValid)
 				{
 					m_HitchPosition.TargetValue = value.TargetValue;
 				}
@@ -114,7 +116,8 @@ namespace Aid.AgriBusNavi.Guidance
 			get { return m_BrakePosition; }
 			set
 			{
-				if (m_BrakePosition.IsTargetValueValid)
+				m_BrakePosition.IsTargetValueValid = value.IsTargetValueValid;
+				if (value.IsTargetValueValid)
 				{
 					m_BrakePosition.TargetValue = value.TargetValue;
 				}
