@@ -68,6 +68,14 @@ namespace Aid.Messages.AgriBus
         public override void UpdateBinaryData()
         {
             base.UpdateBinaryData();
+            Payload[0] = FwVerMajor;
+            Payload[1] = FwVerMinor;
+            Payload[2] = FwVerBuild;
+            Payload[3] = FwVerRevision;
+            Payload[4] = BootVerMajor;
+            Payload[5] = BootVerMinor;
+            Payload[6] = BootVerBuild;
+            Payload[7] = BootVerRevision;
             UpdateCrc24();
         }
 

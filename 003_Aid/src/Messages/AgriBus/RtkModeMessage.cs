@@ -21,8 +21,8 @@ public class RtkModeMessage : AgriBusMessage {
     }
 
     public override void UpdateBinaryData() {
-        // Mode is not written into the payload here, only the header and CRC.
         base.UpdateBinaryData();
+        Payload[0] = (byte)Mode;
 
         UpdateCrc24();
     }
