@@ -213,7 +213,7 @@ namespace Aid.GeoInfo
             for (int i = 0; i < Points.Count; i++) {
                 // Points already carry the matrix, so they are used as stored.
                 Vector3 vector = Points[i];
-                if (polygon.Contains(vector - diffVectorToOther)) {
+                if (polygon.Contains(vector + diffVectorToOther)) {
                     containingIndexes.Add(i);
                 }
             }
@@ -232,8 +232,8 @@ namespace Aid.GeoInfo
             }
 
             var diffVectorToOther = TransformingMatrix * (RefUtmPoint - polygon.RefUtmPoint);
-            var diffMin = Min - polygon.Max - diffVectorToOther;
-            var diffMax = Max - polygon.Min - diffVectorToOther;
+            var diffMin = Min - polygon.Max + diffVectorToOther;
+            var diffMax = Max - polygon.Min + diffVectorToOther;
 
             if (diffMin.X > 0 || diffMax.X < 0 || diffMin.Y > 0 || diffMax.Y < 0) {
                 return false;
@@ -243,7 +243,7 @@ namespace Aid.GeoInfo
             for (int i = 0; i < Points.Count; i++) {
                 Vector3 point = Points[i];
                 // False as soon as one point is outside: every point must be inside.
-                if (!polygon.Contains(point - diffVectorToOther)) {
+                if (!polygon.Contains(point + diffVectorToOther)) {
                     isIncluded = false;
                     break;
                 }
@@ -262,8 +262,8 @@ namespace Aid.GeoInfo
             }
 
             var diffVectorToOther = TransformingMatrix * (RefUtmPoint - polygon.RefUtmPoint);
-            var diffMin = Min - polygon.Max - diffVectorToOther;
-            var diffMax = Max - polygon.Min - diffVectorToOther;
+            var diffMin = Min - polygon.Max + diffVectorToOther;
+            var diffMax = Max - polygon.Min + diffVectorToOther;
 
             if (diffMin.X > 0 || diffMax.X < 0 || diffMin.Y > 0 || diffMax.Y < 0) {
                 return false;
@@ -272,7 +272,7 @@ namespace Aid.GeoInfo
             bool isContained = true;
             for (int i = 0; i < Count; i++) {
                 Vector3 point = this[i];
-                if (!polygon.Contains(point - diffVectorToOther)) {
+                if (!polygon.Contains(point + diffVectorToOther)) {
                     isContained = false;
                     break;
                 }
