@@ -68,5 +68,11 @@ public class NmeaAndRtcmTests
             while (decoder.GetNextMessage() is { } msg) types.Add(msg.MessageType);
         }
         Assert.Equal(new[] { 1005, 1077, 1230 }, types);
+
+        // Two frames of one type queued before they are read each keep their own bytes.
+        byte[] twoOfAType = [.. Rtcm3.Frame(1077, 40), .. Rtcm3.Frame(1077, 120)];
+        decoder.AppendBinaryData(twoOfAType);
+        Assert.Equal(40, decoder.GetNextMessage().MessageLength);
+        Assert.Equal(120, decoder.GetNextMessage().MessageLength);
     }
 }

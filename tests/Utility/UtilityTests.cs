@@ -17,6 +17,9 @@ public class UtilityTests
         Assert.Equal(new[] { "Name", "second" }, (string[])rows[1]);
         var other = (Dictionary<string, object>)((Dictionary<string, object>)root["Root"])["Other"];
         Assert.Equal(new[] { "X", "1", "2" }, (string[])((List<object>)other["Other"])[0]);
+
+        // A key row right after a deeper key row goes back to its own depth.
+        Assert.Equal(new[] { "A", "B" }, TabSeparatedValuesHandler.DecodeTsvStringToRestore("A\r\n\tEmpty\r\nB\r\n", 1).Keys);
     }
 
     [Fact]
