@@ -48,3 +48,15 @@ namespace Aid.AgriBusConnect
         List<AgriBusNaviRefLine> GetAroundRefLines(string accessToken, double lat, double lon, int radius, bool includeFollowee);
     }
 }
+
+namespace Aid.AgriBusConnect
+{
+    /// <summary>
+    /// Groups both clients so that callers depend on one entry point.
+    /// </summary>
+    public interface IApiClient
+    {
+        IGeoItemClient GeoItemClient { get; }
+        IAgriBusManagerClient ManagerClient { get; }
+    }
+}
