@@ -370,12 +370,12 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                 // The previous stamps are read before the overwrite so the differences span
                 // exactly one message. Device time is unsigned 32-bit, so the subtraction wraps
                 // correctly on rollover.
-                uint devElapsedTime = ImuDataMessage.DeviceTimeStamp;
-                ulong elapsedTime = ImuDataMessage.TimeStamp;
+                uint prevDeviceTimeStamp = ImuDataMessage.DeviceTimeStamp;
+                ulong prevTimeStamp = ImuDataMessage.TimeStamp;
                 ImuDataMessage.OverWriteWith(gpmsg);
                 ImuTimeStamp = ImuDataMessage.DeviceTimeStamp;
-                uint devElapsedTimeDiff = ImuTimeStamp - devElapsedTime;
-                ulong elapsedTimeDiff = ImuDataMessage.TimeStamp - elapsedTime;
+                uint devElapsedTimeDiff = ImuTimeStamp - prevDeviceTimeStamp;
+                ulong elapsedTimeDiff = ImuDataMessage.TimeStamp - prevTimeStamp;
 
                 // Mounting settings are refreshed on every sample. Changes to MountingFace,
                 // DeviceFace or MountingAttitude therefore take effect on the next IMU message.
@@ -394,12 +394,12 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                     break;
                 }
 
-                uint devElapsedTimeNew = ImuDataNewMessage.DeviceTimeStamp;
-                ulong elapsedTimeNew = ImuDataNewMessage.TimeStamp;
+                uint prevDeviceTimeStampNew = ImuDataNewMessage.DeviceTimeStamp;
+                ulong prevTimeStampNew = ImuDataNewMessage.TimeStamp;
                 ImuDataNewMessage.OverWriteWith(gpmsg);
                 ImuTimeStamp = ImuDataNewMessage.DeviceTimeStamp;
-                uint devElapsedTimeDiffNew = ImuTimeStamp - devElapsedTimeNew;
-                ulong elapsedTimeDiffNew = ImuDataNewMessage.TimeStamp - elapsedTimeNew;
+                uint devElapsedTimeDiffNew = ImuTimeStamp - prevDeviceTimeStampNew;
+                ulong elapsedTimeDiffNew = ImuDataNewMessage.TimeStamp - prevTimeStampNew;
 
                 UpdateImuConversionSettings();
 
@@ -549,7 +549,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
 
             // The first payload byte selects text versus u-blox binary handling. Text is stored
             // only when it matches the GGA pattern and the source is a known GNSS address.
-            if(header == 0x24)
+            if(header == MessageDecoder.NmeaPreamble)
             {
                 string serialString = System.Text.Encoding.ASCII.GetString(gpmsg.Payload);
                 if(gnssProperties != null)
@@ -561,7 +561,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                     }
                 }
             }
-            else if(header == 0xB5 && headerExtend == 0x62)
+            else if(header == MessageDecoder.UbloxPreamble1 && headerExtend == MessageDecoder.UbloxPreamble2)
             {
                 gpmsg = HandleSerialDataUbloxMessage(gpmsg, gnssProperties, satMessage, pvtMessage);
             }
@@ -572,7 +572,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
     private AgriBusMessage HandleSerialDataUbloxMessage(AgriBusMessage gpmsg, GnssProperties gnssProperties, UbxNavSatMessage satMessage, UbxNavPvtMessage pvtMessage)
     {
         byte    classOfMessage      = gpmsg.Payload[2];
-        int     idOfMessage         = (gpmsg.Payload[5] << 8) | (gpmsg.Payload[4]);
+        int     ubxPayloadLength    = (gpmsg.Payload[5] << 8) | (gpmsg.Payload[4]);
         if(classOfMessage == 0x01)
         {
             Aid.Messages.Ubx.UbloxMessage.UbxNAV id = (Aid.Messages.Ubx.UbloxMessage.UbxNAV)gpmsg.Payload[3];
@@ -582,7 +582,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                 case Aid.Messages.Ubx.UbloxMessage.UbxNAV.PVT        :
                     // The frame is accepted only when the 16-bit little-endian value in payload
                     // bytes 4-5 equals 92. Other values leave the stored message untouched.
-                    if(idOfMessage == 92 && pvtMessage != null)
+                    if(ubxPayloadLength == UbxNavPvtMessage.UbxNavPvtMessagePayloadLength && pvtMessage != null)
                     {
                         pvtMessage.OverWriteWith(gpmsg);
                         gpmsg = pvtMessage;
@@ -608,7 +608,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                     // HPPOSLLH is accepted only when that same 16-bit value equals 36. It becomes
                     // the position source, and its arrival also switches NMEA handling to
                     // GGA-only.
-                    if(idOfMessage == 36)
+                    if(ubxPayloadLength == UbxNavHpposLlhMessage.UbxNavHpposLlhMessagePayloadLength)
                     {
                         UbxNavHpposLlhMessage.OverWriteWith(gpmsg);
                         gpmsg = UbxNavHpposLlhMessage;
@@ -666,7 +666,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                     }
                     break;
                 case Aid.Messages.Ubx.UbloxMessage.UbxNAV.VELNED     :
-                    if(idOfMessage == 36)
+                    if(ubxPayloadLength == UbxNavVelNedMessage.UbxNavVelNedPayloadLength)
                     {
                         UbxNavVelNedMessage.OverWriteWith(gpmsg);
                         gpmsg = UbxNavVelNedMessage;
@@ -693,19 +693,19 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         // whole sentence.
         if(message.StartsWith("$GMIMU,") == true)
         {
-            string[] indexes = message.Split(',', '*');
+            string[] fields = message.Split(',', '*');
 
-            if(12 <= indexes.Length
-                && uint.TryParse(indexes[1], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out uint time)
-                && double.TryParse(indexes[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double gx)
-                && double.TryParse(indexes[3] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double gy)
-                && double.TryParse(indexes[4] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double gz)
-                && double.TryParse(indexes[5] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double ax)
-                && double.TryParse(indexes[6] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double ay)
-                && double.TryParse(indexes[7] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double az)
-                && double.TryParse(indexes[8] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longTermGx)
-                && double.TryParse(indexes[9] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longTermGy)
-                && double.TryParse(indexes[10],System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longTermGz))
+            if(12 <= fields.Length
+                && uint.TryParse(fields[1], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out uint time)
+                && double.TryParse(fields[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double gx)
+                && double.TryParse(fields[3] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double gy)
+                && double.TryParse(fields[4] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double gz)
+                && double.TryParse(fields[5] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double ax)
+                && double.TryParse(fields[6] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double ay)
+                && double.TryParse(fields[7] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double az)
+                && double.TryParse(fields[8] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longTermGx)
+                && double.TryParse(fields[9] ,System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longTermGy)
+                && double.TryParse(fields[10],System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longTermGz))
             {
                 // Unsigned subtraction from the last IMU stamp handles a 32-bit rollover. The host
                 // elapsed time is passed as 0 because NMEA carries none.
@@ -1013,12 +1013,12 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         // Seconds of IMU device time since the last RELPOSNED frame. The gyro-integral correction
         // is applied only when this is within (0, 0.4) s. Otherwise the correction is zero, so
         // stale or out-of-order timestamps add no rotation.
-        double debugRelativePositionElapsedTime = ((double)ImuTimeStamp - (double)RelativePositionReceivedTimeStamp)/1000.0;
+        double relativePositionElapsedTime = ((double)ImuTimeStamp - (double)RelativePositionReceivedTimeStamp)/1000.0;
 
         Attitude compensatedRawDiffAngle;
-        if(0.0 < debugRelativePositionElapsedTime && debugRelativePositionElapsedTime < 0.400)
+        if(0.0 < relativePositionElapsedTime && relativePositionElapsedTime < 0.400)
         {
-            compensatedRawDiffAngle = (ImuGyroIntegralRawFiltered - debugRelativePositionElapsedTime * ImuGyroDrift);
+            compensatedRawDiffAngle = (ImuGyroIntegralRawFiltered - relativePositionElapsedTime * ImuGyroDrift);
         }
         else
         {
@@ -1088,7 +1088,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         double ratio = Utility.Calc.TrimValue<double>((SingleAntennaHeadingLowPassFilterRatio) * Gnss1Properties.SingleAntennaVelocity, 0.0, SingleAntennaHeadingLowPassFilterRatio);
         double lowPassElapsedTime = (double)elapsedTime / Math.Max(ratio * HeadingLowPassFilterBaseTime, elapsedTime);
         double gyroIntegratedAttitudeZ = (CalcLastPosSingleAntennaAngleZ + calcAngleDiff * lowPassElapsedTime);
-        gyroIntegratedAttitudeZ += (double)compensatedRawDiffAngle.Z;
+        gyroIntegratedAttitudeZ += compensatedRawDiffAngle.Z;
 
         gyroIntegratedAttitudeZ = gyroIntegratedAttitudeZ % 360;
         if(180 < Math.Abs(gyroIntegratedAttitudeZ))
@@ -1108,7 +1108,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         // offset.
         if(MultiAntennaHeading.HasValue == true)
         {
-            tmpGyroIntegratedAttitudeZ = (MultiAntennaHeading.Value + (double)compensatedRawDiffAngle.Z + (float)GnssAntennaAttitudeOffset.Z) % 360;
+            tmpGyroIntegratedAttitudeZ = (MultiAntennaHeading.Value + compensatedRawDiffAngle.Z + (float)GnssAntennaAttitudeOffset.Z) % 360;
             if(180 < Math.Abs(tmpGyroIntegratedAttitudeZ.Value))
             {
                 tmpGyroIntegratedAttitudeZ += ((-1) * Math.Sign(tmpGyroIntegratedAttitudeZ.Value)) * 360;
