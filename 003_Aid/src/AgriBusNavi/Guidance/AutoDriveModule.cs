@@ -477,13 +477,13 @@ namespace Aid.AgriBusNavi.Guidance
 
       // Position and attitude are predicted AdvanceTime seconds ahead. The estimate drives
       // steering, while the current position feeds CrossTrackErrorActual.
-      handler.EstimatePositionAndAttitude(this.AdvanceTime, out float estHeading, out float estVelocityL, out float estVelocityA, out Matrix3 estAname, out Vector3 estDname);
+      handler.EstimatePositionAndAttitude(this.AdvanceTime, out float estHeading, out _, out _, out Matrix3 estimatedAttitudeMatrix, out Vector3 estimatedPositionOffset);
       EstimatedHeading = estHeading;
-      EstimatedImplmentOffset = estAname * this.ImplmentOffset;
+      EstimatedImplmentOffset = estimatedAttitudeMatrix * this.ImplmentOffset;
 
       var mcrPoint = this.MobileStatus.Position;
 
-      var estMcrPoint = this.MobileStatus.Position + estDname;
+      var estMcrPoint = this.MobileStatus.Position + estimatedPositionOffset;
       #endregion ImplmentOffset
       if (this.RefLine == null || this.RefLine.RefLineExists == false || this.MobileStatus.IsActive == false) {
         this.IsValidOffset = false;
@@ -510,7 +510,7 @@ namespace Aid.AgriBusNavi.Guidance
         var postTrans = new Vector3(0.0, this.WheelBase, 0.0);
         var postTransOfsest = new Vector3(0.0, sightPointOffset, 0.0);
         var writtenTrans1 = handler.CalcPositionOffset(postTrans);
-        var writtenOfsTrans1 = estAname * postTrans;
+        var writtenOfsTrans1 = estimatedAttitudeMatrix * postTrans;
 
         if (SteeringSystem == AutoDriveSteeringSystemEnum.FrontWheelSteering) {
           switch (this.RefPointType) {
@@ -619,13 +619,12 @@ namespace Aid.AgriBusNavi.Guidance
         double minVelocityLimit = 0.5;
         int highValue = 2;
         int lowValue = 1;
-        double minVelocity = Calc.TrimValue(MobileStatus.Velocity.L, minVelocityLimit, maxVelocityLimit);
+        double clampedVelocity = Calc.TrimValue(MobileStatus.Velocity.L, minVelocityLimit, maxVelocityLimit);
         // P gain is linear in speed, clamped to 0.5–3.333 m/s, with PGain at 1 and PGainHigh at 2.
         // With the defaults at 1.5 m/s it gives 1.0 + (0.8 - 1.0)·0.5 = 0.9. Beyond 2 the slope
         // extrapolates, so at 3.333 the result is 0.733, and it is then clamped to [0, 5].
-        double pGainBeforeConvert = (SteeringAnglePGainHigh - SteeringAnglePGain) / (highValue - lowValue) * (minVelocity - lowValue) + SteeringAnglePGain;
-        double pGain = pGainBeforeConvert;
-        pGain = Calc.TrimValue(pGain, 0.0, 5.0);
+        double pGainBeforeConvert = (SteeringAnglePGainHigh - SteeringAnglePGain) / (highValue - lowValue) * (clampedVelocity - lowValue) + SteeringAnglePGain;
+        double pGain = Calc.TrimValue(pGainBeforeConvert, 0.0, 5.0);
 
         int quadrant = 0;
         double headingOffset = 0.0;
@@ -752,7 +751,7 @@ namespace Aid.AgriBusNavi.Guidance
               if (DGainRefVelocity < velocity) {
                 // Above the 1 m/s reference speed, dGain grows by 50% for each extra m/s. For
                 // example 2 m/s gives a factor of 1.5.
-                double fVariableRatio = 1 + (velocity - 1) / 1 * DGainVariableRatio;
+                double fVariableRatio = 1 + (velocity - DGainRefVelocity) / 1 * DGainVariableRatio;
                 dGain *= (float)fVariableRatio;
               }
             }
@@ -782,9 +781,9 @@ namespace Aid.AgriBusNavi.Guidance
 
       // In mam mode the output is not clamped to the steering range.
       if (isMam == false) {
-        float mimSteeringAngle = (float)this.SteeringAngle.MinTargetValue;
+        float minSteeringAngle = (float)this.SteeringAngle.MinTargetValue;
         float maxSteeringAngle = (float)this.SteeringAngle.MaxTargetValue;
-        autoSteeringAngleTarget = Calc.TrimValue(autoSteeringAngleTarget, mimSteeringAngle, maxSteeringAngle);
+        autoSteeringAngleTarget = Calc.TrimValue(autoSteeringAngleTarget, minSteeringAngle, maxSteeringAngle);
       }
       return (autoSteeringAngleTarget);
     }
@@ -798,12 +797,12 @@ namespace Aid.AgriBusNavi.Guidance
         int enableIntegral = 0.0277f < MobileStatus.Velocity.L ? 1 : 0;
         int sigOfCrossTrackError = Math.Sign(crossTrackError);
 
-        double velocity = 3.333;
-        double minVelocity = 0.5;
+        double maxVelocityLimit = 3.333;
+        double minVelocityLimit = 0.5;
         int highValue = 2;
         int lowValue = 1;
-        double ratioOfVelocity = Calc.TrimValue(MobileStatus.Velocity.L, minVelocity, velocity);
-        double iGainBeforeConvert = (SteeringAngleIGainHigh - SteeringAngleIGain) / (highValue - lowValue) * (ratioOfVelocity - lowValue) + SteeringAngleIGain;
+        double clampedVelocity = Calc.TrimValue(MobileStatus.Velocity.L, minVelocityLimit, maxVelocityLimit);
+        double iGainBeforeConvert = (SteeringAngleIGainHigh - SteeringAngleIGain) / (highValue - lowValue) * (clampedVelocity - lowValue) + SteeringAngleIGain;
         double iGain = Calc.TrimValue(iGainBeforeConvert, 0.01, 1.0) * enableIntegral * sigOfCrossTrackError * SteeringAngleIGainOverallRatio;
 
         this.GainedOffsetIntegral += iGain;
@@ -916,10 +915,6 @@ namespace Aid.AgriBusNavi.Guidance
         isValidOffset = false;
       }
 
-      int tmp0;
-      double tmp1;
-      float tmp2;
-
       // Snap the side offset to the nearest parallel copy of the curve, as on the straight line.
       double pathIndex = Math.Round(sideOffset / this.GuidanceInterval); // 最も近いガイドライン上のX座標を求める。
       double distanceFromNearestPathInMasterAxis = sideOffset - pathIndex * this.GuidanceInterval;
@@ -930,13 +925,13 @@ namespace Aid.AgriBusNavi.Guidance
       // direction changes along its length.
       var sightPointOffsetInMasterAxis = Matrix3.RotateAroundAxisZ(heading * (Math.PI / 180.0)) * sightPointOffsetFromRefPoint;
       // The side offset is measured again at the look-ahead point so the sight point falls on that
-      // copy of the curve. Only tmp2, the local heading there, is used.
+      // copy of the curve. Only the local heading there is used.
       double sideOffsetFromReferencePointF = CalcSideOffset(this.RefLine, refPoint + sightPointOffsetInMasterAxis, lastPointIndex, lastPositionInRefLine,
-        out tmp0, out tmp1, out tmp2);
+        out _, out _, out float sightRefLineHeading);
       double pathIndexF = Math.Round(sideOffsetFromReferencePointF / this.GuidanceInterval); // 最も近いガイドライン上のX座標を求める。
       double distanceFromNearestPathInMasterAxisF = sideOffsetFromReferencePointF - pathIndexF * this.GuidanceInterval;
       var crossTrackErrorLineF = new Vector3(distanceFromNearestPathInMasterAxisF, 0, 0);
-      var crossTrackErrorVF = Matrix3.RotateAroundAxisZ(tmp2 * (Math.PI / 180.0)) * crossTrackErrorLineF;
+      var crossTrackErrorVF = Matrix3.RotateAroundAxisZ(sightRefLineHeading * (Math.PI / 180.0)) * crossTrackErrorLineF;
       sightPoint = refPoint + sightPointOffsetInMasterAxis - crossTrackErrorVF;
     }
 
