@@ -46,7 +46,7 @@ namespace Aid.AgriBusNavi.Guidance
             ImplmentOffset = new Vector3(x, y, z);
 
             //移動量・姿勢角推定
-            handler.EstimatePositionAndAttitude(AdvanceTime, out float estimatedHeading, out float estimatedPitch, out float estimatedRoll,
+            handler.EstimatePositionAndAttitude(AdvanceTime, out float estimatedHeading, out _, out _,
                 out Matrix3 estimatedCoordRotationMtx, out Vector3 estimatedTransitionVector);
             //推定方位算出
             EstimatedHeading = estimatedHeading;
@@ -228,8 +228,8 @@ namespace Aid.AgriBusNavi.Guidance
             double actualSpeed;
             actualSpeed = Calc.TrimValue(MobileStatus.Velocity.L, MinSpeed, MaxSpeed);
 
-            var lowspeedRange = (SteeringAnglePGainHigh - SteeringAnglePGain) / (loSpeedRange - hiSpeedRange);
-            double steeringAnglePGain = Calc.TrimValue((lowspeedRange * (actualSpeed - hiSpeedRange)) + SteeringAnglePGain, 0, 5);
+            var gainPerSpeed = (SteeringAnglePGainHigh - SteeringAnglePGain) / (loSpeedRange - hiSpeedRange);
+            double steeringAnglePGain = Calc.TrimValue((gainPerSpeed * (actualSpeed - hiSpeedRange)) + SteeringAnglePGain, 0, 5);
 
             // 経路計算をしてハンドルを操作する
             int quadrant = 0;
@@ -314,14 +314,14 @@ namespace Aid.AgriBusNavi.Guidance
             }
             else
             {
-                var dum_target_value = SteeringAngle.TargetValue;
-                if (dum_target_value == null)
+                var targetValue = SteeringAngle.TargetValue;
+                if (targetValue == null)
                 {
                     return null;
                 }
                 else
                 {
-                    float target = (float)dum_target_value;
+                    float target = (float)targetValue;
                     // 方向取得
                     int dir = Math.Sign(target - LastAutoSteeringAngleTarget);
                     if (dir == 0)
@@ -332,7 +332,7 @@ namespace Aid.AgriBusNavi.Guidance
                     LastAutoSteeringAngleTarget = target;
 
                     // 不感帯が存在する場合は、方向を判定した上で角度を加算する。
-                    target += (float)SteerDeadZone * dir;
+                    target += SteerDeadZone * dir;
 
                     // Ｄゲイン計算
                     if (LastSteeringAngle == null)
@@ -426,8 +426,8 @@ namespace Aid.AgriBusNavi.Guidance
                 int hiSpeedRange = 1;
                 double actualSpeed;
                 actualSpeed = Calc.TrimValue(MobileStatus.Velocity.L, MinSpeed, MaxSpeed);
-                var lowspeedRange = (SteeringAngleIGainHigh - SteeringAngleIGain) / (loSpeedRange - hiSpeedRange);
-                double gainIntegral = Calc.TrimValue((lowspeedRange * (actualSpeed - hiSpeedRange)) + SteeringAngleIGain, 0.01, 1);
+                var gainPerSpeed = (SteeringAngleIGainHigh - SteeringAngleIGain) / (loSpeedRange - hiSpeedRange);
+                double gainIntegral = Calc.TrimValue((gainPerSpeed * (actualSpeed - hiSpeedRange)) + SteeringAngleIGain, 0.01, 1);
 
                 // The error is weighted by its magnitude through CenterWeightedValue and then
                 // given its sign.
@@ -465,7 +465,7 @@ namespace Aid.AgriBusNavi.Guidance
     }
 
     //
-    //2024.9.26 AutoSteeringModule20221111bからの主な変更点
+    //2024.9.26 AutoDriveModule20221111bからの主な変更点
     //  ○直進中、輪間に達した時に内側に侵入しやすく、振動→飛び出しとならないよう、
     //    補正を入れる。
     //
@@ -499,10 +499,10 @@ namespace Aid.AgriBusNavi.Guidance
                 int hiSpeedRange = 1;
                 double actualSpeed;
                 actualSpeed = Calc.TrimValue(MobileStatus.Velocity.L, MinSpeed, MaxSpeed);
-                var lowspeedRange = (SteeringAngleIGainHigh - SteeringAngleIGain) / (loSpeedRange - hiSpeedRange);
+                var gainPerSpeed = (SteeringAngleIGainHigh - SteeringAngleIGain) / (loSpeedRange - hiSpeedRange);
                 // Unlike the base class, the lower clamp here is 0, so the integral can be
                 // switched off entirely.
-                double gainIntegral = Calc.TrimValue((lowspeedRange * (actualSpeed - hiSpeedRange)) + SteeringAngleIGain, 0, 1);
+                double gainIntegral = Calc.TrimValue((gainPerSpeed * (actualSpeed - hiSpeedRange)) + SteeringAngleIGain, 0, 1);
 
                 double offsetWeight = Calc.CenterWeightedValue(crossTrackError, 0, 0, 0.03, 0.5, 1);
                 // The heading weight stops the integral when the heading offset is large, roughly
