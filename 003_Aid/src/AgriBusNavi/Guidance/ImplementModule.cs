@@ -53,9 +53,7 @@ namespace Aid.AgriBusNavi.Guidance
             set
             {
                 // Clamped to the range 0 to MaxWorkWidth, so -3 becomes 0 and 600 becomes 500.
-                float limited = Calc.TrimValue(value, 0f, MaxWorkWidth);
-
-                this._WorkWidth = limited;
+                this._WorkWidth = Calc.TrimValue(value, 0f, MaxWorkWidth);
                 this.IsModified = true;
             }
         }
@@ -349,16 +347,16 @@ namespace Aid.AgriBusNavi.Guidance
             try
             {
                 Matrix3 thisRot = Matrix3.RotateAroundAxisZ(thisHdg * (Math.PI / 180.0));
-                Vector3 tipLeft = thisRot * new Vector3(thisRightW, 0.0d, 0.0d);
-                Vector3 tipRight = thisRot * new Vector3(-thisLeftW, 0.0d, 0.0d);
+                Vector3 tipRight = thisRot * new Vector3(thisRightW, 0.0d, 0.0d);
+                Vector3 tipLeft = thisRot * new Vector3(-thisLeftW, 0.0d, 0.0d);
 
                 if (lastPoint != null)
                 {
                     Vector3 lastPointVec = geoPoint.UtmPoint - lastPoint.UtmPoint;
                     lastPointVec.Z = 0.0d;
                     Vector3 tip1_P = lastPoint.Right - lastPoint.Left;
-                    Vector3 tip2_P = lastPointVec + tipLeft - lastPoint.Left;
-                    Vector3 tip4_P = lastPointVec + tipRight - lastPoint.Left;
+                    Vector3 tip2_P = lastPointVec + tipRight - lastPoint.Left;
+                    Vector3 tip4_P = lastPointVec + tipLeft - lastPoint.Left;
                     area += Vector3.OuterProduct(tip1_P, tip2_P).Z / 2;
                     area += Vector3.OuterProduct(tip2_P, tip4_P).Z / 2;
                     area = Math.Abs(area);
@@ -370,8 +368,8 @@ namespace Aid.AgriBusNavi.Guidance
                     lastPoint = new LastPoint();
                 }
                 lastPoint.UtmPoint = geoPoint.UtmPoint;
-                lastPoint.Left = tipRight;
-                lastPoint.Right = tipLeft;
+                lastPoint.Left = tipLeft;
+                lastPoint.Right = tipRight;
             }
             catch (OverflowException)
             {
@@ -408,8 +406,7 @@ namespace Aid.AgriBusNavi.Guidance
 
             for (int i = 0; i < numOfSections; i++)
             {
-                float pos = (float)sectionWidthList[i];
-                totalSectionWidth += pos;
+                totalSectionWidth += (float)sectionWidthList[i];
             }
             if (totalSectionWidth <= 0.0f)
             {

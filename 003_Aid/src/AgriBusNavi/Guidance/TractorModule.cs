@@ -235,13 +235,13 @@ namespace Aid.AgriBusNavi.Guidance
 			MixTargetValue<double>(BrakePositionRemote, BrakePosition);
 		}
 
-		private void MixTargetValue<T>(ControlledValue<T> sourcex, ControlledValue<T> target)
+		private void MixTargetValue<T>(ControlledValue<T> destination, ControlledValue<T> source)
 		where T : IComparable<T>
 		{
-			if (target.IsTargetValueValid)
+			if (source.IsTargetValueValid)
 			{
-				sourcex.IsTargetValueValid = true;
-				sourcex.TargetValue = target.TargetValue;
+				destination.IsTargetValueValid = true;
+				destination.TargetValue = source.TargetValue;
 			}
 		}
 
