@@ -185,7 +185,7 @@ namespace Aid.AgriBusGTools
         /// </summary>
         /// <value><b>【R/W】</b> 接続完了時の全体タイムアウトの秒数を指定／取得します。</value>
         //------------------------------------------------------------------------
-        private static double ConnectionTimeoutSecond { get; set; } = 15;
+        private static double ConnectionTimeoutSecond { get; set; } = DEFAULT_CONNECTION_TIMEOUT_SECOND;
 
         private static object LockSourceTable { get; set; } = new object();
 
@@ -278,9 +278,7 @@ namespace Aid.AgriBusGTools
         //------------------------------------------------------------------------
         private static string ToBase64(string str)
         {
-            Encoding utf8 = Encoding.ASCII;
-
-            byte[] data = utf8.GetBytes(str);
+            byte[] data = Encoding.ASCII.GetBytes(str);
 
             return Convert.ToBase64String(data, 0, data.Length);
         }
@@ -320,9 +318,7 @@ namespace Aid.AgriBusGTools
 
             string connectionString = string.Format(CONNECTION_STRING_FORMAT_BASE, mountPoint, userAgent, authentication);
 
-            byte[] byteArray = (Encoding.ASCII.GetBytes(connectionString));
-
-            return byteArray;
+            return Encoding.ASCII.GetBytes(connectionString);
         }
 
         public static bool GetMountPointListRaw(out List<SourceTableDataStreamElement> sourceTable)
@@ -484,7 +480,7 @@ namespace Aid.AgriBusGTools
                 }
                 catch (Exception e)
                 {
-                    Crashes.TrackError((Exception)e, null, Array.Empty<Microsoft.AppCenter.Crashes.ErrorAttachmentLog>());
+                    Crashes.TrackError(e, null, Array.Empty<Microsoft.AppCenter.Crashes.ErrorAttachmentLog>());
                     return;
                 }
 
@@ -536,7 +532,7 @@ namespace Aid.AgriBusGTools
                 }
                 catch (Exception e)
                 {
-                    Crashes.TrackError((Exception)e, null, Array.Empty<Microsoft.AppCenter.Crashes.ErrorAttachmentLog>());
+                    Crashes.TrackError(e, null, Array.Empty<Microsoft.AppCenter.Crashes.ErrorAttachmentLog>());
                     return;
                 }
 
