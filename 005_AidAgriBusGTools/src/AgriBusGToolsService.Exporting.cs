@@ -615,14 +615,12 @@ namespace Aid.AgriBusGTools
 
 		private async Task<bool> SendMessageAsync(IBinaryMessage msg, CancellationToken cancellationToken = default)
 		{
-			bool isSuccess = await this.BluetoothSppService.WriteAsync(msg.BinaryData, 0, msg.RawDataLength, cancellationToken);
-			return isSuccess;
+			return await this.BluetoothSppService.WriteAsync(msg.BinaryData, 0, msg.RawDataLength, cancellationToken);
 		}
 
 		private async Task<bool> SendMessageWithAckAsync(AgriBusMessage message, CancellationToken cancellationToken)
 		{
-			bool result = await SendMessageWithAckAsync(message, DEFAULT_WAITING_REPLY_TIME, DEFAULT_MESSAGING_RETRY_TIME, cancellationToken);
-			return result;
+			return await SendMessageWithAckAsync(message, DEFAULT_WAITING_REPLY_TIME, DEFAULT_MESSAGING_RETRY_TIME, cancellationToken);
 		}
 
 		/// <summary>
@@ -1152,14 +1150,14 @@ namespace Aid.AgriBusGTools
 					//　処理する事とした
 					if (isInBootloaderMode || (updateType == NxpUpdateCommandMessage.UpdateTypeEnum.BootLoader))
 					{
-						if (!await this.WaitFWUpdateStatus(1000, 10, NxpUpdateStatusMessage.StatusEnum.UpdateReady, cancellationToken))
+						if (!await this.WaitFWUpdateStatus(DATA_TX_WAITING_TIME_IN_BOOTLOADER_MODE, DATA_TX_WAIT_TIMEOUT_IN_BOOTLOADER_MODE, NxpUpdateStatusMessage.StatusEnum.UpdateReady, cancellationToken))
 						{
 							return NxpUpdateErrorCode.WaitFWUpdateStatusBootloaderMode;
 						}
 					}
 					else
 					{
-						if (!await this.WaitFWUpdateStatus(1000, 10, NxpUpdateStatusMessage.StatusEnum.Reboot, cancellationToken))
+						if (!await this.WaitFWUpdateStatus(DATA_TX_WAITING_TIME_IN_FIRMWARE_MODE, DATA_TX_WAIT_TIMEOUT_IN_FIRMWARE_MODE, NxpUpdateStatusMessage.StatusEnum.Reboot, cancellationToken))
 						{
 							return NxpUpdateErrorCode.WaitFWUpdateStatusFirmwareMode;
 						}
