@@ -27,13 +27,11 @@ namespace Aid.Messages.AgriBus
         /// </summary>
         public byte this[int i]
         {
-            get => (byte)(Payload[3 + i] ^ JammingTable[i % JammingTable.Length]);
+            get => (byte)(Payload[FWDataHeaderSize + i] ^ JammingTable[i % JammingTable.Length]);
 
             set
             {
-                var val = JammingTable[i % JammingTable.Length];
-                val = (byte)(value ^ val);
-                Payload[3 + i] = (byte)val;
+                Payload[FWDataHeaderSize + i] = (byte)(value ^ JammingTable[i % JammingTable.Length]);
             }
         }
         #endregion

@@ -21,8 +21,7 @@ public class MamSteerCommandMessage : CanDataMessage {
     public override void UpdateBinaryData() {
         base.UpdateBinaryData();
         // Bit 0 is the red LED, bit 1 green, bit 2 the buzzer.
-        var dat = (byte)(((RedLed ? 1 : 0) | (GreenLed ? 2 : 0) | (Buzzer ? 4 : 0)));
-        Data[0] = dat;
+        Data[0] = (byte)((RedLed ? 1 : 0) | (GreenLed ? 2 : 0) | (Buzzer ? 4 : 0));
         Data[1] = (byte)(SteeringAngle >> 8 & 0xff);
         Data[2] = (byte)(SteeringAngle  & 0xff);
         Data[3] = (byte)(VehicleSpeed >> 8 & 0xff);

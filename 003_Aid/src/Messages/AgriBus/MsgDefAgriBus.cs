@@ -84,7 +84,7 @@ namespace Aid.Messages.AgriBus
         /// Constructor
         /// </summary>
         public GPlusMountingInfoMessage(MessageFunctionEnum messageFunction, AddressEnum dstAddress = AddressEnum.Null, AddressEnum srcAddress = AddressEnum.NoAddress) :
-            base((byte)GPlusMountingInfoMessagePayloadLength, MessageTypeEnum.GPlusMountingInfo, messageFunction, dstAddress, srcAddress)
+            base(GPlusMountingInfoMessagePayloadLength, MessageTypeEnum.GPlusMountingInfo, messageFunction, dstAddress, srcAddress)
         {
         }
 
@@ -400,7 +400,7 @@ namespace Aid.Messages.AgriBus
         /// Constructor
         /// </summary>
         public ImuDataMessage(MessageFunctionEnum messageFunction, AddressEnum dstAddress = AddressEnum.Null, AddressEnum srcAddress = AddressEnum.NoAddress) :
-            base((byte)ImuMessagePayloadLength, MessageTypeEnum.ImuData, messageFunction, dstAddress, srcAddress)
+            base(ImuMessagePayloadLength, MessageTypeEnum.ImuData, messageFunction, dstAddress, srcAddress)
         {
         }
         #endregion
@@ -559,7 +559,7 @@ namespace Aid.Messages.AgriBus
         /// Constructor
         /// </summary>
         public ImuDataNewMessage(MessageFunctionEnum messageFunction, AddressEnum dstAddress = AddressEnum.Null, AddressEnum srcAddress = AddressEnum.NoAddress) :
-            base((byte)ImuMessagePayloadLength, MessageTypeEnum.ImuDataNew, messageFunction, dstAddress, srcAddress)
+            base(ImuMessagePayloadLength, MessageTypeEnum.ImuDataNew, messageFunction, dstAddress, srcAddress)
         {
         }
         #endregion

@@ -26,8 +26,7 @@ public class NxpUpdateDataMessage : AgriBusMessage {
         }
         set {
             var key = JammingTable[i % JammingTable.Length];
-            var chiper = value ^ key;
-            Payload[NXP_DATA_HEADER_SIZE + i] = (byte)chiper;
+            Payload[NXP_DATA_HEADER_SIZE + i] = (byte)(value ^ key);
         }
     }
 

@@ -183,7 +183,7 @@ namespace Aid.Messages.AgriBus
             using (var rfc2898 = new Rfc2898DeriveBytes(password, Encoding.ASCII.GetBytes(ssid), 4096, HashAlgorithmName.SHA1))
             {
                 // 32 bytes gives a 256-bit key, which exactly fills the PSK field.
-                return rfc2898.GetBytes(32);
+                return rfc2898.GetBytes(PSK_LENGTH);
             }
         }
     }
