@@ -335,8 +335,7 @@ namespace Aid.GeoInfo
 		/// <returns></returns>
 		public GeoPoint GetNearestPoint(UtmPoint utmPoint)
 		{
-			GeoPoint p = GetNearestPoint(utmPoint, Aid.Geometry.Matrix3.Identity, out Shape nearestShape, out int dummy);
-			return p;
+			return GetNearestPoint(utmPoint, Aid.Geometry.Matrix3.Identity, out _, out _);
 		}
 
 
@@ -1737,8 +1736,8 @@ namespace Aid.GeoInfo
 			{
 				// After a Restore the saved modification time is written back in place of the live
 				// one. Any later SetIsModified clears restored.
-				DateTime jikuu = DateTime.FromBinary(restoredModifiedDateTime); // 仕様の事情でbinaryになる
-				strb.Append(header + "\t\t" + jikuu.ToUTCString() + "\t" + jikuu.ToUTCString() + "\t" + RefDirection.ToString(CultureInfo.InvariantCulture) + CrlfString);
+				DateTime restoredDateTime = DateTime.FromBinary(restoredModifiedDateTime); // 仕様の事情でbinaryになる
+				strb.Append(header + "\t\t" + restoredDateTime.ToUTCString() + "\t" + restoredDateTime.ToUTCString() + "\t" + RefDirection.ToString(CultureInfo.InvariantCulture) + CrlfString);
 			}
 
 			strb.Append(header + "\tTermOfValidity\r\n");
@@ -1918,18 +1917,18 @@ namespace Aid.GeoInfo
 							{
 								case "CreatedDateTime":
 								case "ModifiedDateTime":
-									DateTime jikuu = DateTime.MinValue;
+									DateTime parsedDateTime = DateTime.MinValue;
 									// A trailing Z marks UTC text, as written by ToUTCString.
 									// Anything else is parsed with the invariant culture.
 									if (value.EndsWith("Z", StringComparison.Ordinal))
 									{
-										jikuu = value.ToLocalDateTime(); // Birdが使用するのはUTCのみなので、ローカルタイムに愚直に変換する
+										parsedDateTime = value.ToLocalDateTime(); // Birdが使用するのはUTCのみなので、ローカルタイムに愚直に変換する
 									}
 									else
 									{
-										jikuu = Convert.ToDateTime(value, CultureInfo.InvariantCulture); // 王のやり方に合わせる
+										parsedDateTime = Convert.ToDateTime(value, CultureInfo.InvariantCulture); // 王のやり方に合わせる
 									}
-									restoredModifiedDateTime = jikuu.ToBinary(); // DateTime.FromBinaryで使う
+									restoredModifiedDateTime = parsedDateTime.ToBinary(); // DateTime.FromBinaryで使う
 									break;
 								case "RefDirection":
 									RefDirection = Convert.ToDouble(value, CultureInfo.InvariantCulture);

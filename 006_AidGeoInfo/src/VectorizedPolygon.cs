@@ -77,9 +77,7 @@ namespace Aid.GeoInfo
             int index = 0;
             double minOfLength = 0;
             for (int i = 0; i < Count; i++) {
-                // With i in 0..Count-1 this modulo never changes i.
-                int iTmp = (i + Count) % Count;
-                Vector3 diffV = point - this[iTmp];
+                Vector3 diffV = point - this[i];
                 if (i == 0) {
                     index = 0;
                     minOfLength = diffV.L;

@@ -283,8 +283,7 @@ namespace Aid.GeoInfo
         public Vector3 GetVectoredPointOf (UtmPoint utmPoint)
         {
             var diffVectorToPoint = utmPoint - RefUtmPoint;
-            var v = TransformingMatrix * diffVectorToPoint;
-            return v;
+            return TransformingMatrix * diffVectorToPoint;
         }
 
         public UtmPoint? GetOriginalPointOf (Vector3 vector)
