@@ -339,8 +339,7 @@ namespace Aid.AgriBusNavi
 				}
 				// The gzip stream must be disposed first so its trailer is flushed into ms before
 				// reading.
-				string ret = Convert.ToBase64String( ms.ToArray() );
-				return ret;
+				return Convert.ToBase64String( ms.ToArray() );
 			}
 		}
 

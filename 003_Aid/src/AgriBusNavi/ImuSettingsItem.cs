@@ -14,8 +14,7 @@ public class ImuSettingsItem : SettingsItem
     public const string FetchOrder = "ORDER BY Name";
     public const ImuSourceEnum DefaultImuSource = ImuSourceEnum.None;
     /// <summary>
-    /// Filter ratios start at 0.25. RestoreFactorySettings writes the same literal instead of these
-    /// constants, so changing a default means updating both places.
+    /// Filter ratios start at 0.25, and RestoreFactorySettings writes these constants back.
     /// </summary>
     public const double DefaultAccelLowPassFilterRatio = 0.25;
     public const double DefaultGyroLowPassFilterRatio = 0.25;
@@ -105,8 +104,8 @@ public class ImuSettingsItem : SettingsItem
         DeviceFace = ImuDeviceFaceEnum.Front;
         MountingAttitude = Attitude.Zero;
         GyroDrift = Attitude.Zero;
-        AccelLowPassFilterRatio = 0.25;
-        GyroLowPassFilterRatio = 0.25;
+        AccelLowPassFilterRatio = DefaultAccelLowPassFilterRatio;
+        GyroLowPassFilterRatio = DefaultGyroLowPassFilterRatio;
         PositionInterpolate = DefaultPositionInterpolate;
     }
 

@@ -16,7 +16,6 @@ public abstract class SettingsItem : DocumentItem
     {
         get
         {
-            DateTime g = LastModifiedDateTime;
             return LastModifiedDateTime.Ticks;
         }
     }
@@ -24,7 +23,6 @@ public abstract class SettingsItem : DocumentItem
     {
         get
         {
-            DateTime g = MetaDataUpdatedAt;
             return MetaDataUpdatedAt.Ticks;
         }
     }

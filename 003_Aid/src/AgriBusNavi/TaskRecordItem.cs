@@ -603,8 +603,7 @@ namespace Aid.AgriBusNavi
                 // Deserializing the JSON text "null" gives a null array, and that null is stored
                 // as the list. Invalid JSON throws from System.Text.Json before anything is
                 // assigned.
-                var obj = JsonSerializer.Deserialize<double[]>(value);
-                this.SectionWidthList = obj;
+                this.SectionWidthList = JsonSerializer.Deserialize<double[]>(value);
             }
         }
 

@@ -100,8 +100,6 @@ namespace Aid.GeoInfo
 
                 RestoreGeoInfo(geoInfoDictionary);
             }
-
-            var dummy = Shape;
         }
 
         private void RestoreGeoInfo(Dictionary<string, object> table)

@@ -466,7 +466,7 @@ namespace Aid.AgriBusNavi.Guidance
 
             // A jump over 1000 from the last point marks the offset as invalid, which leaves it
             // out of distance and area.
-            if ((gp.UtmPoint - this.LastTrackPoint).L <= 1000.0d)
+            if ((gp.UtmPoint - this.LastTrackPoint).L <= MaxTrackOffset)
             {
                 validOffset = true;
             }
