@@ -110,17 +110,17 @@ namespace Aid.AgriBusCore
 
         /// <summary>
         /// This treats accel as a gravity vector at rest and gives tilt in degrees. Pitch comes
-        /// from Y against Z and yaw from -X against Z, with roll always 0. Example: a vehicle-frame
+        /// from Y against Z and roll from -X against Z, with yaw always 0. Example: a vehicle-frame
         /// vector (0, 0, 1) gives 0 and 0, while (0, 1, 1) gives a pitch of 45.
         /// </summary>
         public Geometry.Attitude CalcAttitude(Geometry.Vector3 accel)
         {
-            var cv_acc = this.DimensionConversionMatrix * accel;
+            var convertedAccel = this.DimensionConversionMatrix * accel;
 
-            var cov_cc_Yaw = (float)(Math.Atan2(-cv_acc.X, cv_acc.Z) * (180 / Math.PI));
-            var cov_cc_Pitch = (float)(Math.Atan2(cv_acc.Y, cv_acc.Z) * (180 / Math.PI));
+            var roll = (float)(Math.Atan2(-convertedAccel.X, convertedAccel.Z) * (180 / Math.PI));
+            var pitch = (float)(Math.Atan2(convertedAccel.Y, convertedAccel.Z) * (180 / Math.PI));
 
-            return new Geometry.Attitude(cov_cc_Pitch, cov_cc_Yaw, 0);
+            return new Geometry.Attitude(pitch, roll, 0);
         }
 
         public Geometry.Vector3 Convert(Geometry.Vector3 vector)
@@ -136,9 +136,9 @@ namespace Aid.AgriBusCore
         {
             var v = new Geometry.Vector3(attitude.X, attitude.Y, attitude.Z);
 
-            var cv_acc = this.DimensionConversionMatrix * v;
+            var converted = this.DimensionConversionMatrix * v;
 
-            return new Geometry.Attitude(cv_acc.X, cv_acc.Y, cv_acc.Z);
+            return new Geometry.Attitude(converted.X, converted.Y, converted.Z);
         }
     }
 }
