@@ -766,19 +766,17 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         double adjacent = anyVector.L / cos;
         Vector3 convertedYAxis = (targetAxis.Normalize() * adjacent) - anyVector;
         Vector3 convertedXAxis = convertedYAxis.Normalize();
-        double checkInnerProduct = Vector3.InnerProduct(convertedXAxis, convertedAccel);
         Vector3 convertedZAxis = Vector3.OuterProduct(convertedXAxis, convertedAccel);
-        Vector3 checkResult = convertedZAxis.Normalize();
+        Vector3 convertedZAxisUnit = convertedZAxis.Normalize();
 
-        Matrix3 posMatrixToConverted = new Matrix3(checkResult.X,   convertedXAxis.X,   convertedAccel.X,
-                                                   checkResult.Y,   convertedXAxis.Y,   convertedAccel.Y,
-                                                   checkResult.Z,   convertedXAxis.Z,   convertedAccel.Z);
+        Matrix3 posMatrixToConverted = new Matrix3(convertedZAxisUnit.X,   convertedXAxis.X,   convertedAccel.X,
+                                                   convertedZAxisUnit.Y,   convertedXAxis.Y,   convertedAccel.Y,
+                                                   convertedZAxisUnit.Z,   convertedXAxis.Z,   convertedAccel.Z);
         // Similarity transform: the mounting rotation is applied on both sides so the frame is
         // expressed in the vehicle axes.
         Matrix3 convertedMatrix = ImuMountingAttitudeMatrix * posMatrixToConverted * ImuMountingAttitudeMatrix.Inverse;
         ImuAccelRawConvertedMatrix = convertedMatrix;
-        Vector3 newAccelRawConverted = new Vector3(convertedMatrix.M13, convertedMatrix.M23, convertedMatrix.M33);
-        ImuAccelRawConverted = newAccelRawConverted;
+        ImuAccelRawConverted = new Vector3(convertedMatrix.M13, convertedMatrix.M23, convertedMatrix.M33);
 
         // The raw and filtered values are currently identical. Filtering happens in
         // UpdateAttitude.
@@ -930,26 +928,26 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         heading += (float)estimatedGyroIntegratedAttitude.Z;
         // C# % keeps the sign, so the result is in (-360, 360). A magnitude over 180 is shifted by
         // 360. Example: 190 becomes -170.
-        heading = (float)(heading % 360);
+        heading = heading % 360;
         if(180 < Math.Abs(heading))
         {
-            heading = (float)(heading + ((-1) * Math.Sign(heading)) * 360);
+            heading = heading + ((-1) * Math.Sign(heading)) * 360;
         }
 
-        roll = (float)(roll % 360);
+        roll = roll % 360;
         if(180 < Math.Abs(roll))
         {
-            roll = (float)(roll + ((-1) * Math.Sign(roll)) * 360);
+            roll = roll + ((-1) * Math.Sign(roll)) * 360;
         }
 
-        pitch = (float)(pitch % 360);
+        pitch = pitch % 360;
         if(180 < Math.Abs(pitch))
         {
-            pitch = (float)(pitch + ((-1) * Math.Sign(pitch)) * 360);
+            pitch = pitch + ((-1) * Math.Sign(pitch)) * 360;
         }
 
-        Attitude estimatedGyroIntegratedAttitudeX = new Attitude(pitch, roll, heading);
-        estimatedAttitudeMatrix = estimatedGyroIntegratedAttitudeX.MatrixZyx;
+        Attitude estimatedAttitude = new Attitude(pitch, roll, heading);
+        estimatedAttitudeMatrix = estimatedAttitude.MatrixZyx;
 
         float vel = Gnss1Properties.SingleAntennaVelocity;
         Vector3 locVelocity;
@@ -1025,8 +1023,8 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
             compensatedRawDiffAngle = Attitude.Zero;
         }
 
-        float gyroIntegratedAttitudeX = ImuRoll;
-        float gyroIntegratedAttitudeY = ImuPitch;
+        float integratedRoll = ImuRoll;
+        float integratedPitch = ImuPitch;
 
         if(Gnss1Properties.SingleAntennaHeading != null)
         {
@@ -1096,7 +1094,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
             gyroIntegratedAttitudeZ = gyroIntegratedAttitudeZ + ((-1) * Math.Sign(gyroIntegratedAttitudeZ)) * 360;
         }
 
-        double? tmpGyroIntegratedAttitudeZ = null;
+        double? multiAntennaAttitudeZ = null;
         // With no RELPOSNED available, the multi-antenna heading is dropped here, so the
         // single-antenna path below drives the attitude.
         if(UbxNavRelposNedMessage.Available == false)
@@ -1108,39 +1106,36 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         // offset.
         if(MultiAntennaHeading.HasValue == true)
         {
-            tmpGyroIntegratedAttitudeZ = (MultiAntennaHeading.Value + compensatedRawDiffAngle.Z + (float)GnssAntennaAttitudeOffset.Z) % 360;
-            if(180 < Math.Abs(tmpGyroIntegratedAttitudeZ.Value))
+            multiAntennaAttitudeZ = (MultiAntennaHeading.Value + compensatedRawDiffAngle.Z + (float)GnssAntennaAttitudeOffset.Z) % 360;
+            if(180 < Math.Abs(multiAntennaAttitudeZ.Value))
             {
-                tmpGyroIntegratedAttitudeZ += ((-1) * Math.Sign(tmpGyroIntegratedAttitudeZ.Value)) * 360;
+                multiAntennaAttitudeZ += ((-1) * Math.Sign(multiAntennaAttitudeZ.Value)) * 360;
             }
 
-            gyroIntegratedAttitudeX = (gyroIntegratedAttitudeX + (float)GnssAntennaAttitudeOffset.Y) % 360;
-            if(180 < Math.Abs(gyroIntegratedAttitudeX))
+            integratedRoll = (integratedRoll + (float)GnssAntennaAttitudeOffset.Y) % 360;
+            if(180 < Math.Abs(integratedRoll))
             {
-                gyroIntegratedAttitudeX += ((-1) * Math.Sign(gyroIntegratedAttitudeX)) * 360;
+                integratedRoll += ((-1) * Math.Sign(integratedRoll)) * 360;
             }
 
-            gyroIntegratedAttitudeY = (gyroIntegratedAttitudeY + (float)GnssAntennaAttitudeOffset.X) % 360;
-            if(180 < Math.Abs(gyroIntegratedAttitudeY))
+            integratedPitch = (integratedPitch + (float)GnssAntennaAttitudeOffset.X) % 360;
+            if(180 < Math.Abs(integratedPitch))
             {
-                gyroIntegratedAttitudeY += ((-1) * Math.Sign(gyroIntegratedAttitudeY)) * 360;
+                integratedPitch += ((-1) * Math.Sign(integratedPitch)) * 360;
             }
         }
 
         {
             // The multi-antenna heading takes priority over the filtered single-antenna heading
             // whenever it exists.
-            double gyroIntegratedAttitudeZPriority = (tmpGyroIntegratedAttitudeZ.HasValue == false)
+            double gyroIntegratedAttitudeZPriority = (multiAntennaAttitudeZ.HasValue == false)
                                                 ? gyroIntegratedAttitudeZ
-                                                : tmpGyroIntegratedAttitudeZ.Value;
+                                                : multiAntennaAttitudeZ.Value;
 
             // Attitude is built as (pitch, roll, heading). Its X holds pitch and its Y holds roll,
             // which EstimatePositionAndAttitude reads back the same way.
-            Attitude tmpGyroIntegratedAttitude = new Attitude(gyroIntegratedAttitudeY, gyroIntegratedAttitudeX, gyroIntegratedAttitudeZPriority);
-            Matrix3 tmpGyroIntegratedAttitudeMatrix = tmpGyroIntegratedAttitude.MatrixZyx;
-
-            GyroIntegratedAttitude = tmpGyroIntegratedAttitude;
-            GyroIntegratedAttitudeMatrix = tmpGyroIntegratedAttitudeMatrix;
+            GyroIntegratedAttitude = new Attitude(integratedPitch, integratedRoll, gyroIntegratedAttitudeZPriority);
+            GyroIntegratedAttitudeMatrix = GyroIntegratedAttitude.MatrixZyx;
         }
 
         // This step must run after the heading computation above. CalculatedGnssProperties then
@@ -1150,8 +1145,8 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
         CalculatedGnssProperties.UpdateWith(  GnssPropertiesSource,
             (float)gyroIntegratedAttitudeZ,
             Gnss1Properties.SingleAntennaVelocity,
-            (float?)tmpGyroIntegratedAttitudeZ,
-            gyroIntegratedAttitudeX, gyroIntegratedAttitudeY);
+            (float?)multiAntennaAttitudeZ,
+            integratedRoll, integratedPitch);
 
         // Forward is the default when no multi-antenna heading exists. Neutral or Backward is
         // reported only when the dual-antenna heading is present.
