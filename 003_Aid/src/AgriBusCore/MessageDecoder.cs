@@ -150,12 +150,12 @@ namespace Aid.AgriBusCore
             do
             {
                 // 受信中にカーソルの位置が更新されるので、ローカル変数に格納する
-                var ReceiveRingBufferWriteCursor = this.ReceiveRingBufferWriteCursor % ReceiveRingBufferSize;
+                var writeCursor = this.ReceiveRingBufferWriteCursor % ReceiveRingBufferSize;
 
                 #region カーソルの現在位置に情報がなければ break
                 // An empty buffer ends the call with whatever status the last byte produced; a
                 // partly received message keeps its state and continues on the next call.
-                if (this.ReceiveRingBufferReadCursor == ReceiveRingBufferWriteCursor)
+                if (this.ReceiveRingBufferReadCursor == writeCursor)
                 {
                     break;
                 }

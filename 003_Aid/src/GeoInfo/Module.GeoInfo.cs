@@ -84,9 +84,9 @@ namespace Aid.GeoInfo
 
             // Takes the first nested dictionary among the values and looks for its "GeoInfo"
             // entry.
-            foreach (var alfa in srcTable.Values)
+            foreach (var value in srcTable.Values)
             {
-                table = alfa as Dictionary<string, object>;
+                table = value as Dictionary<string, object>;
 
                 if (table != null)
                     break;
@@ -115,9 +115,9 @@ namespace Aid.GeoInfo
                 {
                     // Every key that names a known shape type replaces Shape, so the last such key
                     // wins; each one restores from the whole dictionary.
-                    foreach (var alfa in dic)
+                    foreach (var entry in dic)
                     {
-                        var shape = Shape.CreateFrom(alfa.Key);
+                        var shape = Shape.CreateFrom(entry.Key);
 
                         if (shape != null)
                         {
@@ -135,9 +135,9 @@ namespace Aid.GeoInfo
 
                 if (dic.Count > 0)
                 {
-                    foreach (var alfa in dic)
+                    foreach (var entry in dic)
                     {
-                        var shape = Shape.CreateFrom(alfa.Key);
+                        var shape = Shape.CreateFrom(entry.Key);
 
                         if (shape != null)
                         {
@@ -155,9 +155,9 @@ namespace Aid.GeoInfo
 
                 if (dic.Count > 0)
                 {
-                    foreach (var alfa in dic)
+                    foreach (var entry in dic)
                     {
-                        var shape = Shape.CreateFrom(alfa.Key);
+                        var shape = Shape.CreateFrom(entry.Key);
 
                         if (shape != null)
                         {
