@@ -508,9 +508,9 @@ namespace Aid.AgriBusNavi.Guidance
         UtmPoint actualRefPoint;
 
         var postTrans = new Vector3(0.0, this.WheelBase, 0.0);
-        var postTransOfsest = new Vector3(0.0, sightPointOffset, 0.0);
-        var writtenTrans1 = handler.CalcPositionOffset(postTrans);
-        var writtenOfsTrans1 = estimatedAttitudeMatrix * postTrans;
+        var sightTrans = new Vector3(0.0, sightPointOffset, 0.0);
+        var actualWheelBaseTrans = handler.CalcPositionOffset(postTrans);
+        var estimatedWheelBaseTrans = estimatedAttitudeMatrix * postTrans;
 
         if (SteeringSystem == AutoDriveSteeringSystemEnum.FrontWheelSteering) {
           switch (this.RefPointType) {
@@ -522,11 +522,11 @@ namespace Aid.AgriBusNavi.Guidance
                 EstimatedSteeringRefPoint = estMcrPoint;
               }
               else if (this.RefLine.RefLineType != RefLineItem.RefLineTypeEnum.Curved) {
-                sightPointOffsetInMcr = (postTransOfsest + postTrans);
-                EstimatedSteeringRefPoint = estMcrPoint + writtenOfsTrans1;
+                sightPointOffsetInMcr = (sightTrans + postTrans);
+                EstimatedSteeringRefPoint = estMcrPoint + estimatedWheelBaseTrans;
               }
               else {
-                sightPointOffsetInMcr = (postTransOfsest);
+                sightPointOffsetInMcr = (sightTrans);
                 EstimatedSteeringRefPoint = estMcrPoint;
               }
               break;
@@ -541,13 +541,13 @@ namespace Aid.AgriBusNavi.Guidance
                 EstimatedRefPoint = estMcrPoint + EstimatedImplmentOffset;
                 // Removes the hitch's longitudinal offset, so the look-ahead is measured from the
                 // implement centre.
-                var transOfsest1 = new Vector3(0.0, -y, 0.0);
+                var hitchTrans = new Vector3(0.0, -y, 0.0);
                 if (this.RefLine.RefLineType != RefLineItem.RefLineTypeEnum.Curved) {
-                  sightPointOffsetInMcr = postTransOfsest + postTrans + transOfsest1;
-                  EstimatedSteeringRefPoint = estMcrPoint + writtenOfsTrans1;
+                  sightPointOffsetInMcr = sightTrans + postTrans + hitchTrans;
+                  EstimatedSteeringRefPoint = estMcrPoint + estimatedWheelBaseTrans;
                 }
                 else {
-                  sightPointOffsetInMcr = postTransOfsest + transOfsest1;
+                  sightPointOffsetInMcr = sightTrans + hitchTrans;
                   EstimatedSteeringRefPoint = estMcrPoint;
                 }
               }
@@ -560,11 +560,11 @@ namespace Aid.AgriBusNavi.Guidance
                 EstimatedSteeringRefPoint = estMcrPoint;
               }
               else if (this.RefLine.RefLineType != RefLineItem.RefLineTypeEnum.Curved) {
-                sightPointOffsetInMcr = postTransOfsest + postTrans;
-                EstimatedSteeringRefPoint = estMcrPoint + writtenOfsTrans1;
+                sightPointOffsetInMcr = sightTrans + postTrans;
+                EstimatedSteeringRefPoint = estMcrPoint + estimatedWheelBaseTrans;
               }
               else {
-                sightPointOffsetInMcr = postTransOfsest;
+                sightPointOffsetInMcr = sightTrans;
                 EstimatedSteeringRefPoint = estMcrPoint;
               }
               break;
@@ -574,10 +574,10 @@ namespace Aid.AgriBusNavi.Guidance
           switch (this.RefPointType) {
             case AutoDriveRefPointTypeEnum.TractorRefPoint:
               // Rear-wheel steering shifts the reference forward by the wheelbase.
-              actualRefPoint = mcrPoint + writtenTrans1;
-              EstimatedRefPoint = estMcrPoint + writtenOfsTrans1;
+              actualRefPoint = mcrPoint + actualWheelBaseTrans;
+              EstimatedRefPoint = estMcrPoint + estimatedWheelBaseTrans;
               if (direction == Navigation.MobileStatus.DirectionEnum.Backward) {
-                sightPointOffsetInMcr = -1.0 * postTransOfsest;
+                sightPointOffsetInMcr = -1.0 * sightTrans;
               }
               else {
                 sightPointOffsetInMcr = new Vector3(0.0, sightPointOffset * 1, 0.0);
@@ -585,10 +585,10 @@ namespace Aid.AgriBusNavi.Guidance
               EstimatedSteeringRefPoint = estMcrPoint;
               break;
             case AutoDriveRefPointTypeEnum.RearImplementCenter:
-              actualRefPoint = mcrPoint + writtenTrans1;
-              EstimatedRefPoint = estMcrPoint + writtenOfsTrans1;
+              actualRefPoint = mcrPoint + actualWheelBaseTrans;
+              EstimatedRefPoint = estMcrPoint + estimatedWheelBaseTrans;
               if (direction == Navigation.MobileStatus.DirectionEnum.Backward) {
-                sightPointOffsetInMcr = -1.0 * postTransOfsest;
+                sightPointOffsetInMcr = -1.0 * sightTrans;
               }
               else {
                 sightPointOffsetInMcr = new Vector3(0.0, sightPointOffset * 1, 0.0);
@@ -596,10 +596,10 @@ namespace Aid.AgriBusNavi.Guidance
               EstimatedSteeringRefPoint = estMcrPoint;
               break;
             default:
-              actualRefPoint = mcrPoint + writtenTrans1;
-              EstimatedRefPoint = estMcrPoint + writtenOfsTrans1;
+              actualRefPoint = mcrPoint + actualWheelBaseTrans;
+              EstimatedRefPoint = estMcrPoint + estimatedWheelBaseTrans;
               if (direction == Navigation.MobileStatus.DirectionEnum.Backward) {
-                sightPointOffsetInMcr = -1.0 * postTransOfsest;
+                sightPointOffsetInMcr = -1.0 * sightTrans;
               }
               else {
                 sightPointOffsetInMcr = new Vector3(0.0, sightPointOffset * 1, 0.0);
@@ -611,7 +611,7 @@ namespace Aid.AgriBusNavi.Guidance
         else {
           actualRefPoint = mcrPoint;
           EstimatedRefPoint = estMcrPoint;
-          EstimatedSteeringRefPoint = estMcrPoint + writtenOfsTrans1;
+          EstimatedSteeringRefPoint = estMcrPoint + estimatedWheelBaseTrans;
         }
         UtmPoint estimatedRefPoint = this.EstimatedRefPoint;
         UtmPoint steeringRefPoint = this.EstimatedSteeringRefPoint;
