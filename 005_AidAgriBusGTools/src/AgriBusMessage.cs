@@ -180,10 +180,10 @@ namespace Aid.AgriBusGTools
             uint CRC24 = Aid.Rtcm.CRC24.CalcFrom(BinaryData, HEADER_SIZE + PayloadLength);
 
             //Set CRC     
-            int headerSize = (int)HEADER_SIZE + PayloadLength;
-            BinaryData[headerSize] = (byte)((CRC24 >> 16) & 0xFF);
-            BinaryData[headerSize + 1] = (byte)((CRC24 >> 8) & 0xFF);
-            BinaryData[headerSize + 2] = (byte)(CRC24 & 0xFF);
+            int crcOffset = HEADER_SIZE + PayloadLength;
+            BinaryData[crcOffset] = (byte)((CRC24 >> 16) & 0xFF);
+            BinaryData[crcOffset + 1] = (byte)((CRC24 >> 8) & 0xFF);
+            BinaryData[crcOffset + 2] = (byte)(CRC24 & 0xFF);
         }
 
         /// <summary>

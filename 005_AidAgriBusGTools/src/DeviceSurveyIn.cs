@@ -117,18 +117,18 @@ namespace Aid.AgriBusGTools
             long llh1eX01lat = LLH1eX(lat, 9);
             long llh1eX01lon = LLH1eX(lon, 9);
             long llh1eX01height = LLH1eX(height, 1);
-            long llh1FX01Loat = llh1eX01lat % 100;
-            long llh1FX01Loon = llh1eX01lon % 100;
+            long llh1FX01Lat = llh1eX01lat % 100;
+            long llh1FX01Lon = llh1eX01lon % 100;
             long llh1FX01Height = llh1eX01height % 10;
             // The remainder is forced to be non-negative, so for negative coordinates the sign is
             // carried only by the main 4-byte field.
-            llh1FX01Loat = llh1eX01lat > 0 ? llh1FX01Loat : -llh1FX01Loat;
-            llh1FX01Loon = llh1eX01lon > 0 ? llh1FX01Loon : -llh1FX01Loon;
+            llh1FX01Lat = llh1eX01lat > 0 ? llh1FX01Lat : -llh1FX01Lat;
+            llh1FX01Lon = llh1eX01lon > 0 ? llh1FX01Lon : -llh1FX01Lon;
             llh1FX01Height = llh1eX01height > 0 ? llh1FX01Height : -llh1FX01Height;
 
-            msg.BinaryData[22 + 12] = (byte)((llh1FX01Loat) & 0xFF);
+            msg.BinaryData[22 + 12] = (byte)((llh1FX01Lat) & 0xFF);
 
-            msg.BinaryData[23 + 12] = (byte)((llh1FX01Loon) & 0xFF);
+            msg.BinaryData[23 + 12] = (byte)((llh1FX01Lon) & 0xFF);
 
             msg.BinaryData[24 + 12] = (byte)((llh1FX01Height) & 0xFF);
 
