@@ -649,9 +649,7 @@ public class AgriBusCore : AgriBusNavi.IPositionAndAttitudeHandler
                         {
                             // The heading difference is wrapped into (-180, 180] so a step across
                             // ±180 gives the short-way rate.
-                            float headingDiff = (newMultiAntennaHeading.Value - MultiAntennaHeading.Value);
-                            headingDiff = (headingDiff % 360 + 360) % 360;
-                            headingDiff = (180 < headingDiff) ? headingDiff - 360 : headingDiff;
+                            float headingDiff = (float)Calc.ConvertDegree180(newMultiAntennaHeading.Value - MultiAntennaHeading.Value);
                             float gyroZ = headingDiff / (deviceTimeStampDiff / 1000.0f);
                             MultiAntennaGyroZ = gyroZ;
                             MultiAntennaGyroZLowPass.SetNewValue(gyroZ);

@@ -854,8 +854,7 @@ namespace Aid.AgriBusGPlus
                         // learning in Update stops until headings resume.
                         if (this.MultiAntennaHeading != null && this.UbxNavRelposNedMessage.MultiAntennaHeading != null && 0 < elapsedTime)
                         {
-                            float headingDelta = (float)this.UbxNavRelposNedMessage.MultiAntennaHeading - (float)this.MultiAntennaHeading;
-                            headingDelta = ((headingDelta % 360) + 540) % 360 - 180;
+                            float headingDelta = (float)Calc.ConvertDegree180((float)this.UbxNavRelposNedMessage.MultiAntennaHeading - (float)this.MultiAntennaHeading);
                             this.MultiAntennaGyroZ = headingDelta / ((float)elapsedTime / 1000);
                             this.MultiAntennaGyroZLowPass.SetNewValue((double)this.MultiAntennaGyroZ);
                         }
