@@ -112,9 +112,7 @@ namespace Aid.Utility {
                             // 2. 子供の値が記録された場合
 
                             // 子供の配列を生み出す
-                            if (!((Dictionary<string, object>)dictPointerStack.Peek()).ContainsKey((string)keyPointerStack.Peek())) {
-                                ((Dictionary<string, object>)dictPointerStack.Peek()).Add((string)keyPointerStack.Peek(), new List<object>());
-                            }
+                            ((Dictionary<string, object>)dictPointerStack.Peek()).TryAdd((string)keyPointerStack.Peek(), new List<object>());
 
                             // レストア用の子供の値を保存
                             ((List<object>)((Dictionary<string, object>)dictPointerStack.Peek())[(string)keyPointerStack.Peek()]).Add(trimmedRow);
