@@ -87,6 +87,11 @@ public class AgriBusCoreTests
         var start = Tokyo.ToUtmPoint();
         FeedFix(start.ToLatLonPoint(), 90, 2);
         core.Update(100);
+        // Under 0.1 m per cycle the heading is carried on from the first fix's course, not from 0.
+        FeedFix((start + new Vector3(0.05, 0, 0)).ToLatLonPoint(), 90, 2);
+        core.Update(100);
+        core.EstimatePositionAndAttitude(0, out float crawlHeading, out _, out _, out _, out _);
+        Assert.Equal(-90, crawlHeading, 1);
         FeedFix((start + new Vector3(2, 0, 0)).ToLatLonPoint(), 90, 2);
         core.Update(1000);
 
@@ -99,20 +104,5 @@ public class AgriBusCoreTests
         core.UpdateMobileStatus(status, new Vector3(0, -1, 0));   // 1 m behind the antenna
         Assert.True((status.Position - (start + new Vector3(1, 0, 0))).L < 0.01);
         Assert.Equal(2.0, status.Velocity.X, 2);
-    }
-
-    [Fact]
-    public void ACrawlAfterTheFirstFixKeepsTheGnssHeading()
-    {
-        // Under 0.1 m per cycle the heading is carried on from the first fix's course, not from 0.
-        core.SingleAntennaHeadingLowPassFilterRatio = 0;
-        var start = Tokyo.ToUtmPoint();
-        FeedFix(start.ToLatLonPoint(), 90, 2);
-        core.Update(100);
-        FeedFix((start + new Vector3(0.05, 0, 0)).ToLatLonPoint(), 90, 2);
-        core.Update(100);
-
-        core.EstimatePositionAndAttitude(0, out float heading, out _, out _, out _, out _);
-        Assert.Equal(-90, heading, 1);
     }
 }
