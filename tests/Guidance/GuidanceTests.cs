@@ -145,7 +145,7 @@ public class GuidanceTests
         }
     }
 
-    // 1 m right of a north AB line the wheel turns left (positive), 1 m left it turns right (negative), in all three versions.
+    // 1 m right of a north AB line the wheel turns left (positive), 1 m left it turns right (negative), and on a line it stays straight, in all three versions.
     [Theory]
     [InlineData(AutoDriveModuleVersionEnum.s20221110)]
     [InlineData(AutoDriveModuleVersionEnum.b20221111)]
@@ -163,6 +163,13 @@ public class GuidanceTests
             Assert.Equal(side, Math.Sign(module.SteeringAngle.TargetValue.Value));
             Assert.Equal(side, Math.Sign(module.GetSteeringAngleTargetValue(false, false).Value));
         }
+
+        // Driving on a line that heads 0.0137°: the cosine of the zero angle rounds just above 1, and the wheel stays straight.
+        const float heading = 0.0137f;
+        var onLine = NewModule(version);
+        onLine.CreateRefLineFromDirection(heading, Origin);
+        onLine.DoTasks(100, new Pose { Position = Origin + Along(heading, 0, 20), Heading = heading });
+        Assert.Equal(0, onLine.SteeringAngle.TargetValue.Value, 3);
     }
 
     // A route climbing 20 m over 100 m north, then reversing south-east: 1 m east of it the cross-track error is +1 m on

@@ -817,7 +817,7 @@ namespace Aid.AgriBusNavi.Guidance
         double reqSteerAng = 0.0;
         // acos gives only the magnitude of the angle. The sign comes from the Z of the cross
         // product on the next line.
-        reqSteerAng = Math.Acos(Vector3.InnerProductXY(deltaSightHeadingVector, vectorTowardHeading) / (deltaSightHeadingVector.L * vectorTowardHeading.L)) * (180.0 / Math.PI);
+        reqSteerAng = Math.Acos(Calc.TrimValue(Vector3.InnerProductXY(deltaSightHeadingVector, vectorTowardHeading) / (deltaSightHeadingVector.L * vectorTowardHeading.L), -1.0, 1.0)) * (180.0 / Math.PI);
         reqSteerAng *= -1.0 * Math.Sign(Vector3.OuterProductXY(deltaSightHeadingVector, vectorTowardHeading).Z);
         reqSteerAng = this.UpdateSteerAngleWithDirection(direction, reqSteerAng);
         this.SteeringAngle.TargetValue = reqSteerAng * pgain;

@@ -450,7 +450,7 @@ namespace Aid.AgriBusNavi.Guidance
                 double diff = 0;
                 // This is the unsigned angle between the heading and the sight vector. The sign of
                 // the cross product's Z component then gives the side.
-                diff = Math.Acos(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L)) * Calc.RadianToDegree;
+                diff = Math.Acos(Calc.TrimValue(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L), -1.0, 1.0)) * Calc.RadianToDegree;
                 diff *= -Math.Sign(Vector3.OuterProductXY(sightProjectedVector, headingVector).Z);
                 // 車両外周描画用の操舵角補正処理（車両挙動とは連動していない。）
                 diff = UpdateSteerAngleWithDirection(direction, diff);
@@ -526,7 +526,7 @@ namespace Aid.AgriBusNavi.Guidance
 
                 // 操舵角度計算
                 double diff = 0;
-                diff = Math.Acos(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L)) * Calc.RadianToDegree;
+                diff = Math.Acos(Calc.TrimValue(Vector3.InnerProductXY(sightProjectedVector, headingVector) / (sightProjectedVector.L * headingVector.L), -1.0, 1.0)) * Calc.RadianToDegree;
                 diff *= -Math.Sign(Vector3.OuterProductXY(sightProjectedVector, headingVector).Z);
                 // 車両外周描画用の操舵角補正処理（車両挙動とは連動していない。）
                 diff = UpdateSteerAngleWithDirection(direction, diff);
