@@ -84,8 +84,9 @@ namespace Aid.GeoInfo
 
 		/// <summary>
 		/// スレッドセーフの挿入処理用のオブジェクト
+		/// The same object as GeoPointRemovingSyncRoot, so adds and removes exclude each other.
 		/// </summary>
-		public Object GeoPointAppendSyncRoot { get; } = new();
+		public Object GeoPointAppendSyncRoot => GeoPointRemovingSyncRoot;
 
 		public Object NumericAttributeRemovingSyncRoot { get; } = new();
 
@@ -715,8 +716,7 @@ namespace Aid.GeoInfo
 		/// <param name="point"></param>
 		private void UpdateOnAdded(GeoPoint point)
 		{
-			// The shape subscribes to the point's moves. Remove and Clear leave this subscription
-			// in place.
+			// The shape subscribes to the point's moves. Remove and Clear unsubscribe it.
 			point.PointChanged += this.OnPointChanged;
 			UpdatePointMinMaxOnAdded(point, Count);
 			UpdatePointStatsOnAdded(point, Count);
@@ -1211,7 +1211,10 @@ namespace Aid.GeoInfo
 			{
 				foreach (GeoPoint point in points)
 				{
-					AddNumericAttributes(point);
+					if (AddNumericAttributes(point) == null)
+					{
+						continue;
+					}
 					AddRawPoint(point);
 					UpdateOnAdded(point);
 					SetIsModified();
@@ -1332,10 +1335,9 @@ namespace Aid.GeoInfo
 					string key = NumericAttriButeKeyBufferForAddNewPoint[k];
 					NumericAttributeInfo lbinfo = attrInfo[key];
 					NumericAttributeInfo info = this.NumericAttributeInfo[key];
-					// attrElemBase is read by the position of the key in attrInfo's enumeration
-					// order, not by AttributeIndex. Its values must be listed in the same order as
-					// attrInfo's keys.
-					float value = attrElemBase[k];
+					// attrElemBase is read at the AttributeIndex of the caller's info, not by the
+					// position of the key in attrInfo's enumeration order.
+					float value = attrElemBase[lbinfo.AttributeIndex];
 					attrElems.SetNumericAttribute(info.AttributeIndex, value);
 					attr.Add(lbinfo, value);
 				}
@@ -1356,7 +1358,11 @@ namespace Aid.GeoInfo
 		{
 			lock (GeoPointAppendSyncRoot)
 			{
-				AddNumericAttributes(point);
+				// A point already in the shape has its attribute row; adding it again is dropped.
+				if (AddNumericAttributes(point) == null)
+				{
+					return;
+				}
 				AddRawPoint(point);
 				UpdateOnAdded(point);
 				SetIsModified();
@@ -1432,7 +1438,10 @@ namespace Aid.GeoInfo
 		{
 			lock (GeoPointAppendSyncRoot)
 			{
-				AddNumericAttributes(point);
+				if (AddNumericAttributes(point) == null)
+				{
+					return;
+				}
 				InsertRawPoint(index, point);
 				// UpdateOnAdded uses Count as the running count; it does not depend on the insert
 				// position, so mean and min/max stay valid.
@@ -1501,6 +1510,7 @@ namespace Aid.GeoInfo
 				// The list entry is removed first and the attribute row after it. The statistics
 				// read that row, so it must outlive them.
 				_GeoPoints.RemoveAt(i);
+				point.PointChanged -= this.OnPointChanged;
 				UpdatePointMinMaxOnRemoving(point);
 				UpdateAttributeMinMaxOnRemoving(point);
 				RemoveNumericAttribute(point);
@@ -1527,6 +1537,7 @@ namespace Aid.GeoInfo
 				UpdatePointStatsOnRemoving(point);
 				UpdateAttributeStatsOnRemoving(point);
 				_GeoPoints.RemoveAt(index);
+				point.PointChanged -= this.OnPointChanged;
 				UpdatePointMinMaxOnRemoving(point);
 				UpdateAttributeMinMaxOnRemoving(point);
 				RemoveNumericAttribute(point);
@@ -1545,6 +1556,10 @@ namespace Aid.GeoInfo
 				// attributes. The empty-list Recalc calls then zero every statistic.
 				SendShapeClearingMessage();
 				ClearNumericAttribute();
+				foreach (GeoPoint point in _GeoPoints)
+				{
+					point.PointChanged -= this.OnPointChanged;
+				}
 				_GeoPoints.Clear();
 				RecalcPointMinMax();
 				RecalcAttributeMinMax();

@@ -97,6 +97,32 @@ public class ShapeTests
         Assert.Equal(1, stat.Stdev, 5);
         Assert.Equal(30, shape.AverageUtmPoint.X - Origin.X, 9);
         Assert.Equal(10, shape.MinUtmPoint.X - Origin.X, 9);
+
+        points[0].UtmPoint = At(1000, 0);                     // a removed point no longer moves the shape
+        shape.Add(points[1]);                                 // a point already in the shape is not added again
+        Assert.Equal(2, shape.Count);
+        Assert.Equal(30, shape.AverageUtmPoint.X - Origin.X, 9);
+    }
+
+    // A point copied from another shape keeps each value under its own attribute, whatever order the caller's
+    // attribute table lists them in.
+    [Fact]
+    public void AddCopiesAttributeValuesUnderTheirNames()
+    {
+        var source = new Points();
+        var a = source.AddNumericAttributeInfo("A", "", "0", "A", 0, 0);
+        var b = source.AddNumericAttributeInfo("B", "", "0", "B", 1, 1);
+        var point = source.AddNew(At(0, 0));
+        source.SetNumericAttributeValue(point, a, 1);
+        source.SetNumericAttributeValue(point, b, 2);
+        var target = new Points();
+        target.AddNumericAttributeInfoFrom(a);
+        target.AddNumericAttributeInfoFrom(b);
+
+        var copy = new GeoPoint(point);
+        target.Add(copy, new Dictionary<string, NumericAttributeInfo> { ["B"] = b, ["A"] = a }, source.GetNumericAttributes(point), out _);
+
+        Assert.Equal((1f, 2f), (target.GetNumericAttributeValueFromName(copy, "A"), target.GetNumericAttributeValueFromName(copy, "B")));
     }
 
     private static string ExportText(GeoInfoModule module)
