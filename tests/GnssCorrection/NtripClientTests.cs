@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Aid.Tests.Support;
 using Aid.Utility;
 using GnssCorrection.Client;
@@ -75,6 +78,52 @@ public class NtripClientTests
         }
         client.Stop();
         Assert.Contains(GnssCorrectionClient.ConnectionStatus.Unauthorized, statuses);
+    }
+
+    // A Hokuren session on loopback (its host name points here): login, RTCM on the data port; Stop logs out.
+    [Fact]
+    public async Task HokurenSessionLogsOutWhenStopped()
+    {
+        Assert.Contains(IPAddress.Loopback, Dns.GetHostAddresses("www.rtk.hokuren.or.jp"));
+        var login = new TcpListener(IPAddress.Loopback, 7001);
+        var data = new TcpListener(IPAddress.Loopback, 0);
+        login.Start();
+        data.Start();
+        var requests = new List<string>();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                using var socket = await login.AcceptSocketAsync();
+                var buffer = new byte[64];
+                int n = await socket.ReceiveAsync(buffer);
+                lock (requests) requests.Add(Encoding.ASCII.GetString(buffer, 0, n));
+                await socket.SendAsync(Encoding.ASCII.GetBytes("OK"));
+            }
+        });
+        _ = Task.Run(async () =>
+        {
+            using var socket = await data.AcceptSocketAsync();
+            await socket.ReceiveAsync(new byte[64]);
+            await socket.SendAsync(Rtcm3.Frame(1005, 19));
+            await Task.Delay(Timeout.Infinite);
+        });
+        var received = new List<int>();
+        var client = new GnssCorrectionClient
+        {
+            Protocol = GnssCorrectionClient.ConnectionProtocol.Hokuren,
+            Port = (ushort)((IPEndPoint)data.LocalEndpoint).Port,
+            Username = "user",
+            Password = "pass",
+        };
+        client.OnReceivedRtcmMessageAsync = m => { lock (received) received.Add(m.MessageType); return Task.CompletedTask; };
+        client.Start();
+        for (int i = 0; i < 100 && !Has(received, 1005); i++) await Task.Delay(50);
+        client.Stop();
+        login.Stop();
+        data.Stop();
+        Assert.True(Has(received, 1005));
+        lock (requests) Assert.Equal(new[] { "login,user,pass,2A", "logout,user,dummy" }, requests);
     }
 
     private static bool Has(List<int> list, int type)

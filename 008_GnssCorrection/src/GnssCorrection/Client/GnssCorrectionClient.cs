@@ -289,7 +289,11 @@ namespace GnssCorrection.Client
                 }
                 finally
                 {
-                    await HokurenLogoutAsync(username, cancellationToken);
+                    // The loop's token is cancelled by Stop, so the logout gets its own, bounded by the timeout.
+                    using (var logoutCts = new CancellationTokenSource(ConnectionTimeout))
+                    {
+                        await HokurenLogoutAsync(username, logoutCts.Token);
+                    }
                 }
             }
             else
